@@ -1,0 +1,10 @@
+namespace ValroTo.Utils
+{
+	/// <summary>
+	/// A single unit of work that a worker thread runs through execute.
+	/// </summary>
+	public interface ThreadDelegate
+	{
+		void execute();
+	}
+}

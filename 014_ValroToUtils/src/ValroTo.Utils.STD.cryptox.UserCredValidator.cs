@@ -1,0 +1,10 @@
+namespace ValroTo.Utils
+{
+    public interface UserCredValidator
+    {
+        /// <summary>
+        /// Returns an integer status code rather than a bool.
+        /// </summary>
+        int ValidateCred();
+    }
+}
