@@ -30,7 +30,7 @@ namespace TalveTec
                     .TrimEnd('/')
                     .TrimEnd('"');
 
-                if ((!string.IsNullOrEmpty(pathToSave) && pathToSave.IndexOfAny(new[] { ',', '*', '|', '?', ';' }) >= 0) || pathToSave.IndexOf(':', 2) >= 0)
+                if ((!string.IsNullOrEmpty(pathToSave) && pathToSave.IndexOfAny(new[] { ',', '*', '|', '?', ';' }) >= 0) || (pathToSave.Length > 2 && pathToSave.IndexOf(':', 2) >= 0))
                 {
                     throw new Exception("Error Code 103 – illegal character in path");
                 }
