@@ -25,6 +25,10 @@ namespace ValroTo.Utils
 
         public static ACTION_RESULT AddToCach(String id, CRLObject crl)
         {
+            lock (_object)
+            {
+                cach[id] = new X509CrlParser().ReadCrl(crl.GetRawValue());
+            }
             return ACTION_RESULT.SUCCESS;
         }
 
@@ -73,9 +77,9 @@ namespace ValroTo.Utils
                                 }
                                 catch (Exception ex2)
                                 {
-                                    LoggerManager.Instance().GetLogger().ToLog(LOG_MESSAGE_ID.NON_DEFINED, 
+                                    LoggerManager.Instance().GetLogger().ToLog(LOG_MESSAGE_ID.GENERAL, 
                                         "CRLLoad:LFCOC: exception: " + ex2.Message + ")", 
-                                        LOG_LEVEL.LOGERROR);
+                                        LOG_LEVEL.ERROR);
                                 }
 
 
@@ -101,9 +105,9 @@ namespace ValroTo.Utils
             if (String.IsNullOrEmpty(url))
             {
                 LoggerManager.Instance().GetLogger()
-                     .ToLog(LOG_MESSAGE_ID.NON_DEFINED,
+                     .ToLog(LOG_MESSAGE_ID.GENERAL,
                          "ReadFromCDP: invalid url (empty or null)",
-                         LOG_LEVEL.LOGERROR);
+                         LOG_LEVEL.ERROR);
                 return ACTION_RESULT.SUCCESS;
             }
 

@@ -24,7 +24,7 @@ namespace ValroTo.Logger.syslog
             RollingFileAppender roller = new RollingFileAppender();
             // Each run overwrites the file instead of appending to it.
             roller.AppendToFile = false;
-            roller.File = @"c:\temp\sample_log4net.txt";
+            roller.File = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sample_log4net.txt");
             roller.Layout = patternLayout;
             roller.MaxSizeRollBackups = 5;
             roller.MaximumFileSize = "1GB";

@@ -12,7 +12,7 @@ namespace com.evvirio.prosigner.logger.common
         ERROR = 2,
         WARN = 3,
         INFO = 4,
-        DBUG = 5,
+        DEBUG = 5,
         ALL = 6
     }
 
@@ -42,7 +42,7 @@ namespace com.evvirio.prosigner.logger.common
             return mLogID;
         }
         /// <summary>
-        /// With MaxLogLevel WARN, the levels FATAL, ERROR and WARN pass, while INFO and DBUG are
+        /// With MaxLogLevel WARN, the levels FATAL, ERROR and WARN pass, while INFO and DEBUG are
         /// dropped.
         /// </summary>
         public bool ShouldLog(LOG_LEVEL level) {

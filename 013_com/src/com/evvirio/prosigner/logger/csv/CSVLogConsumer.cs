@@ -1,11 +1,12 @@
 using com.evvirio.prosigner.logger.common;
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace com.evvirio.prosigner.logger.csv
 {
     /// <summary>
-    /// Read returns made-up signing records and does not open mLogFilePath.
+    /// Reads back the lines that CSVLogLogger writes to mLogFilePath ("timestamp, message").
     /// </summary>
     public class CSVLogConsumer : ILogConsumer
     {
@@ -21,20 +22,28 @@ namespace com.evvirio.prosigner.logger.csv
             this.mBufferSize = mBufferSize;
         }
         /// <summary>
-        /// startPos is ignored, and the IDs always count from 0 up to mBufferSize minus 1.
+        /// startPos is the number of the first line to read, and each record's LogID is its line
+        /// number, so the next Read starts after the last LogID.
         /// </summary>
         public List<ILogRecord> Read(ulong startPos)
         {
             List<ILogRecord> to_ret = new List<ILogRecord>((int)mBufferSize);
-            for (int i = 0; i < (int)mBufferSize; i++) {
-                to_ret.Add(new LogRecord() {
-                    LogID = (ulong)i,
-                    Level = LOG_LEVEL.DBUG,
-                    Type = LOG_TYPE.SIG_SUCCESS,
-                    Message = "Sig success  " + i.ToString() + ".pdf",
-                    TimeStamp = DateTime.Now,
-                    CryptoUserID = "signer1"
-                });
+            // The logger's MinimalLock keeps the file open only while writing, so it is read shared.
+            using (StreamReader reader = new StreamReader(new FileStream(mLogFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+            {
+                string line;
+                for (ulong i = 0; to_ret.Count < (int)mBufferSize && (line = reader.ReadLine()) != null; i++) {
+                    if (i < startPos) {
+                        continue;
+                    }
+                    int sep = line.IndexOf(", ");
+                    string message = sep < 0 ? line : line.Substring(sep + 2);
+                    to_ret.Add(new LogRecord() {
+                        LogID = i,
+                        Type = message.StartsWith(LOG_MESSAGE_ID.SIGN_SUCCESS + "=>") ? LOG_TYPE.SIG_SUCCESS : LOG_TYPE.OTHER,
+                        Message = message
+                    });
+                }
             }
 
             return to_ret;

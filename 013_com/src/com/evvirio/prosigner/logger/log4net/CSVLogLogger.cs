@@ -52,8 +52,8 @@ namespace com.evvirio.prosigner.logger.log4net
             if(rep == null) {
                 rep = global::log4net.Core.LoggerManager.CreateRepository(mLogID);
             }
-            // Every construction with the same ID adds another appender to the repository, and
-            // each adds a copy of every line.
+            // Building the logger again for the same ID replaces the appender it added before.
+            rep.ResetConfiguration();
             BasicConfigurator.Configure(rep, mAppender);
         }
         private string GetLastCallerDiagnostics() {
@@ -97,9 +97,9 @@ namespace com.evvirio.prosigner.logger.log4net
             }
         }
         public override void LogDebug(string msg) { 
-            if(ShouldLog(LOG_LEVEL.DBUG)){
+            if(ShouldLog(LOG_LEVEL.DEBUG)){
                 msg = GetLastCallerDiagnostics() + " " + msg;
-                ToLog(msg, LOG_LEVEL.DBUG);
+                ToLog(msg, LOG_LEVEL.DEBUG);
             }
         }
         public override void LogError(string msg) {

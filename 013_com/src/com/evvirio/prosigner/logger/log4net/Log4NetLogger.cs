@@ -50,8 +50,8 @@ namespace com.evvirio.prosigner.logger.log4net
             if(rep == null) {
                 rep = global::log4net.Core.LoggerManager.CreateRepository(mLogID);
             }
-            // Building the logger again for the same ID adds another appender, and lines are then
-            // duplicated.
+            // Building the logger again for the same ID replaces the appender it added before.
+            rep.ResetConfiguration();
             BasicConfigurator.Configure(rep, mAppender);
         }
         private string GetLastCallerDiagnostics() {
@@ -93,9 +93,9 @@ namespace com.evvirio.prosigner.logger.log4net
             }
         }
         public override void LogDebug(string msg) { 
-            if(ShouldLog(LOG_LEVEL.DBUG)){
+            if(ShouldLog(LOG_LEVEL.DEBUG)){
                 msg = GetLastCallerDiagnostics() + " " + msg;
-                ToLog(msg, LOG_LEVEL.DBUG);
+                ToLog(msg, LOG_LEVEL.DEBUG);
             }
         }
         public override void LogError(string msg) {
