@@ -49,7 +49,7 @@ namespace ValroTo.Utils
                         LoggerManager.Instance().GetLogger().ToLog("CRL Cach lookup...");
                         crlobj = cach[url];
                         //Look for crl expiration..
-                        if (System.DateTime.Compare(DateTime.Now, crlobj.NextUpdate.Value) > 0)
+                        if (System.DateTime.Compare(DateTime.UtcNow, crlobj.NextUpdate.Value) > 0)
                         {
                             throw new Exception("CRL Expired on: " + crlobj.NextUpdate);
                         }

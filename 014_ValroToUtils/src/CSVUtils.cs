@@ -103,10 +103,10 @@ namespace ValroTo.Utils
 
 
                         // Quoting happens only when a comma is present; embedded quote characters
-                        // are not doubled.
+                        // are then doubled.
                         if (val.Contains(","))
                         {
-                            val = "\"" + val + "\"";
+                            val = "\"" + val.Replace("\"", "\"\"") + "\"";
                         }
 
                         // Line breaks are turned into spaces so every record stays on one line,
