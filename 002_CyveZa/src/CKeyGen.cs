@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using CyveZa.Classes;
+using Extensions = CyveZa.Classes.Extensions;
 using RenvaTec;
 using Microsoft.Extensions.Logging;
 using Net.Sf.Pkcs11;
@@ -25,7 +26,7 @@ namespace CyveZa {
 /// <summary>
 /// Generates keys, builds CSRs, and imports or exports keys and certificates on PKCS#11 tokens. Key
 /// generation, PKCS#8 export and PKCS#8 import check the PIN block state first and return
-/// CTSR_PINBLOCKED without opening the token.
+/// PIN_BLOCKED without opening the token.
 /// </summary>
 public class CKeyGen
 {
@@ -61,20 +62,20 @@ public class CKeyGen
         ((RSAPublicKey) publicTemplate).PublicExponent.Value = numArray;
         ((RSAPublicKey) publicTemplate).ModulusBits.Value = (uint) userTemplate.KeySize;
         break;
-      case KeyType.ECDSA:
+      case KeyType.ECC:
         publicTemplate = (PublicKey) new ECCPublicKey();
         X962Parameters x962Parameters = (X962Parameters) null;
         // Only 224, 256 and 384 map to a curve. Any other size leaves Params null.
         switch (userTemplate.KeySize)
         {
-          case KeySize.KEY_224:
+          case KeySize.KEY_ECC_224:
             x962Parameters = new X962Parameters(SecObjectIdentifiers.SecP224r1);
             break;
-          case KeySize.KEY_256:
+          case KeySize.KEY_ECC_256:
             // OID of the P-256 (secp256r1) named curve.
             x962Parameters = new X962Parameters(new DerObjectIdentifier("1.2.840.10045.3.1.7"));
             break;
-          case KeySize.KEY_384:
+          case KeySize.KEY_ECC_384:
             x962Parameters = new X962Parameters(SecObjectIdentifiers.SecP384r1);
             break;
         }
@@ -174,28 +175,28 @@ public class CKeyGen
     PrivateKey privateTemplate = CKeyGen.GetPrivateTemplate(prvUserTemplate);
     if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID)
       this._logger.LogDebug("Generating CSR, certId: {certId}, slotID: {slotId}", (object) credData.CertId, (object) credData.Slot);
-    else if (credData.SlotFind == SLOT_FIND_BY.TOKEN_LABEL)
+    else if (credData.SlotFind == SLOT_FIND_BY.LABEL)
       this._logger.LogDebug("Generating CSR, certId: {certId}, token label: {tokenLabel}", (object) credData.CertId, (object) credData.Label);
     // Checked before the slot is opened, so a blocked PIN never reaches the token.
     if (this._slotBlockMonitor.IsPinBlocked(credData))
-      return CTResult.CTSR_PINBLOCKED;
+      return CTResult.PIN_BLOCKED;
     this._logger.LogDebug("PIN is not blocked, certId: {certId}", (object) credData.CertId);
     CTResult pkcs11Unit1;
     (pkcs11Unit1, signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    if (pkcs11Unit1 != CTResult.CTR_OK)
+    if (pkcs11Unit1 != CTResult.SUCCESS)
       return pkcs11Unit1;
     this._logger.LogDebug("Generating keypair, certId: {certId}", (object) credData.CertId);
     // Objects under the current key label are removed first, so regenerating replaces the old pair
     // instead of adding a second one beside it.
     signingUnit.DeleteObjects(credData.KeyLabel);
     CTResult pkcs11Unit2 = signingUnit.GenerateKeyPair(publicTemplate, privateTemplate, out keyPair);
-    return pkcs11Unit2 != CTResult.CTR_OK ? pkcs11Unit2 : CTResult.CTR_OK;
+    return pkcs11Unit2 != CTResult.SUCCESS ? pkcs11Unit2 : CTResult.SUCCESS;
   }
 
   public CTResult DeleteObjects(CRED_DATA credData)
   {
     (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    return pkcs11Unit != CTResult.CTR_OK ? pkcs11Unit : signingUnit.DeleteObjects(credData.KeyLabel);
+    return pkcs11Unit != CTResult.SUCCESS ? pkcs11Unit : signingUnit.DeleteObjects(credData.KeyLabel);
   }
 
   public CTResult GenerateCSR(
@@ -207,7 +208,7 @@ public class CKeyGen
   {
     base64EncodedCSR = string.Empty;
     CTResult resultCode = this.GenerateKeyPair(pubUserTemplate, prvUserTemplate, credData, out Pkcs11SlotUnit signingUnit, out KeyPair keyPair);
-    if (resultCode != CTResult.CTR_OK)
+    if (resultCode != CTResult.SUCCESS)
       return resultCode;
     // Signing below looks up the key by credData.KeyLabel, so it must now name the new private
     // key.
@@ -286,7 +287,7 @@ public class CKeyGen
     // its to-be-signed bytes.
     Pkcs10CertificationRequestDelaySigned certificationRequestDelaySigned = new Pkcs10CertificationRequestDelaySigned(sigAlg, X509Name.GetInstance((object) Asn1Object.FromByteArray(csrData.EncodedDN)), pubKeyAlg, (Asn1Set) new DerSet((Asn1Encodable) attribute));
     // Both key types sign a SHA-256 digest of these bytes, which matches sigAlg.
-    byte[] hash = Extensions.ComputeHash(certificationRequestDelaySigned.GetDataToSign(), CTDigestAlg.CKD_SHA256);
+    byte[] hash = Extensions.ComputeHash(certificationRequestDelaySigned.GetDataToSign(), CTDigestAlg.SHA256);
     switch (pubUserTemplate.KeyType)
     {
       case KeyType.RSA:
@@ -298,23 +299,23 @@ public class CKeyGen
         byte[] buffer1;
         (resultCode2, buffer1) = signingUnit.SignHashRaw(hash, b, credData.KeyLabel, new SIGN_DATA()
         {
-          DigestAlg = CTDigestAlg.CKD_SHA256,
-          RsaSigMode = RsaSigMode.RSASSA_PKCS1_V1_5
+          DigestAlg = CTDigestAlg.SHA256,
+          RsaSigMode = RsaSigMode.PKCS1
         }, true);
-        if (resultCode2 != CTResult.CTR_OK)
+        if (resultCode2 != CTResult.SUCCESS)
           return resultCode2;
         certificationRequestDelaySigned.SignRequest(new DerBitString(buffer1));
         certificationRequestDelaySigned.Verify();
         break;
-      case KeyType.ECDSA:
+      case KeyType.ECC:
         CTResult resultCode1;
         byte[] buffer2;
         (resultCode1, buffer2) = signingUnit.SignHashRaw(hash, (byte[]) null, credData.KeyLabel, new SIGN_DATA()
         {
-          DigestAlg = CTDigestAlg.CKD_SHA256,
-          RsaSigMode = RsaSigMode.RSASSA_NO_PADDING
+          DigestAlg = CTDigestAlg.SHA256,
+          RsaSigMode = RsaSigMode.NONE
         }, true);
-        if (resultCode1 != CTResult.CTR_OK)
+        if (resultCode1 != CTResult.SUCCESS)
           return resultCode1;
         // The EC result is parsed as DER, so the token call must return an encoded signature, not
         // raw r||s. The BIT STRING carries that encoding.
@@ -323,7 +324,7 @@ public class CKeyGen
     }
     byte[] derEncoded = ((Asn1Encodable) certificationRequestDelaySigned).GetDerEncoded();
     base64EncodedCSR = Convert.ToBase64String(derEncoded);
-    return CTResult.CTR_OK;
+    return CTResult.SUCCESS;
   }
 
   /// <summary>
@@ -338,7 +339,7 @@ public class CKeyGen
   {
     exportedPubKey = string.Empty;
     CTResult resultCode = this.GenerateKeyPair(pubUserTemplate, prvUserTemplate, credData, out Pkcs11SlotUnit _, out KeyPair keyPair);
-    if (resultCode != CTResult.CTR_OK)
+    if (resultCode != CTResult.SUCCESS)
       return resultCode;
     if (pubUserTemplate.KeyType == KeyType.RSA)
     {
@@ -362,32 +363,32 @@ public class CKeyGen
       XDocument xdocument = new XDocument((object) new XElement(XName.Get("ECDSAKeyValue", str3), (object) new XElement(XName.Get("DomainParameters", str3), (object) new XElement(XName.Get("NamedCurve", str3), (object) new XAttribute((XName) "URN", (object) ("urn:oid:" + id)))), (object) new XElement(XName.Get("PublicKey", str3), (object) new XElement(XName.Get("X", str3), (object) new XAttribute((XName) "Value", (object) str1), (object) new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), (object) "PrimeFieldElemType")), (object) new XElement(XName.Get("Y", str3), (object) new XAttribute((XName) "Value", (object) str2), (object) new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), (object) "PrimeFieldElemType")))));
       exportedPubKey = xdocument.ToString(SaveOptions.DisableFormatting);
     }
-    return CTResult.CTR_OK;
+    return CTResult.SUCCESS;
   }
 
   /// <summary>
-  /// Returns null data together with any code other than CTR_OK.
+  /// Returns null data together with any code other than SUCCESS.
   /// </summary>
   public (CTResult resultCode, string pkcs8) ExportKeyPairPKCS8(
     CRED_DATA credData,
     string password)
   {
     if (this._slotBlockMonitor.IsPinBlocked(credData))
-      return (CTResult.CTSR_PINBLOCKED, (string) null);
+      return (CTResult.PIN_BLOCKED, (string) null);
     this._logger?.LogDebug("PIN is not blocked, certId: {certId}", (object) credData.CertId);
     (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    return pkcs11Unit != CTResult.CTR_OK ? (pkcs11Unit, (string) null) : signingUnit.ExportKeyPairPKCS8(credData.KeyLabel, password);
+    return pkcs11Unit != CTResult.SUCCESS ? (pkcs11Unit, (string) null) : signingUnit.ExportKeyPairPKCS8(credData.KeyLabel, password);
   }
 
   public CTResult ImportKeyPairPKCS8(CRED_DATA credData, string password, string pkcs8)
   {
     if (this._slotBlockMonitor.IsPinBlocked(credData))
-      return CTResult.CTSR_PINBLOCKED;
+      return CTResult.PIN_BLOCKED;
     this._logger?.LogDebug("PIN is not blocked, certId: {certId}", (object) credData.CertId);
     CSign csign = new CSign(this._logger);
     csign.ReloadModule(credData);
     (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = csign.GetPkcs11Unit(credData);
-    if (pkcs11Unit != CTResult.CTR_OK)
+    if (pkcs11Unit != CTResult.SUCCESS)
       return pkcs11Unit;
     CTResult ctResult = signingUnit.ImportKeyPairPKCS8(pkcs8, credData.KeyLabel, password);
     return ctResult;
@@ -396,7 +397,7 @@ public class CKeyGen
   public CTResult ImportCertificate(CRED_DATA credData, CERT_DATA certData)
   {
     (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    if (pkcs11Unit != CTResult.CTR_OK)
+    if (pkcs11Unit != CTResult.SUCCESS)
       return pkcs11Unit;
     CTResult ctResult = signingUnit.ImportCertificate(certData, credData.KeyLabel);
     return ctResult;

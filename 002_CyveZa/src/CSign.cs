@@ -27,6 +27,8 @@ using Org.BouncyCastle.X509.Store;
 using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 using ContentInfo = System.Security.Cryptography.Pkcs.ContentInfo;
 using SignerInfo = System.Security.Cryptography.Pkcs.SignerInfo;
+using AlgorithmIdentifier = Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 
 namespace CyveZa {
 
@@ -104,7 +106,7 @@ namespace CyveZa {
         /// <returns></returns>
         internal (CTResult, Pkcs11SlotUnit) GetPkcs11Unit(CRED_DATA credData)
         {
-            var result = CTResult.CT_OK;
+            var result = CTResult.SUCCESS;
 
             lock (_namedMonitor[string.Format("{0}_{1}", credData.Slot, credData.Label)])
             {
@@ -116,7 +118,7 @@ namespace CyveZa {
                     _sessionCache.ValidateCachedLogin(unit, credData.PIN, out var isCachedLoginValid, out var loginResult);
                     if (isCachedLoginValid)
                     {
-                        var cachedLoginResult = loginResult ? CTResult.CT_OK : CTResult.CT_FALSE_PIN;
+                        var cachedLoginResult = loginResult ? CTResult.SUCCESS : CTResult.LOGIN_FAILED;
                         cachedLoginResult = _slotBlockMonitor.UpdateBlockState(credData, cachedLoginResult);
                         _logger.LogDebug("GetPkcs11Unit - Cached login result: {cachedLoginResult}, certId: {certId}, label: {label}",
                             cachedLoginResult, credData.CertId, credData.Label);
@@ -125,7 +127,7 @@ namespace CyveZa {
 
                     _logger.LogDebug("Signing unit in cache, but no credentials found, certId: {certId}, label: {label}",
                         credData.CertId, credData.Label);
-                    return (CTResult.CT_LIB_ERROR, null);
+                    return (CTResult.GENERAL_ERROR, null);
                 }
 
                 _logger.LogDebug("GetPkcs11Unit - Creating new signing unit, certId: {certId}, label: {label}",
@@ -135,15 +137,15 @@ namespace CyveZa {
                 if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID)
                 {
                     result = unit.Init(credData.Driver, credData.Slot);
-                    if (result != CTResult.CT_OK)
+                    if (result != CTResult.SUCCESS)
                         return (result, null);
                 }
 
-                if (credData.SlotFind == SLOT_FIND_BY.SLOT_LABEL)
+                if (credData.SlotFind == SLOT_FIND_BY.LABEL)
                 {
                     _logger.LogDebug("GetPkcs11Unit - Slot find by label: {label}", credData.Label);
                     result = unit.Init(credData.Driver, credData.Label);
-                    if (result != CTResult.CT_OK)
+                    if (result != CTResult.SUCCESS)
                     {
                         _logger.LogWarning("GetPkcs11Unit - Could not find label: {label}", credData.Label);
                         return (result, null);
@@ -162,7 +164,7 @@ namespace CyveZa {
 
 
                 result = _slotBlockMonitor.UpdateBlockState(credData, result);
-                if (result != CTResult.CT_OK)
+                if (result != CTResult.SUCCESS)
                     return (result, null);
 
                 if (GlobalOptions.IsSessionCacheEnabled)
@@ -175,7 +177,7 @@ namespace CyveZa {
                     }
                 }
 
-                return (CTResult.CT_OK, unit);
+                return (CTResult.SUCCESS, unit);
             }
         }
 
@@ -199,7 +201,7 @@ namespace CyveZa {
             try
             {
                 var (res,unit) = GetPkcs11Unit(credData);
-                if(res != CTResult.CT_OK)
+                if(res != CTResult.SUCCESS)
                     return (res, null);
 
                 var input = new PKCS7SignInput
@@ -215,18 +217,18 @@ namespace CyveZa {
                 };
 
                 res = unit.SignPkcs7(input);
-                if (res != CTResult.CT_OK)
+                if (res != CTResult.SUCCESS)
                 {
                     _logger.LogError(9, "SignCMS - Error in signing CMS: {res}", res);
                     _sessionCache.Clear(credData);
                     return (res, null);
                 }
-                return (CTResult.CT_OK, input.SignedCms);
+                return (CTResult.SUCCESS, input.SignedCms);
             }
             catch (Exception e)
             {
                 _logger.LogError(10, e, "SignCMS - Error in signing CMS for slot id: {slot}, slot label: {label}", credData.Slot, credData.Label);
-                return (CTResult.CT_LIB_ERROR, null);
+                return (CTResult.GENERAL_ERROR, null);
             }
         }
 
@@ -291,7 +293,7 @@ namespace CyveZa {
             // Encode using DER encoding
             byte[] signedCms = signedDataNull.GetEncoded();
 
-            return (CTResult.CT_OK, signedCms);
+            return (CTResult.SUCCESS, signedCms);
         }
 
         private (CTResult, byte[]) SignCMSCng(SIGN_DATA signData, CERT_DATA certData, byte[] hash)
@@ -327,7 +329,7 @@ namespace CyveZa {
             if (_slotBlockMonitor.IsPinBlocked(credData))
             {
                 _logger.LogDebug("SignCMS - Pin blocked for slot id: {slot}, slot label: {label}", credData.Slot, credData.Label);
-                return (CTResult.CT_PIN_BLOCKED, null);
+                return (CTResult.PIN_BLOCKED, null);
             }
 
             switch (credData.SignInterface)
@@ -337,7 +339,7 @@ namespace CyveZa {
                 case SIGN_INTERFACE.CNG:
                     return SignCMSCng(signData, certData, hash);
                 default:
-                    return (CTResult.CT_BAD_INPUT, null);
+                    return (CTResult.INPUT_ERROR, null);
             }
         }
 
@@ -360,26 +362,26 @@ namespace CyveZa {
             }
 
             if (_slotBlockMonitor.IsPinBlocked(credData))
-                return (CTResult.CT_PIN_BLOCKED, null);
+                return (CTResult.PIN_BLOCKED, null);
 
             try {
                 var (res, unit) = GetPkcs11Unit(credData);
-                if (res != CTResult.CT_OK)
+                if (res != CTResult.SUCCESS)
                     return (res, null);
 
                 _logger.LogDebug("SignRaw - Using hash algorithm: {digestAlg}, encoding: {encoding}", signData.DigestAlg, encoding);
                 (res, var signedData) = unit.SignHashRaw(hash, modulus, credData.KeyLabel, signData, encoding);
-                if (res != CTResult.CT_OK)
+                if (res != CTResult.SUCCESS)
                 {
                     _sessionCache.Clear(credData);
                     return (res, null);
                 }
-                return (CTResult.CT_OK, signedData);
+                return (CTResult.SUCCESS, signedData);
             }
             catch (Exception e)
             {
                 _logger.LogError(10, e, "SignRaw - Error in signing RAW for slot id: {slot}, slot label: {label}", credData.Slot, credData.Label);
-                return (CTResult.CT_LIB_ERROR, null);
+                return (CTResult.GENERAL_ERROR, null);
             }
         }
 
@@ -405,10 +407,10 @@ namespace CyveZa {
         public CTResult ChangeSlotPincode(CRED_DATA credData, string newPincode)
         {
             if (_slotBlockMonitor.IsPinBlocked(credData))
-                return CTResult.CT_PIN_BLOCKED;
+                return CTResult.PIN_BLOCKED;
 
             var (result, unit) = GetPkcs11Unit(credData);
-            if (result != CTResult.CT_OK)
+            if (result != CTResult.SUCCESS)
                 return result;
 
             result = unit.ChangePincode(credData.PIN, newPincode);
@@ -425,7 +427,7 @@ namespace CyveZa {
         public CTResult VerifyPincode(CRED_DATA credData)
         {
             if (_slotBlockMonitor.IsPinBlocked(credData))
-                return CTResult.CT_PIN_BLOCKED;
+                return CTResult.PIN_BLOCKED;
 
             return GetPkcs11Unit(credData).Item1;
         }
@@ -441,7 +443,7 @@ namespace CyveZa {
             {
                 _sessionCache.Clear(credData);
             }
-            return CTResult.CT_OK;
+            return CTResult.SUCCESS;
         }
 
         /// <summary>
@@ -459,7 +461,7 @@ namespace CyveZa {
             {
                 var (result, unit) = GetPkcs11Unit(credData);
 
-                if (result == CTResult.CT_OK)
+                if (result == CTResult.SUCCESS)
                     result = unit.GetKeyData(out keyDataList);
                 return result;
             }
@@ -477,17 +479,17 @@ namespace CyveZa {
             CKO cko = CKO.PRIVATE_KEY;
             switch (keyDataType)
             {
-                case KEY_DATA_TYPE.KEY_TYPE_PRIVATE_KEY:
+                case KEY_DATA_TYPE.PRIVATE:
                 {
                     cko = CKO.PRIVATE_KEY;
                     break;
                 }
-                case KEY_DATA_TYPE.KEY_TYPE_PUBLIC_KEY:
+                case KEY_DATA_TYPE.PUBLIC:
                 {
                     cko = CKO.PUBLIC_KEY;
                     break;
                 }
-                case KEY_DATA_TYPE.KEY_TYPE_CERTIFICATE:
+                case KEY_DATA_TYPE.CERTIFICATE:
                 {
                     cko = CKO.CERTIFICATE;
                     break;
@@ -497,7 +499,7 @@ namespace CyveZa {
             lock (_namedMonitor[string.Format("{0}_{1}", credData.Slot, credData.Label)])
             {
                 var (result, unit) = GetPkcs11Unit(credData);
-                if (result == CTResult.CT_OK)
+                if (result == CTResult.SUCCESS)
                 {
                     result = unit.GetKeyData(keyName, cko, ref keyData);
                 }
@@ -517,10 +519,10 @@ namespace CyveZa {
             exponent = null;
 
             var (result, unit) = GetPkcs11Unit(credData);
-            if (result == CTResult.CT_OK)
+            if (result == CTResult.SUCCESS)
             {
                 result = unit.GetPublicKey(credData.Label, out modulus, out modulusBits, out exponent);
-                if (result == CTResult.CT_OK)
+                if (result == CTResult.SUCCESS)
                     return result;
             }
 
@@ -536,7 +538,7 @@ namespace CyveZa {
         public (CTResult, byte[]) Decrypt(CRED_DATA credData, byte[] modulus, byte[] data)
         {
             var (result, unit) = GetPkcs11Unit(credData);
-            if (result == CTResult.CT_OK)
+            if (result == CTResult.SUCCESS)
             {
                 return unit.Decrypt(credData, modulus, data);
             }
@@ -562,7 +564,7 @@ namespace CyveZa {
 
             var result = unit.InitAdminUnit(credData.Driver);
             unit.SetPincode(adminPIN);
-            if (result == CTResult.CT_OK)
+            if (result == CTResult.SUCCESS)
             {
                 return unit.InitSlot_PSI(credData);
             }
@@ -587,23 +589,23 @@ namespace CyveZa {
 
             var unit = new Pkcs11SlotUnit(_logger);
             var result = unit.ReloadModule(credData);
-            if (result != CTResult.CT_OK)
+            if (result != CTResult.SUCCESS)
                 return result;
 
             _logger.LogDebug("Initializing admin unit, certId: {certId}", credData.CertId);
             result = unit.InitAdminUnit(credData.Driver);
-            if (result != CTResult.CT_OK)
+            if (result != CTResult.SUCCESS)
                 return result;
 
             _logger.LogDebug("Setting admin PIN, certId: {certId}", credData.CertId);
             result = unit.SetPincode(adminPIN);
-            if (result != CTResult.CT_OK)
+            if (result != CTResult.SUCCESS)
                 return result;
 
             _logger.LogDebug("Deleting slot, certId: {certId}", credData.CertId);
 
             result = unit.DeleteSlot(credData);
-            if (result != CTResult.CT_OK)
+            if (result != CTResult.SUCCESS)
                 return result;
 
             _logger.LogDebug("Reloading module, certId: {certId}", credData.CertId);
@@ -713,12 +715,12 @@ namespace CyveZa {
         {
             try {
                 byte[] token = GetTimeStampToken(tsaUrl, tsImprint);
-                return (CTResult.CT_OK, token);
+                return (CTResult.SUCCESS, token);
             }
             catch (Exception e)
             {
                 _logger.LogError(18, e, "SignTimeUrl, exception...");
-                return (CTResult.CT_TS_SERVER_ERROR, null);
+                return (CTResult.TSA_EXTERNAL_ACQUIRE_ERROR, null);
             }
         }
 
@@ -742,7 +744,7 @@ namespace CyveZa {
             if(slotBlockMonitor.IsPinBlocked(credData))
             {
                 _logger.LogError(22, "Pin blocked, certId: {certId}", credData.CertId);
-                return CTResult.CT_PIN_BLOCKED;
+                return CTResult.PIN_BLOCKED;
             }
 
             _logger.LogDebug("Parsing timestamp request, certId: {certId}", credData.CertId);
@@ -752,13 +754,13 @@ namespace CyveZa {
             } catch (Exception e) {
                 tsResponse = GetErrResponse(new PkiFailureInfo(PkiFailureInfo.BadRequest), "Failed to parse request");
                 _logger.LogError(14, e, "SignTime, exception...");
-                return CTResult.CT_BAD_INPUT;
+                return CTResult.INPUT_ERROR;
             }
 
             // test if we allow signing of timestamps from specified SHA2 alhgorihtm
             if (timeRequestProperties.AllowedDigestAlgs.Find(a => a.Value.Equals(tsRequestObj.MessageImprintAlgOid)) == null) {
                 tsResponse = GetErrResponse(new PkiFailureInfo(PkiFailureInfo.BadAlg), "Algorithm not allowed.");
-                return CTResult.CT_TS_ALGORITHM_FAIL;
+                return CTResult.ALGORITHM_NOT_ALLOWED;
             }
 
             _logger.LogDebug("Algorithm in use: {algorithmInUse}, certId: {certId}", tsRequestObj.MessageImprintAlgOid, credData.CertId);
@@ -797,7 +799,7 @@ namespace CyveZa {
             var tstInfoHash = tstInfo.GetDerEncoded().ComputeHash(CTDigestAlg.SHA256);
 
             var (result, unit) = GetPkcs11Unit(credData);
-            if (result != CTResult.CT_OK) {
+            if (result != CTResult.SUCCESS) {
                 _logger.LogError(6, "Could not create pkcs11 unit: {res}, certId: {certId}", result, credData.CertId);
                 tsResponse = GetErrResponse(new PkiFailureInfo(PkiFailureInfo.SystemFailure), "Crypto device error");
                 return result;
@@ -821,7 +823,7 @@ namespace CyveZa {
             result = unit.SignPkcs7(input);
             var signedCms = input.SignedCms;
 
-            if (result != CTResult.CT_OK)
+            if (result != CTResult.SUCCESS)
             {
                 tsResponse = GetErrResponse(new PkiFailureInfo(PkiFailureInfo.SystemFailure), "CMS generation failure.");
                 cache.Clear(credData);
@@ -843,10 +845,10 @@ namespace CyveZa {
             } catch (Exception e) {
                 tsResponse = GetErrResponse(new PkiFailureInfo(PkiFailureInfo.BadRequest), "Could not validate request.");
                 _logger.LogError(10, e, "SignTime, exception...");
-                return CTResult.CT_TS_NONCE_INVALID;
+                return CTResult.TSA_REQUEST_VALIDATION_FAILURE;
             }
 
-            return CTResult.CT_OK;
+            return CTResult.SUCCESS;
         }
         
         public CTResult VerifyCMS_Digest(byte[] sig, byte[] digest, bool verifySigOnly)
@@ -861,18 +863,18 @@ namespace CyveZa {
                 if (cmsSignedData.GetSignerInfos().Count == 0)
                 {
                     _logger.LogError(13, "No signer infos");
-                    return CTResult.CT_FILE_CORRUPT;
+                    return CTResult.SIG_VERIFICATION_ERROR;
                 }
 
                 if (cmsSignedData.GetSignerInfos().GetSigners().Count == 0)
                 {
                     _logger.LogError(13, "No signers");
-                    return CTResult.CT_FILE_CORRUPT;
+                    return CTResult.SIG_VERIFICATION_ERROR;
                 }
 
                 var signerInfo = cmsSignedData.GetSignerInfos().GetSigners().OfType<SignerInformation>().FirstOrDefault();
                 if (signerInfo == null)
-                    return CTResult.CT_FILE_CORRUPT;
+                    return CTResult.SIG_VERIFICATION_ERROR;
 
                 Dictionary<string, byte[]> map = new Dictionary<string, byte[]>
                 {
@@ -894,27 +896,27 @@ namespace CyveZa {
                         
                         X509Certificate2 x509cert = new X509Certificate2(cert.GetEncoded());
                         if (verifySigOnly)
-                            return CTResult.CT_OK;
+                            return CTResult.SUCCESS;
 
                         if (x509cert.Verify())
-                            return CTResult.CT_OK;
+                            return CTResult.SUCCESS;
                         _logger.LogDebug("Certificate verification failed.");
-                        return CTResult.CT_SIG_FAILURE;
+                        return CTResult.CERT_VERIFICATION_ERROR;
                     }
                     else
                     {
                         _logger.LogWarning(21, "Signature verification failed.");
-                        return CTResult.CT_FILE_CORRUPT;
+                        return CTResult.SIG_VERIFICATION_ERROR;
                     }
                 }
 
                 _logger.LogWarning("No signer infos found in CMS");
-                return CTResult.CT_FILE_CORRUPT;
+                return CTResult.SIG_VERIFICATION_ERROR;
             }
             catch (Exception e)
             {
                 _logger.LogError(13, e, "");
-                return CTResult.CT_FILE_CORRUPT;
+                return CTResult.SIG_VERIFICATION_ERROR;
             }
         }
 
@@ -933,7 +935,7 @@ namespace CyveZa {
             var signerInfos = cms.GetSignerInfos();
             var signerInformation = signerInfos.GetSigners().OfType<SignerInformation>().FirstOrDefault();
             if(signerInformation == null)
-                return CTResult.CT_FILE_CORRUPT;
+                return CTResult.SIG_VERIFICATION_ERROR;
             var certCollection = certs.GetMatches(signerInformation.SignerID);
             var cert = certCollection.OfType<X509Certificate>().FirstOrDefault();
 
@@ -942,13 +944,13 @@ namespace CyveZa {
             {
                 X509Certificate2 x509cert = new X509Certificate2(cert.GetEncoded());
                 if(verifySigOnly)
-                    return CTResult.CT_OK;
+                    return CTResult.SUCCESS;
 
                 if(x509cert.Verify())
-                    return CTResult.CT_OK;
-                return CTResult.CT_SIG_FAILURE;
+                    return CTResult.SUCCESS;
+                return CTResult.CERT_VERIFICATION_ERROR;
             }
-            return CTResult.CT_FILE_CORRUPT;
+            return CTResult.SIG_VERIFICATION_ERROR;
         }
 
 
@@ -970,7 +972,7 @@ namespace CyveZa {
                 signedCms.CheckSignature(true);
             } catch (Exception e) {
                 _logger.LogError(e, "VerifyCMS_Complete, exception");
-                return (CTResult.CT_FILE_CORRUPT, null);
+                return (CTResult.SIG_VERIFICATION_ERROR, null);
             }
 
             var cache = SessionCache.Instance(_logger);
@@ -996,7 +998,7 @@ namespace CyveZa {
                 });
             }
 
-            return (CTResult.CT_OK, res);
+            return (CTResult.SUCCESS, res);
         }
 
         /// <summary>

@@ -135,7 +135,7 @@ namespace CyveZa
 
                 var resp = timeSignMethod(requestBuf);
 
-                if (resp.Result == RenvaTec.CTResult.CT_SUCCESS)
+                if (resp.Result == RenvaTec.CTResult.SUCCESS)
                 {
                     byte[] signedTsToken = resp.SignedHash;
                     var unsignedAttrsToken = BuildUnsignedAttributes(signedTsToken);

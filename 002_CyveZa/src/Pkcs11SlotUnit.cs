@@ -99,10 +99,10 @@ namespace CyveZa
             {
                 signOID = pkcs7input.SignData?.DigestAlg switch
                 {
-                    CTDigestAlg.Sha1 => X9ObjectIdentifiers.ECDsaWithSha1,
-                    CTDigestAlg.Sha256 => X9ObjectIdentifiers.ECDsaWithSha256,
-                    CTDigestAlg.Sha384 => X9ObjectIdentifiers.ECDsaWithSha384,
-                    CTDigestAlg.Sha512 => X9ObjectIdentifiers.ECDsaWithSha512,
+                    CTDigestAlg.SHA1 => X9ObjectIdentifiers.ECDsaWithSha1,
+                    CTDigestAlg.SHA256 => X9ObjectIdentifiers.ECDsaWithSha256,
+                    CTDigestAlg.SHA384 => X9ObjectIdentifiers.ECDsaWithSha384,
+                    CTDigestAlg.SHA512 => X9ObjectIdentifiers.ECDsaWithSha512,
                     _ => X9ObjectIdentifiers.ECDsaWithSha256,
                 };
             }
@@ -110,13 +110,13 @@ namespace CyveZa
             {
                 signOID = pkcs7input.SignData?.RsaSigMode switch
                 {
-                    RsaSigMode.Pss => PkcsObjectIdentifiers.IdRsassaPss,
+                    RsaSigMode.PSS => PkcsObjectIdentifiers.IdRsassaPss,
                     _ => pkcs7input.SignData?.DigestAlg switch
                     {
-                        CTDigestAlg.Sha1 => PkcsObjectIdentifiers.Sha1WithRsaEncryption,
-                        CTDigestAlg.Sha256 => PkcsObjectIdentifiers.Sha256WithRsaEncryption,
-                        CTDigestAlg.Sha384 => PkcsObjectIdentifiers.Sha384WithRsaEncryption,
-                        CTDigestAlg.Sha512 => PkcsObjectIdentifiers.Sha512WithRsaEncryption,
+                        CTDigestAlg.SHA1 => PkcsObjectIdentifiers.Sha1WithRsaEncryption,
+                        CTDigestAlg.SHA256 => PkcsObjectIdentifiers.Sha256WithRsaEncryption,
+                        CTDigestAlg.SHA384 => PkcsObjectIdentifiers.Sha384WithRsaEncryption,
+                        CTDigestAlg.SHA512 => PkcsObjectIdentifiers.Sha512WithRsaEncryption,
                         _ => PkcsObjectIdentifiers.Sha256WithRsaEncryption,
                     }
                 };
@@ -150,7 +150,7 @@ namespace CyveZa
             pkcs7input.SignedCms = CryptoUtils.EncodeSignedData(pkcs7input.SigningCertificate, pkcs7input.CertificateChainList, hashAlg, signOID, attrDer, signature, pkcs7input.Content,
                 pkcs7input.TimeSignMethod, pkcs7input.TimeSignData);
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public (CTResult, byte[]) SignHashRaw(byte[] hash, byte[] modulus, string keyLabel, SIGN_DATA signData, bool encoding = true)
@@ -160,7 +160,7 @@ namespace CyveZa
             if (hash == null || hash.Length == 0)
             {
                 _logger.LogError(1, "No input hash: {logData}", GetLogData());
-                return (CTResult.CTERR_NO_INPUT_HASH, null);
+                return (CTResult.INPUT_ERROR, null);
             }
 
             _logger.LogDebug("Signing hash (size): {hashLength}, Algorithm: {digestAlg} {logData}", hash.Length, signData.DigestAlg, GetLogData());
@@ -173,14 +173,14 @@ namespace CyveZa
                 {
                     _logger.LogDebug("Searching key by key label: {keyLabel}", keyLabel);
                     var (keyFindRes, privKey) = FindPrivateKey(null, keyLabel); key = privKey;
-                    if (keyFindRes != CTResult.OK) return (keyFindRes, null);
+                    if (keyFindRes != CTResult.SUCCESS) return (keyFindRes, null);
                 }
                 else
                 {
                     _logger.LogDebug("Searching key by modulus, {logData}", GetLogData());
                     var (keyFindRes, privKey) = FindPrivateKey(modulus, "");
                     key = privKey;
-                    if (keyFindRes != CTResult.OK) return (keyFindRes, null);
+                    if (keyFindRes != CTResult.SUCCESS) return (keyFindRes, null);
                 }
 
                 _logger.LogDebug("Private key was found, {logData}", GetLogData());
@@ -188,28 +188,28 @@ namespace CyveZa
                 if (key == null)
                 {
                     _logger.LogError(8, "No key was found: {logData}", GetLogData());
-                    return (CTResult.CTERR_NO_INPUT_HASH, null);
+                    return (CTResult.INPUT_ERROR, null);
                 }
 
                 if (m_session == null)
                 {
                     _logger.LogError(3, "Session has been interrupted: {logData}", GetLogData());
-                    return (CTResult.CTERR_LOGIN_FAILED, null); // failed to open session
+                    return (CTResult.FAILED_TO_OPEN_SESSION, null); // failed to open session
                 }
 
                 lock (key)
                 {
                     if (key is RSAPrivateKey)
                     {
-                        if (signData.RsaSigMode == RsaSigMode.Pss)
+                        if (signData.RsaSigMode == RsaSigMode.PSS)
                         {
                             var mechanism = new Mechanism(CKM.RSA_PKCS_PSS);
                             var parameters = signData.DigestAlg switch
                             {
-                                CTDigestAlg.Sha1 => new PssParameters((uint)CKM.SHA_1, 1u, 20),
-                                CTDigestAlg.Sha256 => new PssParameters((uint)CKM.SHA256, 2u, 32),
-                                CTDigestAlg.Sha384 => new PssParameters((uint)CKM.SHA384, 0x80000003u, 48),
-                                CTDigestAlg.Sha512 => new PssParameters((uint)CKM.SHA512, 0x80000004u, 64),
+                                CTDigestAlg.SHA1 => new PssParameters((uint)CKM.SHA_1, 1u, 20),
+                                CTDigestAlg.SHA256 => new PssParameters((uint)CKM.SHA256, 2u, 32),
+                                CTDigestAlg.SHA384 => new PssParameters((uint)CKM.SHA384, 0x80000003u, 48),
+                                CTDigestAlg.SHA512 => new PssParameters((uint)CKM.SHA512, 0x80000004u, 64),
                                 _ => new PssParameters((uint)CKM.SHA256, 2u, 32),
                             };
 
@@ -241,7 +241,7 @@ namespace CyveZa
                     }
 
                     _logger.LogDebug("Signed successfully: {logData}", GetLogData());
-                    return (CTResult.OK, signature);
+                    return (CTResult.SUCCESS, signature);
                 }
             }
             catch (TokenException tokenException)
@@ -249,7 +249,7 @@ namespace CyveZa
                 if (tokenException.ErrorCode == CKR.MECHANISM_INVALID)
                 {
                     _logger.LogError(14, tokenException, "Algorithm not supported: {logData}", GetLogData());
-                    return (CTResult.CTERR_PKCS11_DEVICE_UNSUPPORTED_ALGORITHM, null);
+                    return (CTResult.ALGORITHM_NOT_SUPPORTED, null);
                 }
                 else if (tokenException.ErrorCode == CKR.OBJECT_HANDLE_INVALID)
                 {
@@ -260,12 +260,12 @@ namespace CyveZa
                     _logger.LogError(6, tokenException, "{logData}", GetLogData());
                 }
 
-                return (CTResult.CTERR_PKCS11_DEVICE_ERROR, null);
+                return (CTResult.TOKEN_ERROR, null);
             }
             catch (Exception exc)
             {
                 _logger.LogError(9, exc, "Signing operation failed (Init/Final): {logData}", GetLogData());
-                return (CTResult.CTERR_DEVICE_ERROR, null);
+                return (CTResult.TOKEN_ERROR, null);
             }
         }
 
@@ -285,16 +285,16 @@ namespace CyveZa
                 if (tokenException.ErrorCode == CKR.CRYPTOKI_ALREADY_INITIALIZED)
                 {
                     _logger.LogDebug("Module is already initialized, {logData}", GetLogData());
-                    return CTResult.OK;
+                    return CTResult.SUCCESS;
                 }
 
                 _logger.LogError(6, tokenException, "Token error: {pkcs11ErrorCode}", tokenException.ErrorCode);
-                return CTResult.CTERR_CRYPTOKI_DEVICE_ERROR;
+                return CTResult.CANNOT_LOAD_MODULE;
             }
             catch (Exception exc)
             {
                 _logger.LogError(exc, "Init exception, {logData}", GetLogData());
-                return CTResult.CTERR_CRYPTOKI_DEVICE_ERROR;
+                return CTResult.CANNOT_LOAD_MODULE;
             }
 
 
@@ -308,13 +308,13 @@ namespace CyveZa
             {
                 _logger.LogError(6, tokenException, "Token error: {pkcs11ErrorCode}, {logData}", tokenException.ErrorCode, GetLogData());
                 DisposeModule();
-                return CTResult.CTERR_LOGIN_FAILED;
+                return CTResult.FAILED_TO_OPEN_SESSION;
             }
 
             if (!slots.Any())
             {
                 _logger.LogError(2, "No slots available, {logData}", GetLogData());
-                return CTResult.CTERR_NO_SLOTS_AVAILABLE;
+                return CTResult.SLOT_DOES_NOT_EXIST;
             }
 
             _logger.LogDebug("No cached slot, searching. {logData}", GetLogData());
@@ -322,7 +322,7 @@ namespace CyveZa
 
             if (slot == null)
             {
-                return CTResult.CTERR_NO_SLOTS_AVAILABLE;
+                return CTResult.SLOT_DOES_NOT_EXIST;
             }
 
             //open session
@@ -340,15 +340,15 @@ namespace CyveZa
             catch (TokenException tokenException)
             {
                 _logger.LogError(6, tokenException, "Token error {pkcs11ErrorCode}, {logData}", tokenException.ErrorCode, GetLogData());
-                return CTResult.CTERR_LOGIN_FAILED; // failed to open session
+                return CTResult.FAILED_TO_OPEN_SESSION; // failed to open session
             }
             catch (Exception exc)
             {
                 _logger.LogError(3, exc, "Init exception, {logData}", GetLogData());
-                return CTResult.CTERR_LOGIN_FAILED; // failed to open session
+                return CTResult.FAILED_TO_OPEN_SESSION; // failed to open session
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult Init(string device, string label)
@@ -387,16 +387,16 @@ namespace CyveZa
                 if (tokenException.ErrorCode == CKR.CRYPTOKI_ALREADY_INITIALIZED)
                 {
                     _logger.LogDebug("Module is already initialized, {logData}", GetLogData());
-                    return CTResult.OK;
+                    return CTResult.SUCCESS;
                 }
 
                 _logger.LogError(tokenException, "Reconnect exception, {logData}", GetLogData());
-                return CTResult.CTERR_CRYPTOKI_DEVICE_ERROR;
+                return CTResult.CANNOT_LOAD_MODULE;
             }
             catch (Exception exc)
             {
                 _logger.LogError(exc, "Reconnect exception, {logData}", GetLogData());
-                return CTResult.CTERR_CRYPTOKI_DEVICE_ERROR;
+                return CTResult.CANNOT_LOAD_MODULE;
             }
 
             //open session
@@ -413,7 +413,7 @@ namespace CyveZa
                 catch (Exception exc)
                 {
                     _logger.LogError(2, exc, "{logData}", GetLogData());
-                    return CTResult.CTERR_NO_SLOTS_AVAILABLE;
+                    return CTResult.SLOT_DOES_NOT_EXIST;
                 }
 
                 //open session
@@ -425,11 +425,11 @@ namespace CyveZa
                 catch (Exception exc)
                 {
                     _logger.LogError(3, exc, "{logData}", GetLogData());
-                    return CTResult.CTERR_LOGIN_FAILED; // failed to open session
+                    return CTResult.FAILED_TO_OPEN_SESSION; // failed to open session
                 }
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         (CTResult, PrivateKey) FindPrivateKey(
@@ -439,7 +439,7 @@ namespace CyveZa
             if (m_session == null)
             {
                 _logger.LogError("FindPrivateKey - session is null: {logData}", GetLogData());
-                return (CTResult.CTERR_SESSION_IS_NULL, null);
+                return (CTResult.INVALID_SESSION, null);
             }
 
             try
@@ -450,12 +450,12 @@ namespace CyveZa
                     if (modulus != null && m_modulus2priv.TryGetValue(modulus.GetHashCodeEx(), out PrivateKey privKey))
                     {
                         _logger.LogDebug("FindPrivateKey - reference to private key found in cache: {logData}", GetLogData());
-                        return (CTResult.OK, privKey);
+                        return (CTResult.SUCCESS, privKey);
                     }
                     else if (m_keyLabel2priv.TryGetValue(keyLabel, out privKey))
                     {
                         _logger.LogDebug("FindPrivateKey - reference to private key found in cache: {logData}", GetLogData());
-                        return (CTResult.OK, privKey);
+                        return (CTResult.SUCCESS, privKey);
                     }
 
                     var findress = new P11Attribute[2];
@@ -498,13 +498,13 @@ namespace CyveZa
                     else
                         m_keyLabel2priv.TryAdd(keyLabel, prvKey);
 
-                    return (CTResult.OK, prvKey);
+                    return (CTResult.SUCCESS, prvKey);
                 }
             }
             catch (Exception exc)
             {
                 _logger.LogError(6, exc, "FindPrivateKey - {logData}", GetLogData());
-                return (CTResult.CTERR_PKCS11_DEVICE_ERROR, null);
+                return (CTResult.TOKEN_ERROR, null);
             }
         }
 
@@ -526,7 +526,7 @@ namespace CyveZa
             if (String.IsNullOrEmpty(pincode))
             {
                 _logger.LogError("Pincode empty: {logData}", GetLogData());
-                return CTResult.CTERR_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
             _logger.LogDebug("Setting pincode: {logData}", GetLogData());
@@ -537,7 +537,7 @@ namespace CyveZa
                 try
                 {
                     var ret = Reconnect();
-                    if (ret != CTResult.OK)
+                    if (ret != CTResult.SUCCESS)
                         return ret;
 
                     try
@@ -565,28 +565,28 @@ namespace CyveZa
                         if (tokenException.ErrorCode == CKR.PIN_INCORRECT)
                         {
                             _logger.LogError(4, tokenException, "{logData}", GetLogData());
-                            return CTResult.CTERR_INCORRECT_PIN;
+                            return CTResult.LOGIN_FAILED;
                         }
                         else if (tokenException.ErrorCode == CKR.PIN_LOCKED)
                         {
                             _logger.LogError(5, tokenException, "{logData}", GetLogData());
-                            return CTResult.CTERR_PIN_LOCKED;
+                            return CTResult.PIN_LOCKED;
                         }
                         else
                         {
                             _logger.LogError(6, tokenException, "{logData}", GetLogData());
-                            return CTResult.CTERR_PKCS11_DEVICE_ERROR;
+                            return CTResult.TOKEN_ERROR;
                         }
                     }
                 }
                 catch (Exception exc)
                 {
                     _logger.LogError(7, exc, "{logData}", GetLogData());
-                    return CTResult.CTERR_DEVICE_ERROR;
+                    return CTResult.TOKEN_ERROR;
                 }
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult ChangePincode(string oldPIN, string newPIN)
@@ -595,7 +595,7 @@ namespace CyveZa
             {
                 //set old pin
                 var ret = SetPincode(oldPIN);
-                if (ret != CTResult.OK)
+                if (ret != CTResult.SUCCESS)
                     return ret;
 
                 _logger.LogDebug("Session opened, setting new pincode: {logData}", GetLogData());
@@ -609,7 +609,7 @@ namespace CyveZa
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "{logData}", GetLogData());
-                    return CTResult.CTERR_PKCS11_DEVICE_ERROR;
+                    return CTResult.TOKEN_ERROR;
                 }
 
                 _logger.LogDebug("Login: {logData}", GetLogData());
@@ -620,7 +620,7 @@ namespace CyveZa
                 catch (Exception ex)
                 {
                     _logger.LogError(7, ex, "{logData}", GetLogData());
-                    return CTResult.CTERR_INCORRECT_PIN;
+                    return CTResult.LOGIN_FAILED;
                 }
 
                 _logger.LogDebug("Login successfull: {logData}", GetLogData());
@@ -630,7 +630,7 @@ namespace CyveZa
                 _logger.LogError(10, exc, "{logData}", GetLogData());
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult Verify(byte[] signedHash, X509Certificate2 xcer2)
@@ -647,16 +647,16 @@ namespace CyveZa
                     if (!verified)
                     {
                         _logger.LogError(21, "Signature verification failed: {logData}", GetLogData());
-                        return CTResult.CTERR_SIGNATURE_VERIFICATION_FAILED;
+                        return CTResult.SIG_VERIFICATION_ERROR;
                     }
                 }
 
-                return CTResult.OK;
+                return CTResult.SUCCESS;
             }
             catch (Exception exc)
             {
                 this._logger.LogError(21, exc, "");
-                return CTResult.CTERR_SIGNATURE_VERIFICATION_FAILED;
+                return CTResult.SIG_VERIFICATION_ERROR;
             }
         }
         public CTResult GenerateKeyPair(PublicKey pubKeyTemplate, PrivateKey prvKeyTemplate, out KeyPair keyPair)
@@ -668,13 +668,13 @@ namespace CyveZa
                 switch (pubKeyTemplate)
                 {
                     case RSAPublicKey _:
-                        _logger.LogDebug("Generating rsa key pair, id: {keyPairId}: {logData}", BitConverter.ToString(pubKeyTemplate.Id.Value), GetLogData());
+                        _logger.LogDebug("Generating rsa key pair, id: {keyPairId}: {logData}", BitConverter.ToString(pubKeyTemplate.Id.Value ?? new byte[0]), GetLogData());
 
                         keyPair = m_session.GenerateKeyPair(new Mechanism(CKM.RSA_PKCS_KEY_PAIR_GEN), pubKeyTemplate, prvKeyTemplate);
                         break;
 
                     case ECCPublicKey _:
-                        _logger.LogDebug("Generating ecc key pair, id: {keyPairId}: {logData}", BitConverter.ToString(pubKeyTemplate.Id.Value), GetLogData());
+                        _logger.LogDebug("Generating ecc key pair, id: {keyPairId}: {logData}", BitConverter.ToString(pubKeyTemplate.Id.Value ?? new byte[0]), GetLogData());
 
                         keyPair = m_session.GenerateKeyPair(new Mechanism(CKM.EC_KEY_PAIR_GEN), pubKeyTemplate, prvKeyTemplate);
                         break;
@@ -683,9 +683,9 @@ namespace CyveZa
             catch (Exception exc)
             {
                 this._logger.LogError(27, exc, "");
-                return CTResult.CTERR_ERROR_GENERATION;
+                return CTResult.KEY_GENERATION_ERROR;
             }
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult DeleteObjects(string label)
@@ -707,7 +707,7 @@ namespace CyveZa
                 if (objs == null || objs.Length == 0)
                 {
                     _logger.LogDebug("Did not find objects to delete with label: {keyLabel}", label);
-                    return CTResult.OK;
+                    return CTResult.SUCCESS;
                 }
 
                 _logger.LogDebug("Found {keysCount} keys to delete", objs.Length);
@@ -721,14 +721,14 @@ namespace CyveZa
 
                 _logger.LogDebug("Found after deletion {keysCount} keys to delete", objs.Length);
 
-                return CTResult.OK;
+                return CTResult.SUCCESS;
             }
             catch (Exception exc)
             {
                 this._logger.LogError(28, exc, "");
             }
 
-            return CTResult.CTERR_DEVICE_ERROR;
+            return CTResult.TOKEN_ERROR;
         }
 
         public CTResult GetSlots(string device, out List<SLOT_DATA> slotDataList)
@@ -749,16 +749,16 @@ namespace CyveZa
                 if (tokenException.ErrorCode == CKR.CRYPTOKI_ALREADY_INITIALIZED)
                 {
                     _logger.LogDebug("Module is already initialized");
-                    return CTResult.OK;
+                    return CTResult.SUCCESS;
                 }
 
                 _logger.LogError(6, tokenException, "Token error: {pkcs11ErrorCode}", tokenException.ErrorCode);
-                return CTResult.CTERR_PKCS11_MODULE_ERROR;
+                return CTResult.CANNOT_LOAD_MODULE;
             }
             catch (Exception exc)
             {
                 _logger.LogError(exc, "GetSlots exception...");
-                return CTResult.CTERR_PKCS11_MODULE_ERROR;
+                return CTResult.CANNOT_LOAD_MODULE;
             }
 
             //get slots
@@ -787,7 +787,7 @@ namespace CyveZa
                 slotDataList.Add(slotData);
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult InitSlot_PSI(CRED_DATA credData)
@@ -827,7 +827,7 @@ namespace CyveZa
                 }
                 else
                 {
-                    return CTResult.CTERR_NO_SLOTS_AVAILABLE;
+                    return CTResult.SLOT_DOES_NOT_EXIST;
                 }
 
                 ReloadModule(credData);
@@ -835,10 +835,10 @@ namespace CyveZa
             catch (Exception exc)
             {
                 _logger.LogError(exc, "");
-                return CTResult.CTERR_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult InitSlot_SoftHsm(CRED_DATA credData)
@@ -849,7 +849,7 @@ namespace CyveZa
                 var updSlots = s_device2module[credData.Driver].GetSlotList(true).Where(s => s.Token != null && s.Token.TokenInfo != null);
                 if (updSlots.Any(s => s.Token.TokenInfo.Label.TrimEnd() == credData.Label))
                 {
-                    return CTResult.CTERR_DEVICE_ERROR_TRY_AGAIN;
+                    return CTResult.SLOT_ALREADY_EXISTS;
                 }
 
                 var slot = s_device2module[credData.Driver].GetSlotList(true).FirstOrDefault(s => s.Token != null && s.Token.TokenInfo != null && !s.Token.TokenInfo.TokenInitialized);
@@ -877,10 +877,10 @@ namespace CyveZa
             catch (Exception exc)
             {
                 _logger.LogError(exc, "");
-                return CTResult.CTERR_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult DeleteSlot(CRED_DATA credData)
@@ -894,7 +894,7 @@ namespace CyveZa
                     var slot = s_device2module[credData.Driver].GetSlotList(false).FirstOrDefault(a => credData.Label.Trim().Equals(a.Token.TokenInfo.Label.Trim()));
                     if (slot == null)
                     {
-                        return CTResult.CTERR_NO_SLOTS_AVAILABLE;
+                        return CTResult.SLOT_DOES_NOT_EXIST;
                     }
                     slotId = Convert.ToInt32(slot.SlotId);
                 }
@@ -904,7 +904,7 @@ namespace CyveZa
                 }
 
                 m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(CKO.SLOT) });
-                var res = CTResult.CTERR_NO_SLOTS_AVAILABLE;
+                var res = CTResult.SLOT_DOES_NOT_EXIST;
                 var objs = m_session.FindObjects(1);
                 while (objs != null && objs.Length > 0)
                 {
@@ -916,14 +916,14 @@ namespace CyveZa
                             try
                             {
                                 m_session.DestroyObject(objs[0]);
-                                res = CTResult.OK;
+                                res = CTResult.SUCCESS;
                                 _logger.LogDebug("Successfully deleted partition: {logData}", GetLogData());
                                 break;
                             }
                             catch (Exception exc)
                             {
                                 _logger.LogError(exc, "");
-                                res = CTResult.CTERR_DEVICE_ERROR;
+                                res = CTResult.TOKEN_ERROR;
                             }
                         }
                     }
@@ -939,7 +939,7 @@ namespace CyveZa
             catch (Exception exc)
             {
                 _logger.LogError(exc, "");
-                return CTResult.CTERR_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
         }
 
@@ -949,7 +949,7 @@ namespace CyveZa
             if (m_session == null)
             {
                 _logger.LogWarning("GetKeyData - session is empty, {logData}", GetLogData());
-                return CTResult.CTERR_SESSION_IS_NULL;
+                return CTResult.INVALID_SESSION;
             }
 
             try
@@ -1044,10 +1044,10 @@ namespace CyveZa
             catch (Exception exc)
             {
                 _logger.LogError(exc, "{logData}", GetLogData());
-                return CTResult.CTERR_PKCS11_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult GetKeyData(string keyName, CKO keyType, ref KEY_DATA keyData)
@@ -1055,7 +1055,7 @@ namespace CyveZa
             if (m_session == null)
             {
                 _logger.LogWarning("GetKeyData - keyName: {keyName}, session is empty, {logData}", keyName, GetLogData());
-                return CTResult.CTERR_SESSION_IS_NULL;
+                return CTResult.INVALID_SESSION;
             }
 
             try
@@ -1089,10 +1089,10 @@ namespace CyveZa
             catch (Exception exc)
             {
                 _logger.LogError(exc, "{logData}", GetLogData());
-                return CTResult.CTERR_PKCS11_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult GetPublicKey(string label, out byte[] modulus, out uint modulusBits, out byte[] exponent)
@@ -1103,7 +1103,7 @@ namespace CyveZa
             if (m_session == null)
             {
                 _logger.LogWarning("GetPublicKey - session is empty, {logData}", GetLogData());
-                return CTResult.CTERR_SESSION_IS_NULL;
+                return CTResult.INVALID_SESSION;
             }
 
             try
@@ -1141,16 +1141,16 @@ namespace CyveZa
                 if (objs == null || objs.Length == 0)
                 {
                     _logger.LogWarning("GetPublicKey - no public key found: {logData}", GetLogData());
-                    return CTResult.OK;
+                    return CTResult.SUCCESS;
                 }
             }
             catch (Exception exc)
             {
                 _logger.LogError(exc, "{logData}", GetLogData());
-                return CTResult.CTERR_PKCS11_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public (CTResult, byte[]) Decrypt(CRED_DATA credData, byte[] modulus, byte[] data)
@@ -1158,7 +1158,7 @@ namespace CyveZa
             try
             {
                 var (keyFindRes, privKey) = FindPrivateKey(modulus, credData.KeyLabel);
-                if (keyFindRes == CTResult.OK)
+                if (keyFindRes == CTResult.SUCCESS)
                 {
                     Mechanism mechanism = new Mechanism(CKM.RSA_PKCS);
                     _logger.LogDebug("Decrypting data of size: {dataLength}", data?.Length);
@@ -1178,13 +1178,13 @@ namespace CyveZa
                 _logger.LogError(exc, "");
             }
 
-            return (CTResult.CTERR_DEVICE_ERROR, null);
+            return (CTResult.TOKEN_ERROR, null);
         }
 
         public CTResult ReloadModule(CRED_DATA credData)
         {
             _logger.LogDebug("ReloadModule");
-            CTResult res = CTResult.OK;
+            CTResult res = CTResult.SUCCESS;
             try
             {
                 if (s_device2module.TryRemove(credData.Driver, out var module))
@@ -1196,7 +1196,7 @@ namespace CyveZa
             catch (Exception exc)
             {
                 _logger.LogError(exc, "");
-                return CTResult.CTERR_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
             return res;
@@ -1210,7 +1210,7 @@ namespace CyveZa
 
                 //find private key
                 var (res, privKey) = FindPrivateKey(null, keyLabel);
-                if (res != CTResult.OK) { return (res, null); }
+                if (res != CTResult.SUCCESS) { return (res, null); }
                 _logger.LogDebug("Is private key null? {isPrivateKeyNull}", privKey == null);
 
                 AesSecretKey secretKeyTemplate = new AesSecretKey();
@@ -1255,12 +1255,12 @@ namespace CyveZa
 
                 var str = writer.ToString();
 
-                return (CTResult.OK, str);
+                return (CTResult.SUCCESS, str);
             }
             catch (Exception exc)
             {
                 _logger.LogError(exc, "ExportKeyPairPKCS8, exception...");
-                return (CTResult.CTERR_ERROR_EXPORT, null);
+                return (CTResult.KEY_WRAP_ERROR, null);
             }
         }
 
@@ -1327,16 +1327,16 @@ namespace CyveZa
                     _logger.LogDebug("Destroying secret key object");
                     m_session.DestroyObject(secretKey);
 
-                    if (privKey == null) return CTResult.CTERR_ERROR_IMPORT;
+                    if (privKey == null) return CTResult.KEY_UNWRAP_ERROR;
                 }
             }
             catch (Exception exc)
             {
                 _logger.LogError(exc, "ImportKeyPairPKCS8, exception...");
-                return CTResult.CTERR_ERROR_IMPORT;
+                return CTResult.KEY_UNWRAP_ERROR;
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         public CTResult ImportCertificate(CERT_DATA certData, string keyLabel)
@@ -1364,10 +1364,10 @@ namespace CyveZa
             catch (Exception exc)
             {
                 _logger.LogError(exc, "ImportCertificate, exception...");
-                return CTResult.CTERR_DEVICE_ERROR;
+                return CTResult.TOKEN_ERROR;
             }
 
-            return CTResult.OK;
+            return CTResult.SUCCESS;
         }
 
         void CloseSession()

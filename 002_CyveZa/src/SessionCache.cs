@@ -14,6 +14,7 @@ using Microsoft.Extensions.Logging;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace CyveZa
 {
@@ -135,14 +136,14 @@ namespace CyveZa
             {
                 RemoveOldSigningUnits();
 
-                if (credData.SlotFind == SLOT_FIND_BY.Id && m_signingUnits_id.TryGetValue(credData.Slot, out signingUnit))
+                if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID && m_signingUnits_id.TryGetValue(credData.Slot, out signingUnit))
                 {
                     _logger.LogDebug("Unit found by slot id: {slot} exists", credData.Slot);
                     m_lastAccessSigningUnit[signingUnit] = DateTime.Now;
                     found = true;
                 }
 
-                if (credData.SlotFind == SLOT_FIND_BY.Label && m_signingUnits_label.TryGetValue(credData.Label, out signingUnit))
+                if (credData.SlotFind == SLOT_FIND_BY.LABEL && m_signingUnits_label.TryGetValue(credData.Label, out signingUnit))
                 {
                     _logger.LogDebug("Unit found by label: {label} exists", credData.Label);
                     m_lastAccessSigningUnit[signingUnit] = DateTime.Now;
@@ -165,7 +166,7 @@ namespace CyveZa
         {
             if (GlobalOptions.IsSessionCacheEnabled)
             {
-                if (credData.SlotFind == SLOT_FIND_BY.Id)
+                if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID)
                 {
                     _logger.LogDebug("Sign unit added by slot id: {slot}", credData.Slot);
                     m_signingUnits_id[credData.Slot] = signingUnit;
@@ -242,7 +243,7 @@ namespace CyveZa
         {
             if (GlobalOptions.IsSessionCacheEnabled)
             {
-                if (credData.SlotFind == SLOT_FIND_BY.Id)
+                if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID)
                 {
                     _logger.LogDebug("Clear session, slot id: {slot}", credData.Slot);
                     if (m_signingUnits_id.TryRemove(credData.Slot, out Pkcs11SlotUnit signingUnit))

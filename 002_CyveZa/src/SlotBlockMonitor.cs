@@ -74,17 +74,17 @@ namespace CyveZa
                 // attempt.
                 policy = new CacheItemPolicy() { Priority = CacheItemPriority.Default, AbsoluteExpiration = DateTimeOffset.Now.Add(TimeSpan.FromMinutes(GlobalOptions.ErrLoginBlockTimespanMinutes)) };
 
-                if (res == CTResult.CT_ERROR_LOGIN_PIN)
+                if (res == CTResult.LOGIN_FAILED)
                 {
                     object v = null;
-                    if (credData.SlotFind == SLOT_FIND_BY.Id) v = cache.Get(credData.Slot.ToString());
-                    else if (credData.SlotFind == SLOT_FIND_BY.Label) v = cache.Get(credData.Label);
+                    if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) v = cache.Get(credData.Slot.ToString());
+                    else if (credData.SlotFind == SLOT_FIND_BY.LABEL) v = cache.Get(credData.Label);
                     SlotBlockState a;
                     if (v == null)
                     {
                         a = new SlotBlockState() { TRIALS_USED = 1 };
-                        if (credData.SlotFind == SLOT_FIND_BY.Id) cache.Set(credData.Slot.ToString(), a, policy);
-                        else if (credData.SlotFind == SLOT_FIND_BY.Label) cache.Set(credData.Label, a, policy);
+                        if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cache.Set(credData.Slot.ToString(), a, policy);
+                        else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cache.Set(credData.Label, a, policy);
                     }
                     else
                     {
@@ -97,14 +97,14 @@ namespace CyveZa
                         _logger.LogWarning("Signer is blocked, certId: {certId}", credData.CertId);
                         // This runs on every failure past the limit, not only the first one.
                         GlobalOptions.InvokeBlockSigner(credData.CertId);
-                        return CTResult.CT_ERROR_SLOT_BLOCKED;
+                        return CTResult.PIN_BLOCKED;
                     }
                 }
                 else
                 {
                     // Any other result, including success, resets the counter.
-                    if (credData.SlotFind == SLOT_FIND_BY.Id) cache.Remove(credData.Slot.ToString());
-                    else if (credData.SlotFind == SLOT_FIND_BY.Label) cache.Remove(credData.Label);
+                    if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cache.Remove(credData.Slot.ToString());
+                    else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cache.Remove(credData.Label);
                 }
             }
             return res;
@@ -119,8 +119,8 @@ namespace CyveZa
             if (GlobalOptions.EnablePinBlockPolicy)
             {
                 object v = null;
-                if (credData.SlotFind == SLOT_FIND_BY.Id) v = cache.Get(credData.Slot.ToString());
-                else if (credData.SlotFind == SLOT_FIND_BY.Label) v = cache.Get(credData.Label);
+                if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) v = cache.Get(credData.Slot.ToString());
+                else if (credData.SlotFind == SLOT_FIND_BY.LABEL) v = cache.Get(credData.Label);
                 SlotBlockState a;
                 if (v == null) return false;
                 else
