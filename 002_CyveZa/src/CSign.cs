@@ -521,7 +521,7 @@ namespace CyveZa {
             var (result, unit) = GetPkcs11Unit(credData);
             if (result == CTResult.SUCCESS)
             {
-                result = unit.GetPublicKey(credData.Label, out modulus, out modulusBits, out exponent);
+                result = unit.GetPublicKey(credData.KeyLabel, out modulus, out modulusBits, out exponent);
                 if (result == CTResult.SUCCESS)
                     return result;
             }

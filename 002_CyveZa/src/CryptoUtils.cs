@@ -86,7 +86,7 @@ namespace CyveZa
                 new DerSequence(PkcsObjectIdentifiers.Pkcs9AtContentType, new DerSet(CmsData)),
                 new DerSequence(PkcsObjectIdentifiers.Pkcs9AtMessageDigest, new DerSet(new DerOctetString(pbDigest))),
                 new DerSequence(PkcsObjectIdentifiers.IdAASigningCertificateV2, new DerSet(SignedCertAttrs)),
-                new DerSequence(PkcsObjectIdentifiers.Pkcs9AtSigningTime, new DerSet(new DerUtcTime(DateTime.Now))),
+                new DerSequence(PkcsObjectIdentifiers.Pkcs9AtSigningTime, new DerSet(new DerUtcTime(DateTime.UtcNow))),
                 new DerSequence(PkcsObjectIdentifiers.IdAAEtsSigPolicyID, new DerSet(DerNull.Instance)),
                 new DerSequence(new DerObjectIdentifier("1.2.840.113583.1.1.8"), new DerSet(new DerSequence(CertTagObj)))
             );

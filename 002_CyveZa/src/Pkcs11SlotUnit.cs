@@ -487,6 +487,7 @@ namespace CyveZa
                     if (!objs.Any())
                     {
                         _logger.LogError(8, "FindPrivateKey - PrivateKey not found: {logData}", GetLogData());
+                        return (CTResult.PRIVATE_KEY_NOT_FOUND, null);
                     }
 
                     _logger.LogDebug("FindPrivateKey - found match: {logData}", GetLogData());
@@ -1017,7 +1018,8 @@ namespace CyveZa
                         var buffer = pubKey.Value.Value;
                         var xcer = parser.ReadCertificate(buffer);
 
-                        var certModulus = (xcer.GetPublicKey() as RsaKeyParameters).Modulus.ToByteArrayUnsigned();
+                        var certModulus = (xcer.GetPublicKey() as RsaKeyParameters)?.Modulus.ToByteArrayUnsigned();
+                        if (certModulus == null) continue;
                         var keyData = keyDataList.FirstOrDefault(k => k.Modulus != null && k.Modulus.SequenceEqual(certModulus));
                         if (keyData != null)
                         {
