@@ -160,7 +160,9 @@ namespace CyveZa.Tests
 
             Assert.Equal(CTResult.SUCCESS, result);
             var signed = new CmsSignedData(cms);
-            Assert.Equal(Content, (byte[])signed.SignedContent.GetContent());
+            var embedded = new MemoryStream();
+            signed.SignedContent.Write(embedded);
+            Assert.Equal(Content, embedded.ToArray());
             var signer = signed.GetSignerInfos().GetSigners().OfType<SignerInformation>().Single();
             Assert.True(signer.Verify(Bc(_t.Rsa)));
             var token = new TimeStampToken(new CmsSignedData(signer.UnsignedAttributes[PkcsObjectIdentifiers.IdAASignatureTimeStampToken].AttrValues[0].GetEncoded()));
@@ -179,6 +181,32 @@ namespace CyveZa.Tests
             Assert.Equal(CTResult.SUCCESS, result);
             Assert.Equal(CTResult.SUCCESS, _sign.VerifyCMS_Digest(cms, Hash, true));
             Assert.True(new CmsSignedData(new CmsProcessableByteArray(Content), cms).GetSignerInfos().GetSigners().OfType<SignerInformation>().Single().Verify(Bc(certData)));
+        }
+
+        [Fact]
+        public void SignCmsWithTheCertificatesOwnKey()
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            var pair = generator.GenerateKeyPair();
+            var certGenerator = new X509V3CertificateGenerator();
+            certGenerator.SetSerialNumber(BigInteger.One);
+            certGenerator.SetIssuerDN(new X509Name("CN=Own key"));
+            certGenerator.SetSubjectDN(new X509Name("CN=Own key"));
+            certGenerator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certGenerator.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            certGenerator.SetPublicKey(pair.Public);
+            var cert = certGenerator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+            var store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("own", new AsymmetricKeyEntry(pair.Private), new[] { new X509CertificateEntry(cert) });
+            var pfx = new MemoryStream();
+            store.Save(pfx, "pw".ToCharArray(), new SecureRandom());
+            var certData = new CERT_DATA { SignCert = new X509Certificate2(pfx.ToArray(), "pw") };
+
+            var (result, cms) = _sign.SignCMS(new CRED_DATA { SignInterface = SIGN_INTERFACE.CNG }, certData, Pkcs1, null, Hash, null);
+
+            Assert.Equal(CTResult.SUCCESS, result);
+            Assert.True(new CmsSignedData(new CmsProcessableByteArray(Content), cms).GetSignerInfos().GetSigners().OfType<SignerInformation>().Single().Verify(cert));
         }
 
         [Fact]
