@@ -177,12 +177,12 @@ public class CertificateValidation
 {
 	public DigitalCertificateStatus VerifyDigitalCertificate(X509Certificate2 certificate, VerificationType verificationType)
 	{
-		// Only VerificationType.Flag checks the dates; any other type returns TimeValid without
+		// Only VerificationType.LocalTime checks the dates; any other type returns TimeValid without
 		// looking at the certificate. A null certificate ends up as a CryptographicException.
 		try
 		{
 			// Verificare valabilitate in timp
-			if (verificationType == VerificationType.Flag)
+			if (verificationType == VerificationType.LocalTime)
 			{
 				// Both bounds are inclusive: a current time equal to NotAfter or NotBefore still
 				// counts as valid. Local time is compared, matching how NotAfter and NotBefore are

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using com.evvirio.prosigner.logger.common;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
@@ -12,6 +9,7 @@ using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using Tests.Shared;
 using ValroTo.Utils;
 using Xunit;
 
@@ -22,42 +20,17 @@ namespace ValroToUtils.Tests
     public class CrlTests : IDisposable
     {
         internal static readonly AsymmetricCipherKeyPair CaKey = MakeKey();
-        readonly HttpListener _server = new HttpListener();
-        readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
-        readonly string _url;
-        int _hits;
+        readonly FileServer _server = new FileServer();
+        Dictionary<string, byte[]> _files => _server.Files;
+        string _url => _server.Url;
+        int _hits => _server.Hits;
 
         public CrlTests()
         {
             LoggerManager.Init("crl", Path.GetTempPath(), LOG_LEVEL.WARN);
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            _url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            _server.Prefixes.Add(_url);
-            _server.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        public void Dispose() { _server.Close(); }
-
-        void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    var context = _server.GetContext();
-                    Interlocked.Increment(ref _hits);
-                    if (_files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out byte[] body))
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                    else
-                        context.Response.StatusCode = 404;
-                    context.Response.Close();
-                }
-            }
-            catch (Exception) { }
-        }
+        public void Dispose() { _server.Dispose(); }
 
         static AsymmetricCipherKeyPair MakeKey()
         {
