@@ -33,7 +33,7 @@ class LxSigner
         pdfSign.SigningReason = "Documento firmado con MimeTor";
         pdfSign.SigningLocation = "Puno, PE";
                                               
-        pdfSign.SignaturePosition = ValroTo.TopLeft;
+        pdfSign.SignaturePosition = SignaturePosition.TopLeft;
         pdfSign.VisibleSignature = visible;
                 
         // Page 0 means the signature goes on every page; any other value is passed on as the page
@@ -101,7 +101,7 @@ class LxSigner
         pdfSign.SigningReason = "Documento firmado con MimeTor";
         pdfSign.SigningLocation = "Puno, PE";
                                               
-        pdfSign.SignaturePosition = ValroTo.TopLeft;
+        pdfSign.SignaturePosition = SignaturePosition.TopLeft;
         pdfSign.VisibleSignature = visible;
                 
         if (numPage == 0)

@@ -134,12 +134,12 @@ namespace GtkMimeTor
             var selection = (TreeSelection)sender;
             if (selection.GetSelected(out TreeIter iter))
             {
-                // Rows for expired certificates are unselected straight away, but the code below
-                // still assigns X509Cert2 from that row.
+                // Rows for expired certificates are unselected straight away and not taken.
                 bool valido = (bool)store.GetValue(iter, 1);
                 if (!valido)
                 {
                     selection.UnselectIter(iter);
+                    return;
                 }
 
                 var path = store.GetPath(iter);
