@@ -18,7 +18,7 @@ static class AppUtils
         Process.Start(new ProcessStartInfo()
         {
           FileName = binpath,
-          Arguments = $"\"{Assembly.GetEntryAssembly().Location}\" /dumpdf \"{pdfFile}\" \"{pngFile}\"",
+          Arguments = $"\"{Assembly.GetExecutingAssembly().Location}\" /dumpdf \"{pdfFile}\" \"{pngFile}\"",
           
           UseShellExecute = false
         });
