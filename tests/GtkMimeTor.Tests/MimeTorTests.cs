@@ -191,7 +191,7 @@ namespace GtkMimeTor.Tests
                 Messages.Clear();
                 form.Destroy();
             });
-            for (int i = 0; i < 300 && !File.Exists(Path.Combine(Home, "visor.key")); i++)
+            for (int i = 0; i < 300 && !(File.Exists(Path.Combine(Home, "visor.key")) && new FileInfo(Path.Combine(Home, "visor.key")).Length > 0); i++)
                 Thread.Sleep(100);
             Assert.Equal("ABCDE", File.ReadAllText(Path.Combine(Home, "visor.key")));
         }
@@ -287,6 +287,50 @@ namespace GtkMimeTor.Tests
             });
         }
 
+        static string FreeUrl()
+        {
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            return url;
+        }
+
+        [Fact]
+        public void SignReadsThePdfAndStampFromHttpUrlsAndNamesAStampItDoesNotHold()
+        {
+            var url = FreeUrl();
+            File.Copy(Path.Combine(Bin, "icono.png"), Path.Combine(Home, "sello.png"), true);
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                var asked = new List<string>();
+                new Thread(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        asked.Add(context.Request.Url.AbsolutePath);
+                        var data = File.ReadAllBytes(Home + context.Request.Url.AbsolutePath);
+                        context.Response.OutputStream.Write(data, 0, data.Length);
+                        context.Response.Close();
+                    }
+                }) { IsBackground = true }.Start();
+                var pablo = new X509Certificate2(Path.Combine(Home, "pablo.p12"), "secreto");
+                OnGtk(() =>
+                {
+                    Messages.Clear();
+                    Assert.Null(new LxSigner().SignPDF(url + "doc.pdf", pablo, true, 10, 10, 0, url + "sello.png", "Doy V.B.", "Jefe"));
+                    Assert.Equal(new[] { "/doc.pdf", "/sello.png" }, asked);
+                    Assert.Equal(new[] { "Error firmando : The serial number is not valid." }, Messages);
+                    var missing = Assert.Throws<FileNotFoundException>(() => new LxSigner().SignPDF(Pdf, pablo, true, 10, 10, 1, "nada.png", "", ""));
+                    Assert.Equal("Recurso no encontrado: nada.png", missing.Message);
+                    Messages.Clear();
+                });
+            }
+        }
+
         [Fact]
         public void SavesTheSignedCopyBesideTheSourceAndUploadsItAsTheFileField()
         {
@@ -295,10 +339,7 @@ namespace GtkMimeTor.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Home, "doc[FU].pdf")));
             Assert.Throws<ArgumentException>(() => signer.SavePDF(Pdf, new byte[0], false));
 
-            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/subir/";
-            port.Stop();
+            var url = FreeUrl() + "subir/";
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(url);
