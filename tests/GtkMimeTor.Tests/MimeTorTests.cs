@@ -19,8 +19,16 @@ namespace GtkMimeTor.Tests
 {
     // MimeTor's modes run as processes, its windows in this process on one Gtk thread; a timer answers the modal
     // dialogs as a user would. HOME, the Mono certificate store and the working directory are a folder of the tests.
-    public class MimeTorTests
+    public class MimeTorTests : IClassFixture<MimeTorTests.Cleanup>
     {
+        public class Cleanup : IDisposable
+        {
+            public void Dispose()
+            {
+                try { Directory.Delete(Home, true); } catch (Exception) { }
+            }
+        }
+
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string Home = Path.Combine(Path.GetTempPath(), "mimetor-" + Guid.NewGuid().ToString("N"));
         static readonly string Pdf = Path.Combine(Home, "doc.pdf");
@@ -32,7 +40,6 @@ namespace GtkMimeTor.Tests
         static MimeTorTests()
         {
             Directory.CreateDirectory(Batch);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(Home, true); } catch (IOException) { } };
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
@@ -51,15 +58,12 @@ namespace GtkMimeTor.Tests
                 + "x509_extensions=e\n[p]\ncommonName=supplied\n[e]\nkeyUsage=critical,digitalSignature,nonRepudiation\n");
             File.WriteAllText("index", "");
             File.WriteAllText("serial", "01\n");
-            Exec("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ana.key -out ana.crt -days 30 -subj /CN=Ana -addext keyUsage=critical,digitalSignature,nonRepudiation");
-            Exec("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout pablo.key -out pablo.crt -days 30 -subj /CN=Pablo -addext keyUsage=critical,digitalSignature");
-            Exec("openssl", "req -new -newkey rsa:2048 -nodes -keyout luis.key -out luis.csr -subj /CN=Luis");
-            Exec("openssl", "ca -batch -config ca.cnf -selfsign -keyfile luis.key -in luis.csr -out luis.crt -startdate 20200101000000Z -enddate 20210101000000Z");
+            Setup("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ana.key -out ana.crt -days 30 -subj /CN=Ana -addext keyUsage=critical,digitalSignature,nonRepudiation");
+            Setup("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout pablo.key -out pablo.crt -days 30 -subj /CN=Pablo -addext keyUsage=critical,digitalSignature");
+            Setup("openssl", "req -new -newkey rsa:2048 -nodes -keyout luis.key -out luis.csr -subj /CN=Luis");
+            Setup("openssl", "ca -batch -config ca.cnf -selfsign -keyfile luis.key -in luis.csr -out luis.crt -startdate 20200101000000Z -enddate 20210101000000Z");
             foreach (var name in new[] { "ana", "pablo", "luis" })
-            {
-                Exec("openssl", $"pkcs12 -export -legacy -in {name}.crt -inkey {name}.key -out {name}.p12 -passout pass:secreto");
-                Exec("certmgr", $"-add -c -p secreto My {name}.p12");
-            }
+                Setup("openssl", $"pkcs12 -export -legacy -in {name}.crt -inkey {name}.key -out {name}.p12 -passout pass:secreto");
             new Thread(() =>
             {
                 Application.Init();
@@ -67,6 +71,13 @@ namespace GtkMimeTor.Tests
                 foreach (var action in GtkQueue.GetConsumingEnumerable())
                     action();
             }) { IsBackground = true }.Start();
+        }
+
+        static void Setup(string program, string arguments)
+        {
+            var output = Exec(program, arguments);
+            if (!output.EndsWith("exit 0"))
+                throw new InvalidOperationException(program + " " + arguments + ": " + output);
         }
 
         static string Exec(string program, string arguments, string home = null, string dir = null)
@@ -88,8 +99,7 @@ namespace GtkMimeTor.Tests
         }
 
         // Answers the open dialogs: message boxes are read and closed, the certificate list asks for a .p12, the
-        // .p12 dialog gets Pablo's file and password (not Ana's: Mono drops the key of a loaded .p12 from the
-        // store when it lets go of it), About is closed.
+        // .p12 dialog gets Pablo's file and password, About is closed.
         static bool Answer()
         {
             foreach (var window in Gtk.Window.ListToplevels().Where(w => w.Visible))
@@ -210,6 +220,11 @@ namespace GtkMimeTor.Tests
         [Fact]
         public void CertificateListOffersValidSigningCertificatesAndNeverTakesAnExpiredOne()
         {
+            // Put in the store here: Mono has been seen to lose the store's key of a certificate after other tests.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            foreach (var name in new[] { "ana", "pablo", "luis" })
+                Setup("certmgr", $"-add -c -p secreto My {name}.p12");
             OnGtk(() =>
             {
                 var dialog = new CertisDialog(null);
