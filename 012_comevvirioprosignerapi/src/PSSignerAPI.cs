@@ -140,8 +140,8 @@ namespace com.evvirio.prosigner.api
           {
             pdfSignerParams.SetURX(sigFormat.xCordinate, true);
             pdfSignerParams.SetURY(sigFormat.yCordinate, true);
-            pdfSignerParams.SetLLX(sigFormat.imageHeight, true);
-            pdfSignerParams.SetLLY(sigFormat.imageWidth, true);
+            pdfSignerParams.SetLLX(sigFormat.imageWidth, true);
+            pdfSignerParams.SetLLY(sigFormat.imageHeight, true);
             pdfSignerParams.SetBase64Image(sigFormat.ImageBase64, true);
             pdfSignerParams.SetReason(sigFormat.Reason, true);
             pdfSignerParams.SetImageOnly(sigFormat.ImageOnly, true);
@@ -159,11 +159,11 @@ namespace com.evvirio.prosigner.api
             innerErrorMessage = "SIG OK"
           };
 
-          if (sres.actionRes == ACTION_RESULT.ACTION_OK)
+          if (sres.actionRes == ACTION_RESULT.SUCCESS)
             res.setFile(sres.resultBuffer);
           else
           {
-            res.returncode = API_RETURN_CODE.SIGN_FAILED;
+            res.returncode = API_RETURN_CODE.FILE_SIGNATURE_FAILD;
             // innercode holds the numeric ACTION_RESULT value and the message its enum name, e.g.
             // a failure value's name rather than "SIG OK".
             res.innercode = (int)sres.actionRes;
@@ -175,11 +175,11 @@ namespace com.evvirio.prosigner.api
         catch (APIException ae)
         {
           LoggerManager.Instance().GetLogger().ToLog("Exception was thrown," + ae);
-          // Local failures always report INTERNAL_SERVER_ERROR with innercode 4; this branch hides
+          // Local failures always report GENERAL_ERROR with innercode 4; this branch hides
           // the APIException detail behind a fixed message.
           var res = new APISignResult
           {
-            returncode = API_RETURN_CODE.INTERNAL_SERVER_ERROR,
+            returncode = API_RETURN_CODE.GENERAL_ERROR,
             innercode = 4,
             innerErrorMessage = "Unable to sign file"
           };
@@ -191,7 +191,7 @@ namespace com.evvirio.prosigner.api
           LoggerManager.Instance().GetLogger().ToLog("Exception was thrown, " + ex.Message);
           var res = new APISignResult
           {
-            returncode = API_RETURN_CODE.INTERNAL_SERVER_ERROR,
+            returncode = API_RETURN_CODE.GENERAL_ERROR,
             innercode = 4,
             innerErrorMessage = ex.Message
           };
@@ -207,7 +207,7 @@ namespace com.evvirio.prosigner.api
     }
 
     /// <summary>
-    /// Never throws for transport errors; they come back as INTERNAL_SERVER_ERROR with innercode
+    /// Never throws for transport errors; they come back as GENERAL_ERROR with innercode
     /// 608 and the exception message.
     /// </summary>
     public APIStatusResult Status()
@@ -225,7 +225,7 @@ namespace com.evvirio.prosigner.api
         LoggerManager.Instance().GetLogger().ToLog("Exception was thrown: " + ex.Message);
         sts = new STATUS_REPLY
         {
-          returncode = API_RETURN_CODE.INTERNAL_SERVER_ERROR, innercode = 608, innermsg = ex.Message
+          returncode = API_RETURN_CODE.GENERAL_ERROR, innercode = 608, innermsg = ex.Message
         };
       }
 
@@ -279,7 +279,7 @@ namespace com.evvirio.prosigner.api
           }
 
           // A non-success reply is rethrown so it joins the catch path; the caller then sees
-          // INTERNAL_SERVER_ERROR with 608 and the original code's name as the message, not the
+          // GENERAL_ERROR with 608 and the original code's name as the message, not the
           // service's own code.
           throw new Exception(resp.returncode.ToString());
         }
@@ -290,7 +290,7 @@ namespace com.evvirio.prosigner.api
           // jwt_token null.
           resp = new API_LOGIN_REPLY
           {
-            returncode = API_RETURN_CODE.INTERNAL_SERVER_ERROR,
+            returncode = API_RETURN_CODE.GENERAL_ERROR,
             innercode = 608,
             innermsg = ex.Message
           };

@@ -17,10 +17,12 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Encodings;
 using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using ValroTo.Utils;
+using Xfinium.Pdf.DigitalSignatures;
 
 namespace ProSignerServer
 {
@@ -60,7 +62,6 @@ namespace ProSignerServer
         const string OPEN_SESSION = API_WS_URLS.ControllerName + "/opensession";
         const string CLOSE_SESSION = API_WS_URLS.ControllerName + "/closesession";
         const string LOGOUT = API_WS_URLS.ControllerName + "/" + API_WS_URLS.LOGOUT;
-        const int SIGNATURE_SIZE = 8192;
         // Indexed by 014's FONT_ID.
         static readonly string[] Fonts = { BaseFont.HELVETICA, BaseFont.HELVETICA_BOLD, BaseFont.TIMES_ROMAN, BaseFont.TIMES_BOLD, BaseFont.COURIER, BaseFont.COURIER_BOLD };
         static readonly Dictionary<string, ApiKey> Tokens = new Dictionary<string, ApiKey>();
@@ -339,34 +340,7 @@ namespace ProSignerServer
                     appearance.Render = PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
                 }
             }
-            appearance.CryptoDictionary = new PdfSignature(PdfName.AdobePpklite, PdfName.AdbePkcs7Detached)
-            {
-                Reason = layout.Reason,
-                Contact = layout.Contact,
-                Location = layout.Location,
-                Date = new PdfDate(appearance.SignDate)
-            };
-            var exclusions = new System.util.NullValueDictionary<PdfName, int>();
-            exclusions[PdfName.Contents] = SIGNATURE_SIZE * 2 + 2;
-            appearance.PreClose(exclusions);
-
-            // The range stream ends with -1 (not 0), which Stream.CopyTo does not take.
-            var rangeStream = appearance.RangeStream;
-            var range = new MemoryStream();
-            var buffer = new byte[8192];
-            int read;
-            while ((read = rangeStream.Read(buffer, 0, buffer.Length)) > 0)
-                range.Write(buffer, 0, read);
-            var hash = DigestUtilities.CalculateDigest("SHA-256", range.ToArray());
-            var pkcs7 = new PdfPkcs7(key, chain, null, "SHA-256", false);
-            var attributes = PdfPkcs7.GetAuthenticatedAttributeBytes(hash, appearance.SignDate, null);
-            pkcs7.Update(attributes, 0, attributes.Length);
-            var contents = new byte[SIGNATURE_SIZE];
-            var encoded = pkcs7.GetEncodedPkcs7(hash, appearance.SignDate);
-            Array.Copy(encoded, contents, encoded.Length);
-            var update = new PdfDictionary();
-            update.Put(PdfName.Contents, new PdfString(contents).SetHexWriting(true));
-            appearance.Close(update);
+            PdfCmsDigitalSignature.Close(appearance, chain, new List<X509Crl>(), new Asn1SignatureFactory("SHA256WITHRSA", key));
             return output.ToArray();
         }
 

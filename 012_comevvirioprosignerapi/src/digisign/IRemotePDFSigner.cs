@@ -1,4 +1,3 @@
-using ValroTo.Utils.Crypto;
 using ValroTo.Utils;
 using com.evvirio.prosigner.api.utils;
 

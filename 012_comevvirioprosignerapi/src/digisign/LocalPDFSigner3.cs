@@ -105,9 +105,8 @@ namespace com.evvirio.prosigner.api.digisign
             // Only the first widget is styled, so each field is expected to carry one widget.
             PdfVisualRectangle position = toBeSigned.Widgets[0].VisualRectangle;
             PdfAnnotationAppearance signAppearance = new PdfAnnotationAppearance(position.Width, position.Height);
-            // The negative width and height are passed straight to DrawImage, so the library
-            // decides how the image is scaled or flipped into the box.
-            signAppearance.Graphics.DrawImage(signImage, 0, 0, -signAppearance.Width, -signAppearance.Height);
+            // The image fills the box.
+            signAppearance.Graphics.DrawImage(signImage, 0, 0, signAppearance.Width, signAppearance.Height);
 
             toBeSigned.Widgets[0].NormalAppearance = signAppearance;
         }
@@ -169,7 +168,7 @@ namespace com.evvirio.prosigner.api.digisign
         private void ApplyPolicy(PdfCmsDigitalSignature ds)
         {
 
-            if (m_policy.IsFeatureOn(SIG_POLICY_FEATURE_IDENTIFIER.SPFI_CERTIFICATE_INCLUDE))
+            if (m_policy.IsFeatureOn(SIG_POLICY_FEATURE_IDENTIFIER.EMBED_CHAIN))
             {
                 ds.CertificateIncludeOption = PdfX509CertificateIncludeOption.WholeChain;
                 // Without a cached chain, WholeChain is still set but no extra certificates are
@@ -181,13 +180,13 @@ namespace com.evvirio.prosigner.api.digisign
             }
 
 
-            if (m_policy.IsFeatureOn(SIG_POLICY_FEATURE_IDENTIFIER.SPFI_USE_TIMESTAMP))
+            if (m_policy.IsFeatureOn(SIG_POLICY_FEATURE_IDENTIFIER.EMBED_TIMESTAMP))
             {
                 ds.TimestampDigestAlgorithm = PdfDigitalSignatureDigestAlgorithm.SHA256;
                 // The handler is empty, so no timestamp response is ever supplied.
                 ds.OnSignatureTimestampNeeded += new SignatureTimestampNeeded(OnTimeStampNeeded);
             }
-            if (m_policy.IsFeatureOn(SIG_POLICY_FEATURE_IDENTIFIER.SPFI_USE_REVISION_INFO))
+            if (m_policy.IsFeatureOn(SIG_POLICY_FEATURE_IDENTIFIER.EMBED_CRL))
             {
                 ds.OnCrlInformationNeeded += new CrlInformationNeeded(OnCRLNeeded);
             }
@@ -349,13 +348,13 @@ namespace com.evvirio.prosigner.api.digisign
 
                 CRYPTO_SIGN_CONFIG_REPLY resConfig = null;
                 // The server config is cached for 600 seconds. A failed fetch leaves the old cache
-                // in place and returns RESPONSE_NOT_OK.
+                // in place and returns SIGNATURE_CONFIG_FAILURE.
                 if ((m_configCach == null) || (!m_configCach.isValid()))
                 {
                     resConfig = RemoteHashSigner.GetSigConfig(loginRes, wsData.cryptoUserID, wsData.tokenindex, m_Cluster);
-                    if (resConfig.returncode != API_RETURN_CODE.OK)
+                    if (resConfig.returncode != API_RETURN_CODE.SUCCESS)
                     {
-                        resp.actionRes = ACTION_RESULT.RESPONSE_NOT_OK;
+                        resp.actionRes = ACTION_RESULT.SIGNATURE_CONFIG_FAILURE;
                         return resp;
                     }
                     m_configCach = new CachedObject(resConfig, 600);
@@ -416,9 +415,8 @@ namespace com.evvirio.prosigner.api.digisign
                     // The second load reads mso again, this time with the limited feature set.
                     docup = new PdfFixedDocument(mso, GetPdfDocumentFeatures());
                     int nextSlot = GetNextInLine(docup);
-                    // nextSlot equal to MaxSigCount still passes this check, and that slot is then
-                    // looked up as "sig-N", which may not exist.
-                    if ((nextSlot < 0) || (nextSlot > m_isigParams.GetMaxSigCount()))
+                    // Slots run from sig-0 to sig-(MaxSigCount-1).
+                    if ((nextSlot < 0) || (nextSlot >= m_isigParams.GetMaxSigCount()))
                     {
                         throw new Exception("Document is allready fully signed ");
                     }
@@ -473,7 +471,7 @@ namespace com.evvirio.prosigner.api.digisign
             }
 
             CRYPTO_SIGN_REPLY response = RemoteHashSigner.Sign(m_loginRes, digestInfo, m_wsData, m_Cluster);
-            if (response.returncode != API_RETURN_CODE.OK)
+            if (response.returncode != API_RETURN_CODE.SUCCESS)
             {
                 throw new Exception(response.ToString());
             }
@@ -507,9 +505,9 @@ namespace com.evvirio.prosigner.api.digisign
         /// </summary>
         private byte[] CreateDigestInfo(byte[] hash, string hashOid)
         {
-            // DigestInfo carries the algorithm with absent parameters. For SHA256 this wraps 32
+            // DigestInfo carries the algorithm with NULL parameters. For SHA256 this wraps 32
             // hash bytes.
-            Asn1Encodable alg = new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), null), hash);
+            Asn1Encodable alg = new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), DerNull.Instance), hash);
             return alg.GetDerEncoded();
         }
 

@@ -23,8 +23,8 @@ namespace com.evvirio.prosigner.api.digisign
     public class RemoteHashSigner
     {
         /// <summary>
-        /// Sends a prepared digest, not a file, to "signhash". With no login it returns a
-        /// JWT_LOGIN_REQUIRED reply instead of throwing.
+        /// Sends a prepared digest, not a file, to "signhash". With no login it returns an
+        /// INVALID_TOKEN reply instead of throwing.
         /// </summary>
         public static ValroTo.Utils.CRYPTO_SIGN_REPLY Sign(APILoginResult loginRes, byte[] fileBuffer, RemoteSigWSData wsData, AClientSideCluster cluster)
         {
@@ -33,7 +33,7 @@ namespace com.evvirio.prosigner.api.digisign
             if (loginRes == null)
             {
                 ValroTo.Utils.CRYPTO_SIGN_REPLY ret = new ValroTo.Utils.CRYPTO_SIGN_REPLY();
-                ret.returncode = API_RETURN_CODE.JWT_LOGIN_REQUIRED;
+                ret.returncode = API_RETURN_CODE.INVALID_TOKEN;
                 ret.innermsg = "Invalid JWT authentication token";
                 return ret;
             }

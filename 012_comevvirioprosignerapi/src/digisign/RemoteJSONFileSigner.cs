@@ -73,7 +73,7 @@ namespace com.evvirio.prosigner.api.digisign
 
             try{
                 CRYPTO_SIGN_REPLY response = cluster.SubmitActionJWT<CRYPTO_SIGN_REPLY>("prosignerapi/signfile", request, loginRes.jwt_token);
-                if ((response!=null) && (response.returncode == API_RETURN_CODE.OK))
+                if ((response!=null) && (response.returncode == API_RETURN_CODE.SUCCESS))
                 {
                     if (loginRes.useCompression)
                     {

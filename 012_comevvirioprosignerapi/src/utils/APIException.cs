@@ -15,6 +15,7 @@ namespace com.evvirio.prosigner.api.utils
         public APIException(CLIENT_SIDE_ERROR_CODES errorCode, string errorCodeDescription) : base(errorCodeDescription)
         {
             this.errorCode = errorCode;
+            HResult = (int)errorCode;
             this.errorCodeDescription = errorCodeDescription;
         }
 
