@@ -17,8 +17,8 @@ namespace com.evvirio.prosigner.api.utils
             if (smInstance == null)
             {
                 // Runs once on first use; the check is not locked, so concurrent first calls may
-                // configure twice.
-                log4net.Config.XmlConfigurator.Configure(log4net.LogManager.GetRepository(Assembly.GetEntryAssembly()), new FileInfo("log4net.config"));
+                // configure twice. A host with no entry assembly (a test runner) configures this library's.
+                log4net.Config.XmlConfigurator.Configure(log4net.LogManager.GetRepository(Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()), new FileInfo("log4net.config"));
                 smInstance = new APILogger();
                 smInstance.Info("New log4net instance started");
             }
