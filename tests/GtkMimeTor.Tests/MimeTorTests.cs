@@ -220,17 +220,25 @@ namespace GtkMimeTor.Tests
         [Fact]
         public void CertificateListOffersValidSigningCertificatesAndNeverTakesAnExpiredOne()
         {
-            // Put in the store here: Mono has been seen to lose the store's key of a certificate after other tests.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            foreach (var name in new[] { "ana", "pablo", "luis" })
-                Setup("certmgr", $"-add -c -p secreto My {name}.p12");
             OnGtk(() =>
             {
-                var dialog = new CertisDialog(null);
-                var tree = All(dialog).OfType<TreeView>().First();
+                // Mono's X509Store deletes a key file when a key object it made for an earlier listing is finalized,
+                // which may happen while this one lists: put the keys back and list again when one went missing.
+                CertisDialog dialog = null;
+                TreeView tree = null;
                 var rows = new Dictionary<string, TreeIter>();
-                tree.Model.Foreach((model, path, iter) => { rows[((string)model.GetValue(iter, 0)).Split('>')[1].Split('<')[0]] = iter; return false; });
+                for (int attempt = 0; attempt < 3 && rows.Count != 2; attempt++)
+                {
+                    dialog?.Respond(ResponseType.Cancel);
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    foreach (var name in new[] { "ana", "pablo", "luis" })
+                        Setup("certmgr", $"-add -c -p secreto My {name}.p12");
+                    dialog = new CertisDialog(null);
+                    tree = All(dialog).OfType<TreeView>().First();
+                    rows.Clear();
+                    tree.Model.Foreach((model, path, iter) => { rows[((string)model.GetValue(iter, 0)).Split('>')[1].Split('<')[0]] = iter; return false; });
+                }
                 Assert.Equal(new[] { "Ana", "Luis" }, rows.Keys.OrderBy(k => k));
                 Assert.True((bool)tree.Model.GetValue(rows["Ana"], 1));
                 Assert.False((bool)tree.Model.GetValue(rows["Luis"], 1));
