@@ -301,5 +301,54 @@ namespace com.evvirio.prosigner.api
         }
       }
     }
+
+    public APIOpenSessionResult OpenSession(string token, string cuid, string pin, string sigType)
+    {
+      var res = new APIOpenSessionResult();
+      res.InitFromJSON(SubmitSession<JSON_OPEN_SESSION_REPLY>("prosignerapi/opensession", token,
+        new JSON_OPEN_SESSION_REQUEST { token = token, cuID = cuid }));
+      return res;
+    }
+
+    public APICloseSessionResult CloseSession(string token, string cuid)
+    {
+      var res = new APICloseSessionResult();
+      res.InitFromJSON(SubmitSession<JSON_CLOSE_SESSION_REPLY>("prosignerapi/closesession", token,
+        new JSON_CLOSE_SESSION_REQUEST { token = token, cuid = cuid }));
+      return res;
+    }
+
+    public APILogoutResult Logout(string token)
+    {
+      var res = new APILogoutResult();
+      res.InitFromAPIResult(SubmitSession<JSON_LOGOUT_REPLY>("prosignerapi/logout", token,
+        new JSON_API_LOGOUT_REQUEST { token = token }));
+      return res;
+    }
+
+    /// <summary>
+    /// Like Status, never throws: a missing token is refused here and a transport error comes back as
+    /// GENERAL_ERROR with innercode 608.
+    /// </summary>
+    private T SubmitSession<T>(string url, string token, object request) where T : JSON_MESSAGE_REPLY, new()
+    {
+      LoggerManager.Instance().GetLogger().ToLog("@" + url);
+      if (string.IsNullOrEmpty(token))
+        return new T
+        {
+          ReturnCode = API_RETURN_CODE.INVALID_TOKEN, InnerCode = (int)API_RETURN_CODE.INVALID_TOKEN,
+          InnerErrorMessage = "Token can't be null"
+        };
+
+      try
+      {
+        return ClientSideCluster.SubmitAction<T>(url, request);
+      }
+      catch (Exception ex)
+      {
+        LoggerManager.Instance().GetLogger().ToLog("Exception was thrown: " + ex.Message);
+        return new T { ReturnCode = API_RETURN_CODE.GENERAL_ERROR, InnerCode = 608, InnerErrorMessage = ex.Message };
+      }
+    }
   }
 }

@@ -5,6 +5,7 @@ using iTextSharp.text.pdf;
 using System;
 using System.IO;
 using System.Threading;
+using ValroTo.Utils;
 
 namespace ValroTo
 {
@@ -19,6 +20,7 @@ namespace ValroTo
         /// </summary>
         static int Main(string[] args)
         {
+            Costura.AssemblyLoader.Attach();
             string PRIM_URL = args[16];
             string SEC_URL = args[17];
 
@@ -169,7 +171,7 @@ namespace ValroTo
                     }
                 }
 
-                APILoginResult loginResult = api.Login(API_ID_TMP, API_CODE_TMP);
+                APILoginResult loginResult = api.APILogin(API_ID_TMP, API_CODE_TMP);
 
                 if (!loginResult.IsSuccess())
                 {
@@ -181,7 +183,7 @@ namespace ValroTo
                 }
                 else
                 {
-                    token = loginResult.token;
+                    token = loginResult.jwt_token;
 
                     APIOpenSessionResult openSession = api.OpenSession(token, szSessionContact, szSessionReason, NEW_SIGN);
                     if (!openSession.IsSuccess())
@@ -208,17 +210,17 @@ namespace ValroTo
                             if (args.Length > 18) // HSM
                             {
                                 int operMode = System.Convert.ToInt32(args[21]);
-                                result = api.Sign(token, fi.Name, bytess, szSessionContact, NEW_SIGN, szSessionReason, (OPERATION_MODE)operMode, format);
+                                result = api.Sign(loginResult, szSessionContact, 0, szSessionReason, bytess, (OPERATION_MODE)operMode, null, Convert.ToInt32(NEW_SIGN), format, fi.Name);
                             }
                             else
                             {
-                                result = api.Sign(token, fi.Name, bytess, szSessionContact, NEW_SIGN, szSessionReason, OPERATION_MODE.LOCAL_SIGN, format);
+                                result = api.Sign(loginResult, szSessionContact, 0, szSessionReason, bytess, OPERATION_MODE.LOCAL_SIGN, null, Convert.ToInt32(NEW_SIGN), format, fi.Name);
                             }
                             
                             if (result.IsSuccess())
                             {
                                 // The input file is overwritten only with a successful result.
-                                File.WriteAllBytes(szInFile, result.buffer);
+                                File.WriteAllBytes(szInFile, result.GetFile());
                                 Console.WriteLine("File signed and saved to: " + szInFile);
                                 Log.Write2Log("File signed and saved to: " + szInFile);
 

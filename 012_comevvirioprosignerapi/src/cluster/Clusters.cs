@@ -93,7 +93,7 @@ namespace com.evvirio.prosigner.api.cluster
         /// Same fallback as SubmitActionJWT but with no token. Note that the retry deserialises
         /// with JavaScriptSerializer and does not mark the node successful.
         /// </summary>
-        public T SubmitAction<T>(string url, MESSAGE_IN msgIn)
+        public T SubmitAction<T>(string url, object msgIn)
         {
             IWebServiceNode node = GetNextNode();
             string url_ = node.GetURL() + url;
