@@ -29,12 +29,12 @@ namespace Common
         static bool bModal;
 
         /// <summary>
-        /// Runs at the start of each send, so changes to PIDPrinter.ini apply without a restart.
+        /// Runs at the start of each send, so changes to ZENVIRENPrinter.ini apply without a restart.
         /// Every static below is overwritten on each call.
         /// </summary>
         static void LoadSettings()
         {
-            string sIniPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\PIDPrinter.ini";
+            string sIniPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\ZENVIRENPrinter.ini";
             Configure config = new Configure(sIniPath);
 
             // Only the value 1 turns the signature and modal options on; any other value turns
@@ -80,7 +80,7 @@ namespace Common
 
                 Process p = new Process();
                 p.StartInfo.UseShellExecute = false;
-                p.StartInfo.FileName = "SendEmail.exe";
+                p.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "SendEmail.exe");
                 p.StartInfo.Arguments = sXmlPath;
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.RedirectStandardInput = true;
@@ -185,7 +185,7 @@ namespace Common
             {
                 Process p = new Process();
                 p.StartInfo.UseShellExecute = false;
-                p.StartInfo.FileName = "SendEmail.exe";
+                p.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "SendEmail.exe");
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.RedirectStandardInput = true;
                 p.StartInfo.RedirectStandardOutput = true;

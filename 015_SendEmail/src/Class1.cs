@@ -118,10 +118,10 @@ namespace SendEmail
                 // Create mail message
                 oMsg.Subject =sSubject; 
                 oMsg.HTMLBody =sBody;
-                oMsg.Importance = OlImportance.olImportanceHigh;
                 // Everything set on oMsg above this line goes with the discarded item; subject and
                 // body are set again further down on this new item.
                 oMsg = oApp.CreateItem(OlItemType.olMailItem) as Microsoft.Office.Interop.Outlook.MailItem;
+                oMsg.Importance = OlImportance.olImportanceHigh;
                 foreach (string sFile in sFiles)
                 {
                     if ((sFile.Length>0) && (System.IO.File.Exists(sFile)))
@@ -255,7 +255,7 @@ namespace SendEmail
                         SmtpServer.Host = "smtp.gmail.com";
                         SmtpServer.EnableSsl = true;
                         SmtpServer.DeliveryMethod = SmtpDeliveryMethod.Network;
-                        SmtpServer.UseDefaultCredentials = true;
+                        SmtpServer.UseDefaultCredentials = false;
                         SmtpServer.Credentials = new System.Net.NetworkCredential("callcenter@vendor-a.example", "SMTP_PASSWORD_PLACEHOLDER");
 
                         mail.From = new MailAddress(sLicenseEmail);
