@@ -92,8 +92,10 @@ namespace Common
         }
 
         /// <summary>
-        /// Signs through the signing server: the user ID and password are both the API login and the signer's
-        /// crypto user and PIN; the port, when set, replaces the URLs' port.
+        /// Signs through the signing server, in the client's local mode (the PDF is prepared here with these settings'
+        /// position, size, image and reason; the server signs its hash), on the primary server with the secondary as
+        /// standby, one try. The user ID and password are both the API login and the signer's crypto user and PIN;
+        /// the port, when set, replaces the URLs' port.
         /// </summary>
         public static bool SignValroTo(string sPath, ref string sErr)
         {
@@ -104,7 +106,7 @@ namespace Common
                 config._SLRelative.ToString(), config._SLLastPage == 1 ? "0" : "1", config._SLReason, config._SLLocation,
                 config._SLContact, config._SLImagePath, config._SLImageOnly.ToString(), "1000", "1",
                 ServerUrl(config._SLPrimaryURL, config._SLPort), ServerUrl(config._SLSecondaryURL, config._SLPort),
-                config._SLUserID, sPass, "0", "1", "0", "0");
+                config._SLUserID, sPass, "0", "0", "0", "0");
         }
 
         public static void DeleteCurCert()

@@ -272,6 +272,62 @@ namespace Common.Tests
             Assert.Contains(_pdf + ",1A2B3C4D5E,1,0,0,0,0,0,0,-1,", log[log.Length - 2]);
         }
 
+        // ValroTo.exe against the signing-server stand-in on a free port; its key and certificate are made here. The
+        // user ID and password are both the API login and the crypto user and PIN.
+        [Theory]
+        [InlineData("1234", null)]
+        [InlineData("9999", "API Login Failure with Error : ")]
+        public void ServerSignGoesThroughValroTo(string password, string error)
+        {
+            var data = Path.Combine(Dir, "prosigner");
+            if (!Directory.Exists(data))
+            {
+                Directory.CreateDirectory(data);
+                Exec("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout prosigner/ca.key -out prosigner/ca.crt -days 2 -subj /CN=CA");
+                Exec("openssl", "req -newkey rsa:2048 -nodes -keyout prosigner/alice.key -out prosigner/alice.csr -subj /CN=Alice");
+                Exec("openssl", "x509 -req -in prosigner/alice.csr -CA prosigner/ca.crt -CAkey prosigner/ca.key -CAcreateserial -out prosigner/alice.crt -days 2");
+                Exec("openssl", "pkcs12 -export -legacy -inkey prosigner/alice.key -in prosigner/alice.crt -certfile prosigner/ca.crt -passout pass:1234 -out prosigner/alice.pfx");
+                File.WriteAllText(Path.Combine(data, "prosigner.json"), "{ \"apis\": [ { \"apiid\": \"alice\", \"apikey\": \"1234\", \"usecompression\": true } ],"
+                    + " \"users\": [ { \"cuid\": \"alice\", \"pin\": \"1234\", \"pfx\": \"alice.pfx\", \"layout\": { \"XCordinate\": 50, \"YCordinate\": 60,"
+                    + " \"Width\": 200, \"Height\": 60, \"Sigpage\": \"last\", \"MaxSigCount\": 2 } } ] }");
+            }
+            var image = Path.Combine(Dir, "stamp.png");
+            using (var bitmap = new System.Drawing.Bitmap(60, 20))
+                bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var config = new Configure(Ini);
+            config._SignType = 4;
+            config._SLPrimaryURL = "http://127.0.0.1";
+            config._SLPort = port.ToString();
+            config._SLUserID = "alice";
+            config._SLPassword = CryptUtility.Encrypt(password, "CRYPT_KEY_PLACEHOLDER");
+            config._SLImagePath = image;
+            var before = File.ReadAllBytes(_pdf);
+            string err = "";
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "ProSignerServer.exe")}\" {port} \"{data}\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var server = Process.Start(psi))
+            {
+                server.StandardOutput.ReadLine();
+                try { Assert.Equal(error == null, SignUtility.Sign(_pdf, ref err, 1)); }
+                finally { server.Kill(); }
+            }
+
+            if (error != null)
+            {
+                Assert.StartsWith("Service is UP", err);
+                Assert.Contains(error, err);
+                Assert.Equal(before, File.ReadAllBytes(_pdf));
+                return;
+            }
+            var fields = new PdfReader(File.ReadAllBytes(_pdf)).AcroFields;
+            var name = fields.GetSignatureNames().Single();
+            Assert.True(fields.VerifySignature(name).Verify());
+            Assert.Equal("CN=Alice", fields.VerifySignature(name).SigningCertificate.SubjectDN.ToString());
+        }
+
         [Theory]
         [InlineData(1, "SafeNet smart-sign (card Card1 on hsm:1792) is not available: nothing in this suite shows how it signs")]
         [InlineData(0, "No sign type is set")]
