@@ -25,6 +25,11 @@ namespace NEACSignLib.Office
             package.Write(document, 0, document.Length);
             using (ZipArchive zip = new ZipArchive(package, ZipArchiveMode.Update, true))
             {
+                Write(zip, "_xmlsignatures/origin.sigs", "");
+                Write(zip, "_xmlsignatures/_rels/origin.sigs.rels", "<Relationships xmlns=\"" + Relationships + "\"><Relationship Id=\"rId1\" Type=\"" + SignatureType + "/signature\" Target=\"sig1.xml\"/></Relationships>");
+                Edit(zip, "_rels/.rels", "</Relationships>", "<Relationship Id=\"rIdSignatureOrigin\" Type=\"" + SignatureType + "/origin\" Target=\"_xmlsignatures/origin.sigs\"/>");
+                Edit(zip, "[Content_Types].xml", "</Types>", "<Default Extension=\"sigs\" ContentType=\"application/vnd.openxmlformats-package.digital-signature-origin\"/>"
+                    + "<Override PartName=\"/_xmlsignatures/sig1.xml\" ContentType=\"application/vnd.openxmlformats-package.digital-signature-xmlsignature+xml\"/>");
                 XmlDocument signature = new XmlDocument();
                 XmlElement manifest = signature.CreateElement("Manifest", SignedXml.XmlDsigNamespaceUrl);
                 foreach (ZipArchiveEntry part in zip.Entries.Where(e => !e.FullName.StartsWith("_xmlsignatures/") && e.FullName != "[Content_Types].xml"))
@@ -54,11 +59,6 @@ namespace NEACSignLib.Office
                 signedXml.KeyInfo = keyInfo;
                 signedXml.ComputeSignature();
                 Write(zip, "_xmlsignatures/sig1.xml", signedXml.GetXml().OuterXml);
-                Write(zip, "_xmlsignatures/origin.sigs", "");
-                Write(zip, "_xmlsignatures/_rels/origin.sigs.rels", "<Relationships xmlns=\"" + Relationships + "\"><Relationship Id=\"rId1\" Type=\"" + SignatureType + "/signature\" Target=\"sig1.xml\"/></Relationships>");
-                Edit(zip, "_rels/.rels", "</Relationships>", "<Relationship Id=\"rIdSignatureOrigin\" Type=\"" + SignatureType + "/origin\" Target=\"_xmlsignatures/origin.sigs\"/>");
-                Edit(zip, "[Content_Types].xml", "</Types>", "<Default Extension=\"sigs\" ContentType=\"application/vnd.openxmlformats-package.digital-signature-origin\"/>"
-                    + "<Override PartName=\"/_xmlsignatures/sig1.xml\" ContentType=\"application/vnd.openxmlformats-package.digital-signature-xmlsignature+xml\"/>");
             }
             return package.ToArray();
         }
