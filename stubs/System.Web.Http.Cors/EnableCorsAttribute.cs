@@ -82,7 +82,15 @@ namespace System.Web.Http
                 if (route == null)
                     return base.SendAsync(request, cancellationToken);
                 request.Properties[HttpPropertyKeys.HttpRouteDataKey] = route;
-                HttpControllerDescriptor controller = _configuration.Services.GetHttpControllerSelector().SelectController(request);
+                HttpControllerDescriptor controller;
+                try
+                {
+                    controller = _configuration.Services.GetHttpControllerSelector().SelectController(request);
+                }
+                catch (HttpResponseException e)
+                {
+                    return Task.FromResult(e.Response);
+                }
                 EnableCorsAttribute cors = controller.GetCustomAttributes<EnableCorsAttribute>().FirstOrDefault();
                 HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.OK) { RequestMessage = request };
                 if (cors == null || !cors.AddHeaders(request, response))
