@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -11,6 +12,7 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
@@ -37,13 +39,13 @@ namespace dalbeLix.Tests
             string crlUrl = "http://127.0.0.1:" + crlPort + "/ca.crl";
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
-            AsymmetricCipherKeyPair caKey = generator.GenerateKeyPair();
+            AsymmetricCipherKeyPair caKey = NewKey(generator);
             X509Certificate ca = Issue(caKey, "CN=Hub Test CA " + Guid.NewGuid(), null, null, 1, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddYears(1), null);
             File.WriteAllBytes(Path.Combine(Dir, "ca.cer"), ca.GetEncoded());
             X509Certificate alice = null;
             foreach (var (name, serial, from, to) in new[] { ("alice", 0x11, -1, 365), ("bob", 0x22, -1, 365), ("carol", 0x33, -400, -30) })
             {
-                AsymmetricCipherKeyPair key = generator.GenerateKeyPair();
+                AsymmetricCipherKeyPair key = NewKey(generator);
                 X509Certificate cert = Issue(key, "CN=" + name, caKey, ca, serial, DateTime.UtcNow.AddDays(from), DateTime.UtcNow.AddDays(to), crlUrl);
                 alice = alice ?? cert;
                 Pkcs12Store p12 = new Pkcs12StoreBuilder().SetUseDerEncoding(true).Build();
@@ -84,6 +86,7 @@ namespace dalbeLix.Tests
             int tsaPort = FreePort();
             TsaUrl = "http://127.0.0.1:" + tsaPort + "/";
             _tsa = Start("TsaServer.exe " + tsaPort + " " + Path.Combine(Dir, "tsa"));
+            _tsa.StandardOutput.ReadLine();
             SetTsa(false);
             int port = FreePort();
             File.WriteAllText("dalbeLix.exe.config", "<configuration><appSettings><add key=\"port\" value=\"" + port + "\" /></appSettings></configuration>");
@@ -123,6 +126,18 @@ namespace dalbeLix.Tests
                 certificate.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] { new DistributionPoint(
                     new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, crlUrl))), null, null) }));
             return certificate.Generate(new Asn1SignatureFactory("SHA256WithRSA", (caKey ?? key).Private));
+        }
+
+        // Mono's key store loses a key whose CRT values are shorter than half the modulus: only keys without.
+        static AsymmetricCipherKeyPair NewKey(RsaKeyPairGenerator generator)
+        {
+            while (true)
+            {
+                AsymmetricCipherKeyPair key = generator.GenerateKeyPair();
+                var p = (RsaPrivateCrtKeyParameters)key.Private;
+                if (new[] { p.DP, p.DQ, p.QInv }.All(v => v.BitLength > 1016) && p.Exponent.BitLength > 2040)
+                    return key;
+            }
         }
 
         static int FreePort()

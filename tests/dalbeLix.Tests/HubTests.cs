@@ -168,7 +168,7 @@ namespace dalbeLix.Tests
         public void WaitingFormRunsItsWorkerAndCloses()
         {
             bool ran = false;
-            using (var form = new frm_Waiting(() => ran = true))
+            using (var form = new frm_Waiting(() => { System.Threading.Thread.Sleep(300); ran = true; }))
                 form.ShowDialog();
             Assert.True(ran);
             Assert.Throws<ArgumentNullException>(() => new frm_Waiting(null));
