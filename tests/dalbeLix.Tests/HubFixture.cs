@@ -153,6 +153,7 @@ namespace dalbeLix.Tests
         {
             var info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
             info.EnvironmentVariables["HOME"] = Home;
+            info.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
             return info;
         }
 
