@@ -837,17 +837,17 @@ namespace DSigner
         }
 
         /// <summary>
-        /// The manual is expected next to the executable. Process.Start opens it with the default
-        /// PDF viewer and throws if the file is missing.
+        /// The manual is expected next to the executable. xdg-open opens it with the desktop's default
+        /// PDF viewer (Mono cannot shell-open a document itself).
         /// </summary>
         private void LkUM_Click(object sender, EventArgs e)
         {
-            Process.Start(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "UserManual.pdf"));
+            Process.Start("xdg-open", "\"" + System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "UserManual.pdf") + "\"");
         }
 
         private void LkTC_Click(object sender, EventArgs e)
         {
-            Process.Start(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "EULA.pdf"));
+            Process.Start("xdg-open", "\"" + System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "EULA.pdf") + "\"");
         }
 
         private void LbExit_Click(object sender, EventArgs e)

@@ -5,7 +5,7 @@ namespace DSigner.Properties
     using System.Runtime.CompilerServices;
 
     [CompilerGenerated, GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]
-    internal sealed class Settings : ApplicationSettingsBase
+    internal sealed partial class Settings : ApplicationSettingsBase
     {
         public static Settings Default
         {
