@@ -14,10 +14,12 @@ using Xunit;
 namespace DSigner.Tests
 {
     // A folder of the tests' own: the user's settings, certificate store and desktop (a PDF viewer stand-in that notes what
-    // it opens) under XDG_DATA_HOME/XDG_CONFIG_HOME there; a two-page PDF, a PNG and a .p12 made for the run.
+    // it opens) under XDG_DATA_HOME/XDG_CONFIG_HOME there; a two-page PDF, a PNG and a .p12 made for the run. The windows go
+    // to an Xvfb display of their own, out of reach of other tests' keystrokes.
     public class Files : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "dsigner-" + Guid.NewGuid().ToString("N"));
+        readonly Process _xvfb;
         public string Pdf => Path.Combine(Dir, "contract.pdf");
         public string Png => Path.Combine(Dir, "stamp.png");
         public string P12 => Path.Combine(Dir, "ecert.p12");
@@ -28,6 +30,13 @@ namespace DSigner.Tests
             Directory.CreateDirectory(Path.Combine(Dir, "applications"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Dir);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir);
+            int display = 300 + Process.GetCurrentProcess().Id % 600;
+            while (File.Exists("/tmp/.X" + display + "-lock"))
+                display++;
+            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + display + " -screen 0 1600x1024x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true });
+            for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + display); i++)
+                Thread.Sleep(100);
+            Environment.SetEnvironmentVariable("DISPLAY", ":" + display);
             File.WriteAllText(Path.Combine(Dir, "viewer.sh"), "#!/bin/sh\necho \"$1\" >> " + Opened + "\n");
             Sh("chmod", "+x viewer.sh");
             File.WriteAllText(Path.Combine(Dir, "applications", "viewer.desktop"),
@@ -67,6 +76,7 @@ namespace DSigner.Tests
 
         public void Dispose()
         {
+            _xvfb.Kill();
             Directory.Delete(Dir, true);
         }
     }
