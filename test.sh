@@ -9,4 +9,4 @@ if ! xdpyinfo -display "$DISPLAY" >/dev/null 2>&1; then
     sleep 2
 fi
 dotnet build Security.sln
-dotnet test Security.sln --no-build
+dotnet test Security.sln --no-build -m:1
