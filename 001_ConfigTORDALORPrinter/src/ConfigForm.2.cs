@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using Common;
 using System.Drawing;
-using TORDALORPrinterSetupCustomAction;
 using System.Timers;
 
 namespace ConfigTORDALORPrinter
@@ -16,9 +15,8 @@ namespace ConfigTORDALORPrinter
         {
             try
             {
-                // Only sign type 1 reads the card, server and port fields; every other type,
-                // including 0, takes the else branch and loads all the certificate, image-only and
-                // ValroTo fields below.
+                // Sign type 1 also reads the card, server and port fields; every type, including 0,
+                // then loads all the certificate, image-only and ValroTo fields below.
                 if (config._SignType == 1)
                 {
                     // SafeNet Auto
@@ -26,7 +24,6 @@ namespace ConfigTORDALORPrinter
                     txtServerName.Text = config._SSServer;
                     txtSignPort.Text = config._SSPort.ToString();
                 }
-                else
                 {
                     Notary = config._Notary;
                     chkByDemand.Checked = config._ByDemand == 1 ? true : false;
@@ -48,13 +45,13 @@ namespace ConfigTORDALORPrinter
                         SignCertificate cert = new SignCertificate(config._Certificate, config._Certificate, pin, config._SerialNumber, false);
                         CertList.Add(cert);
                         string lst = "";
-                        // PINs are encrypted in place on the objects held in CertList, so the
-                        // entry added here keeps an encrypted PIN in memory while entries parsed
-                        // below hold decrypted ones.
+                        // Encrypts a copy, so the entry added here keeps its decrypted PIN in
+                        // memory, as the entries parsed below do.
                         foreach (SignCertificate crt in CertList)
                         {
-                            crt.PIN = CryptUtility.Encrypt(crt.PIN, "CRYPT_KEY_PLACEHOLDER");
-                            lst += crt.GetCertString() + "|";
+                            SignCertificate Cert = new SignCertificate(crt);
+                            Cert.PIN = CryptUtility.Encrypt(Cert.PIN, "CRYPT_KEY_PLACEHOLDER");
+                            lst += Cert.GetCertString() + "|";
                         }
                         // Entries are joined with '|' and the trailing separator is dropped, so a
                         // single certificate gives "entry" and two give "entry1|entry2".
@@ -318,7 +315,7 @@ namespace ConfigTORDALORPrinter
                         // Found: Update cert details
                         config._PIN = CryptUtility.Encrypt(selCert.PIN, "CRYPT_KEY_PLACEHOLDER");
                         config._Certificate = selCert.Cert;
-                        config._SN = selCert.SN;
+                        config._SerialNumber = selCert.SN;
                         config._SignName = selCert.Name;
                         // Convert.ToInt32 throws if the Notary text is not numeric, which ends the
                         // save with a failure.

@@ -12,6 +12,8 @@ namespace ConfigTORDALORPrinter
         {
             SignUtility.DeleteCurCert();
             SignCertificate cert = CertList.Find(x => x.Name == cmbCertName.Text);
+            if (cert == null)
+                return;
 
             String sPIN = cert.PIN;
             String sSN;

@@ -10,6 +10,6 @@ namespace ConfigTORDALORPrinter
         /// The INI file sits next to the executable, so the path depends on where the tool is
         /// started from.
         /// </summary>
-        private static string sIniPath = Application.StartupPath + "\\" + sVenName + "Printer.ini";
+        internal static string sIniPath = Application.StartupPath + "\\" + sVenName + "Printer.ini";
     }
 }

@@ -313,8 +313,8 @@ namespace ConfigTORDALORPrinter
 
         /// <summary>
         /// Saves email, then sign, then common settings. SaveCommonSettings runs after
-        /// SaveSignSettings so its sign-type override wins. Only the sign part decides the result,
-        /// because the email and common parts catch and report their own errors.
+        /// SaveSignSettings so its sign-type override wins. The sign and common parts decide the
+        /// result, because the email part catches and reports its own errors.
         /// </summary>
         private bool SaveSettings()
         {
@@ -325,7 +325,7 @@ namespace ConfigTORDALORPrinter
                 SaveEmailSettings();
 
                 ok = SaveSignSettings();
-                SaveCommonSettings();
+                ok = SaveCommonSettings() && ok;
 
                 return ok;
             }
@@ -549,7 +549,7 @@ namespace ConfigTORDALORPrinter
             ManageCheckGroupBox(chkPrint, grPrint);
 
         }
-        private void SaveCommonSettings()
+        private bool SaveCommonSettings()
         {
             try
             {
@@ -564,13 +564,13 @@ namespace ConfigTORDALORPrinter
                     config._SaveSigned = 0;
                 config._SignedPath = this.txtPathSigned.Text;
                 // An empty archive path stops the save here. The fields assigned below keep their
-                // previous values in config, and SaveSettings still reports the sign result.
+                // previous values in config, and SaveSettings reports the failure.
                 if (chkSaveSigned.Checked)
                 {
                     if (config._SignedPath.Length == 0)
                     {
                         MessageBox.Show("Missing Archive Folder Name");
-                        return;
+                        return false;
                     }
                     // The archive folder is created at save time. CreateDirectory also creates any
                     // missing parent folders.
@@ -650,7 +650,7 @@ namespace ConfigTORDALORPrinter
                     if (config._FailedPath.Length == 0)
                     {
                         MessageBox.Show("Missing Error Folder");
-                        return;
+                        return false;
                     }
                     if (!Directory.Exists(config._FailedPath))
                         Directory.CreateDirectory(config._FailedPath);
@@ -717,11 +717,12 @@ namespace ConfigTORDALORPrinter
                 else
                     config._ShowPrintDialog = 0;
                 config._PrinterName = this.cmbPrinters.Text;
-
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Failed to save common settings with error : " + ex.Message);
+                return false;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 using Microsoft.Win32;
@@ -22,7 +23,7 @@ namespace ConfigTORDALORPrinter
             {
                 // A zero timeout tests ownership without blocking; false here means another
                 // instance for this user holds it.
-                if (mutex.WaitOne(0, false))
+                if (mutex.WaitOne(0, false) && LockUser(sUserName))
                 {
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);
@@ -57,6 +58,26 @@ namespace ConfigTORDALORPrinter
                     mutex.Close();
                     mutex = null;
                 }
+            }
+        }
+
+        static FileStream userLock;
+
+        /// <summary>
+        /// Mono keeps a named mutex inside its own process, so the user's instance also holds a lock on a file of
+        /// the user's in the temp folder, which holds across processes and ends with the process.
+        /// </summary>
+        static bool LockUser(string sUserName)
+        {
+            userLock = new FileStream(Path.Combine(Path.GetTempPath(), "TORDALORPrinterConfig_" + sUserName + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try
+            {
+                userLock.Lock(0, 1);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
             }
         }
     }
