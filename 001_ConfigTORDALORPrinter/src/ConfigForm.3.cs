@@ -362,6 +362,7 @@ namespace ConfigTORDALORPrinter
             // user's own folder is opened.
             if (config._Subfolder == 1)
             {
+                Directory.CreateDirectory(Path.Combine(config._SignedPath, Environment.UserName));
                 Process.Start("explorer.exe", Path.Combine(config._SignedPath, Environment.UserName));
             }
             else
@@ -382,7 +383,8 @@ namespace ConfigTORDALORPrinter
                 Directory.CreateDirectory(config._FailedPath);
 
             // The error folder is always opened at the per-user subfolder, whatever the _Subfolder
-            // setting is.
+            // setting is, and that folder is created too.
+            Directory.CreateDirectory(Path.Combine(config._FailedPath, Environment.UserName));
             Process.Start("explorer.exe", Path.Combine(config._FailedPath, Environment.UserName));
         }
 

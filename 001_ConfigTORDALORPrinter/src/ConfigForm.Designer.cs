@@ -564,8 +564,8 @@ namespace ConfigTORDALORPrinter
             this.lblHeight.Text = "Height:";
             this.txtHeight.Location = new Point(460, 21);
             this.txtHeight.Size = new Size(50, 20);
-            this.chkRTL.Location = new Point(530, 22);
-            this.chkRTL.Size = new Size(158, 20);
+            this.chkRTL.Location = new Point(300, 134);
+            this.chkRTL.Size = new Size(388, 20);
             this.chkRTL.Text = "RightToLeft Text Direction:";
             this.rdoAllPages.Location = new Point(20, 50);
             this.rdoAllPages.Size = new Size(186, 20);
@@ -602,7 +602,7 @@ namespace ConfigTORDALORPrinter
             this.chkDate.Size = new Size(126, 20);
             this.chkDate.Text = "Sign Date";
             this.chkLabels.Location = new Point(150, 134);
-            this.chkLabels.Size = new Size(538, 20);
+            this.chkLabels.Size = new Size(146, 20);
             this.chkLabels.Text = "With Labels";
             // tabDirectSign
             this.grImage.Location = new Point(8, 314);

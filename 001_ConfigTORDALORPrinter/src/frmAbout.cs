@@ -15,7 +15,7 @@ namespace ConfigTORDALORPrinter
         public frmAbout()
         {
             InitializeComponent();
-            lblVersion.Text = "Version " + Application.ProductVersion;
+            lblVersion.Text = "Version " + GetType().Assembly.GetName().Version;
         }
 
         private void InitializeComponent()

@@ -124,7 +124,6 @@ namespace Common
         public string _Certificate { get { return Str(); } set { Set(value); } }
         public string _PIN { get { return Str(); } set { Set(value); } }
         public string _SerialNumber { get { return Str(); } set { Set(value); } }
-        public string _SN { get { return Str(); } set { Set(value); } }
         public string _SignName { get { return Str(); } set { Set(value); } }
         public string _Page { get { return Str(); } set { Set(value); } }
         public string _Reason { get { return Str(); } set { Set(value); } }

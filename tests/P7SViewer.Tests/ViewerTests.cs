@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows.Forms;
 using SignLib.Cades;
 using Xunit;
+using static Tests.Shared.Forms;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -20,17 +21,11 @@ namespace P7SViewer.Tests
     // Drives the viewer's forms on STA threads of their own (DISPLAY: Xvfb); every message box is read and closed.
     public class ViewerTests : IClassFixture<Pki>
     {
-        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         readonly Pki _pki;
 
         public ViewerTests(Pki pki)
         {
             _pki = pki;
-        }
-
-        static T Get<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, Any).GetValue(target);
         }
 
         // Sets a field, or a property through its internal setter.
@@ -52,44 +47,6 @@ namespace P7SViewer.Tests
         {
             return Get<ListView>(form, "listViewSignedFileProperties").Items.Cast<ListViewItem>()
                 .Select(item => string.Join(" = ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(sub => sub.Text))).ToArray();
-        }
-
-        // Runs body on an STA thread; each message box is closed and kept, then each form that shows is handed once to visit.
-        static List<string> Ui(Action body, Action<Form> visit = null)
-        {
-            var boxes = new List<string>();
-            var seen = new HashSet<Form>();
-            Exception failure = null;
-            var thread = new Thread(() =>
-            {
-                var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                timer.Tick += (s, e) =>
-                {
-                    var forms = Application.OpenForms.Cast<Form>().Where(form => form.Visible).ToArray();
-                    var box = forms.FirstOrDefault(form => form.GetType().Name == "MessageBoxForm");
-                    if (box != null)
-                    {
-                        boxes.Add(box.Text + ": " + Get<string>(box, "msgbox_text"));
-                        box.Close();
-                        return;
-                    }
-                    foreach (Form form in forms.Where(seen.Add))
-                    {
-                        try { visit?.Invoke(form); }
-                        catch (Exception x) { failure = failure ?? x; form.Close(); }
-                    }
-                };
-                timer.Start();
-                try { body(); }
-                catch (Exception x) { failure = failure ?? x; }
-                timer.Dispose();
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(60000), "the UI did not end");
-            if (failure != null)
-                ExceptionDispatchInfo.Capture(failure).Throw();
-            return boxes;
         }
 
         static void Main(params string[] args)

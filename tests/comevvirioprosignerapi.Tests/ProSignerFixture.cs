@@ -84,12 +84,15 @@ namespace comevvirioprosignerapi.Tests
         {
             var path = Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".pdf");
             var doc = new Document(PageSize.A4);
-            PdfWriter.GetInstance(doc, new FileStream(path, FileMode.Create));
-            doc.Open();
-            doc.Add(new Paragraph("page 1"));
-            doc.NewPage();
-            doc.Add(new Paragraph("page 2"));
-            doc.Close();
+            using (var file = new FileStream(path, FileMode.Create))
+            {
+                PdfWriter.GetInstance(doc, file);
+                doc.Open();
+                doc.Add(new Paragraph("page 1"));
+                doc.NewPage();
+                doc.Add(new Paragraph("page 2"));
+                doc.Close();
+            }
             return path;
         }
 
