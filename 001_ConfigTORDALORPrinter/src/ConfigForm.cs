@@ -314,7 +314,7 @@ namespace ConfigTORDALORPrinter
         /// <summary>
         /// Saves email, then sign, then common settings. SaveCommonSettings runs after
         /// SaveSignSettings so its sign-type override wins. The sign and common parts decide the
-        /// result, because the email part catches and reports its own errors.
+        /// result; the email part only reports its own errors.
         /// </summary>
         private bool SaveSettings()
         {
