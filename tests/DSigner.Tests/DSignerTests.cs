@@ -55,7 +55,16 @@ namespace DSigner.Tests
             }
             using (var bitmap = new Bitmap(40, 20, PixelFormat.Format24bppRgb))
                 bitmap.Save(Png, ImageFormat.Png);
-            Sh("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=Chan");
+            // Mono's key store loses a key whose CRT values are shorter than half the modulus: only a key without.
+            Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters key;
+            do
+            {
+                Sh("openssl", "genrsa -out key.pem 2048");
+                using (var reader = File.OpenText(Path.Combine(Dir, "key.pem")))
+                    key = (Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)new Org.BouncyCastle.OpenSsl.PemReader(reader).ReadObject();
+            }
+            while (!new[] { key.DP, key.DQ, key.QInv, key.P, key.Q }.All(v => v.BitLength > 1016) || key.Exponent.BitLength <= 2040);
+            Sh("openssl", "req -x509 -key key.pem -out cert.pem -days 2 -subj /CN=Chan");
             Sh("openssl", "pkcs12 -export -legacy -inkey key.pem -in cert.pem -passout pass:secret -out ecert.p12");
         }
 

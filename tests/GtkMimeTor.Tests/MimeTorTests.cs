@@ -58,9 +58,11 @@ namespace GtkMimeTor.Tests
                 + "x509_extensions=e\n[p]\ncommonName=supplied\n[e]\nkeyUsage=critical,digitalSignature,nonRepudiation\n");
             File.WriteAllText("index", "");
             File.WriteAllText("serial", "01\n");
-            Setup("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ana.key -out ana.crt -days 30 -subj /CN=Ana -addext keyUsage=critical,digitalSignature,nonRepudiation");
-            Setup("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout pablo.key -out pablo.crt -days 30 -subj /CN=Pablo -addext keyUsage=critical,digitalSignature");
-            Setup("openssl", "req -new -newkey rsa:2048 -nodes -keyout luis.key -out luis.csr -subj /CN=Luis");
+            foreach (var name in new[] { "ana", "pablo", "luis" })
+                NewKey(name + ".key");
+            Setup("openssl", "req -x509 -key ana.key -out ana.crt -days 30 -subj /CN=Ana -addext keyUsage=critical,digitalSignature,nonRepudiation");
+            Setup("openssl", "req -x509 -key pablo.key -out pablo.crt -days 30 -subj /CN=Pablo -addext keyUsage=critical,digitalSignature");
+            Setup("openssl", "req -new -key luis.key -out luis.csr -subj /CN=Luis");
             Setup("openssl", "ca -batch -config ca.cnf -selfsign -keyfile luis.key -in luis.csr -out luis.crt -startdate 20200101000000Z -enddate 20210101000000Z");
             foreach (var name in new[] { "ana", "pablo", "luis" })
                 Setup("openssl", $"pkcs12 -export -legacy -in {name}.crt -inkey {name}.key -out {name}.p12 -passout pass:secreto");
@@ -71,6 +73,19 @@ namespace GtkMimeTor.Tests
                 foreach (var action in GtkQueue.GetConsumingEnumerable())
                     action();
             }) { IsBackground = true }.Start();
+        }
+
+        // Mono's key store loses a key whose CRT values are shorter than half the modulus: only keys without.
+        static void NewKey(string file)
+        {
+            Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters key;
+            do
+            {
+                Setup("openssl", "genrsa -out " + file + " 2048");
+                using (var reader = File.OpenText(Path.Combine(Home, file)))
+                    key = (Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)new Org.BouncyCastle.OpenSsl.PemReader(reader).ReadObject();
+            }
+            while (!new[] { key.DP, key.DQ, key.QInv, key.P, key.Q }.All(v => v.BitLength > 1016) || key.Exponent.BitLength <= 2040);
         }
 
         static void Setup(string program, string arguments)
@@ -220,25 +235,14 @@ namespace GtkMimeTor.Tests
         [Fact]
         public void CertificateListOffersValidSigningCertificatesAndNeverTakesAnExpiredOne()
         {
+            foreach (var name in new[] { "ana", "pablo", "luis" })
+                Setup("certmgr", $"-add -c -p secreto My {name}.p12");
             OnGtk(() =>
             {
-                // Mono's X509Store deletes a key file when a key object it made for an earlier listing is finalized,
-                // which may happen while this one lists: put the keys back and list again when one went missing.
-                CertisDialog dialog = null;
-                TreeView tree = null;
+                var dialog = new CertisDialog(null);
+                var tree = All(dialog).OfType<TreeView>().First();
                 var rows = new Dictionary<string, TreeIter>();
-                for (int attempt = 0; attempt < 3 && rows.Count != 2; attempt++)
-                {
-                    dialog?.Respond(ResponseType.Cancel);
-                    GC.Collect();
-                    GC.WaitForPendingFinalizers();
-                    foreach (var name in new[] { "ana", "pablo", "luis" })
-                        Setup("certmgr", $"-add -c -p secreto My {name}.p12");
-                    dialog = new CertisDialog(null);
-                    tree = All(dialog).OfType<TreeView>().First();
-                    rows.Clear();
-                    tree.Model.Foreach((model, path, iter) => { rows[((string)model.GetValue(iter, 0)).Split('>')[1].Split('<')[0]] = iter; return false; });
-                }
+                tree.Model.Foreach((model, path, iter) => { rows[((string)model.GetValue(iter, 0)).Split('>')[1].Split('<')[0]] = iter; return false; });
                 Assert.Equal(new[] { "Ana", "Luis" }, rows.Keys.OrderBy(k => k));
                 Assert.True((bool)tree.Model.GetValue(rows["Ana"], 1));
                 Assert.False((bool)tree.Model.GetValue(rows["Luis"], 1));
