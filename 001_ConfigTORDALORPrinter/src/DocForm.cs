@@ -80,13 +80,23 @@ namespace ConfigTORDALORPrinter
         private void btnSign_Click(object sender, EventArgs e)
         {
             string sErr = "";
+            // The signer reads these from the INI; the saved settings get their values back after it.
+            string sOldUserID = config._SLUserID, sOldPassword = config._SLPassword;
+            int nOldLeft = config._SLLeft, nOldTop = config._SLTop, nOldLastPage = config._SLLastPage, nOldRelative = config._SLRelative;
             config._SLUserID = sUserID;
             config._SLPassword = CryptUtility.Encrypt(sPassword, "CRYPT_KEY_PLACEHOLDER");
             config._SLLeft = (int)(box.X / fUnit);
             config._SLTop = (int)(box.Y / fUnit);
             config._SLLastPage = nPage == nPages ? 1 : 0;
             config._SLRelative = bRelative ? 1 : 0;
-            if (!SignUtility.SignValroTo(sPdf, ref sErr))
+            bool bOk = SignUtility.SignValroTo(sPdf, ref sErr);
+            config._SLUserID = sOldUserID;
+            config._SLPassword = sOldPassword;
+            config._SLLeft = nOldLeft;
+            config._SLTop = nOldTop;
+            config._SLLastPage = nOldLastPage;
+            config._SLRelative = nOldRelative;
+            if (!bOk)
             {
                 MessageBox.Show(sErr, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;

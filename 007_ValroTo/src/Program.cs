@@ -61,11 +61,14 @@ namespace ValroTo
 
             int nSigPage = Convert.ToInt32(args[8]);
             String SigPage = "";
-            // 0 signs the last page. Every other value signs the first page.
+            // 0 signs the last page, -1 all pages. Every other value signs the first page.
             switch (nSigPage)
             {
                 case 0:
                     SigPage = "last";
+                    break;
+                case -1:
+                    SigPage = "all";
                     break;
                 case 1:
                     SigPage = "first";

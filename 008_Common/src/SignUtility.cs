@@ -39,7 +39,7 @@ namespace Common
             switch (config._SignType)
             {
                 case 1:
-                    sErr = "SafeNet smart-sign (card " + config._SSCard + " on " + config._SSServer + ":" + config._SSPort + ") is not available: nothing in this suite shows how it signs";
+                    sErr = "SafeNet smart-sign is not supported.";
                     return false;
                 case 2:
                     string sPIN = ReadPin(config._PIN);

@@ -2,7 +2,8 @@
 // can't be had). Usage: ProSignerServer.exe <port> <data folder>. Answers POSTs on http://127.0.0.1:<port>/prosignerapi/
 // with 014's message classes, read and written by 014's JSONHelper (byte[] travels as an array of numbers); a refusal
 // is an HTTP 200 reply carrying its API_RETURN_CODE. Data folder: prosigner.json (API keys; crypto users with their
-// pin, PFX file and layout, see README) and the PFX files, each protected by its user's pin.
+// pin, PFX file and layout, see README) and the PFX files, each protected by its user's pin; the server keeps its
+// tokens and sessions there (tokens.txt, sessions.txt), so that all nodes started on one folder share them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,8 +65,6 @@ namespace ProSignerServer
         const string LOGOUT = API_WS_URLS.ControllerName + "/" + API_WS_URLS.LOGOUT;
         // Indexed by 014's FONT_ID.
         static readonly string[] Fonts = { BaseFont.HELVETICA, BaseFont.HELVETICA_BOLD, BaseFont.TIMES_ROMAN, BaseFont.TIMES_BOLD, BaseFont.COURIER, BaseFont.COURIER_BOLD };
-        static readonly Dictionary<string, ApiKey> Tokens = new Dictionary<string, ApiKey>();
-        static readonly HashSet<Tuple<string, string>> Sessions = new HashSet<Tuple<string, string>>();
         static string DataDir;
 
         static void Main(string[] args)
@@ -129,23 +128,26 @@ namespace ProSignerServer
                     {
                         var request = JSONHelper.FromJson<JSON_OPEN_SESSION_REQUEST>(body);
                         var token = TokenOf(request.token, bearer);
-                        Sessions.Add(Tuple.Create(token, FindUser(request.cuID).cuid));
+                        Save("sessions.txt", Rows("sessions.txt").Append(new[] { token, FindUser(request.cuID).cuid }));
                         return new JSON_OPEN_SESSION_REPLY();
                     });
                 case CLOSE_SESSION:
                     return AnswerJSON(() =>
                     {
                         var request = JSONHelper.FromJson<JSON_CLOSE_SESSION_REQUEST>(body);
-                        if (!Sessions.Remove(Tuple.Create(TokenOf(request.token, bearer), request.cuid)))
+                        var token = TokenOf(request.token, bearer);
+                        var sessions = Rows("sessions.txt");
+                        if (sessions.RemoveAll(s => s[0] == token && s[1] == request.cuid) == 0)
                             throw new Refused(API_RETURN_CODE.INVALID_REQUEST_PARAMETER, "No open session for " + request.cuid);
+                        Save("sessions.txt", sessions);
                         return new JSON_CLOSE_SESSION_REPLY();
                     });
                 case LOGOUT:
                     return AnswerJSON(() =>
                     {
                         var token = TokenOf(JSONHelper.FromJson<JSON_API_LOGOUT_REQUEST>(body).token, bearer);
-                        Tokens.Remove(token);
-                        Sessions.RemoveWhere(s => s.Item1 == token);
+                        Save("tokens.txt", Rows("tokens.txt").Where(t => t[0] != token));
+                        Save("sessions.txt", Rows("sessions.txt").Where(s => s[0] != token));
                         return new JSON_LOGOUT_REPLY();
                     });
                 default:
@@ -202,6 +204,21 @@ namespace ProSignerServer
             return JSONHelper.FromJson<DataFile>(File.ReadAllText(Path.Combine(DataDir, "prosigner.json")));
         }
 
+        /// <summary>
+        /// Tokens ("token TAB apiid") and sessions ("token TAB cuid") are kept in the data folder, so that every node
+        /// started on it accepts them, as a cluster's nodes accept each other's.
+        /// </summary>
+        static List<string[]> Rows(string name)
+        {
+            var file = Path.Combine(DataDir, name);
+            return File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Split('\t')).ToList() : new List<string[]>();
+        }
+
+        static void Save(string name, IEnumerable<string[]> rows)
+        {
+            File.WriteAllLines(Path.Combine(DataDir, name), rows.Select(r => string.Join("\t", r)).ToList());
+        }
+
         static API_LOGIN_REPLY Login(API_LOGIN_REQUEST request)
         {
             var api = Data().apis.FirstOrDefault(a => a.apiid == request.apiid);
@@ -210,7 +227,7 @@ namespace ProSignerServer
             if (api.apikey != request.apikey)
                 throw new Refused(API_RETURN_CODE.API_LOGIN_FAILURE_INVALID_KEY, "Wrong API key for " + request.apiid);
             var token = Guid.NewGuid().ToString("N");
-            Tokens[token] = api;
+            Save("tokens.txt", Rows("tokens.txt").Append(new[] { token, api.apiid }));
             return new API_LOGIN_REPLY { jwt_token = token, usecompression = api.usecompression };
         }
 
@@ -219,8 +236,9 @@ namespace ProSignerServer
         /// </summary>
         static ApiKey Caller(string token)
         {
-            ApiKey api;
-            if (token == null || !Tokens.TryGetValue(token, out api))
+            var row = token == null ? null : Rows("tokens.txt").FirstOrDefault(t => t[0] == token);
+            var api = row == null ? null : Data().apis.FirstOrDefault(a => a.apiid == row[1]);
+            if (api == null)
                 throw new Refused(API_RETURN_CODE.INVALID_TOKEN, "Unknown or missing token");
             return api;
         }

@@ -329,7 +329,7 @@ namespace Common.Tests
         }
 
         [Theory]
-        [InlineData(1, "SafeNet smart-sign (card Card1 on hsm:1792) is not available: nothing in this suite shows how it signs")]
+        [InlineData(1, "SafeNet smart-sign is not supported.")]
         [InlineData(0, "No sign type is set")]
         public void SignTypesWithoutASignerSayWhy(int type, string message)
         {

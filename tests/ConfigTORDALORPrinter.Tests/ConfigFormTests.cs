@@ -351,7 +351,8 @@ namespace ConfigTORDALORPrinter.Tests
             Assert.Equal((false, true), (Encoding.ASCII.GetString(reader.GetPageContent(1)).Contains("150 0 0 50 100 692 cm"), Encoding.ASCII.GetString(reader.GetPageContent(2)).Contains("150 0 0 50 100 692 cm")));
         }
 
-        // Straight through the server, then placed on the page (DocForm) when dynamic signing is on in the INI.
+        // Straight through the server, then placed on the page (DocForm) when dynamic signing is on in the INI, which keeps
+        // its saved placement.
         [Fact]
         public void ValroToTestSignDirectAndPlaced()
         {
@@ -368,9 +369,10 @@ namespace ConfigTORDALORPrinter.Tests
                 Do(f, "btnSLSign_Click");
             });
             new Configure(Ini)._DynamicSign = 1;
+            var placedPdf = _server.Pdf();
             var placed = Run(f =>
             {
-                Type(f, "txtSLTest=" + pdf);
+                Type(f, "txtSLTest=" + placedPdf);
                 Do(f, "btnSLSign_Click");
             }, dialog =>
             {
@@ -382,12 +384,14 @@ namespace ConfigTORDALORPrinter.Tests
             }).boxes;
             Assert.Equal(new[] { ": Missing UserID", "ValroTo Sign: The document signed successfully!" }, boxes);
             Assert.Equal(new[] { "ValroTo Sign: The document signed successfully!" }, placed);
-            var fields = new PdfReader(File.ReadAllBytes(pdf)).AcroFields;
-            var names = fields.GetSignatureNames();
-            Assert.Equal(2, names.Count);
-            Assert.True(names.All(n => fields.VerifySignature(n).Verify()));
+            foreach (var (file, left, top) in new[] { (pdf, 50, 60), (placedPdf, 200, 300) })
+            {
+                var fields = new PdfReader(File.ReadAllBytes(file)).AcroFields;
+                Assert.True(fields.VerifySignature("sig-0").Verify());
+                Assert.Equal(new float[] { 2, left, 842 - top - 40, left + 150, 842 - top }, fields.GetFieldPositions("sig-0"));
+            }
             var config = new Configure(Ini);
-            Assert.Equal((200, 300, 0), (config._SLLeft, config._SLTop, config._SLLastPage));
+            Assert.Equal((50, 60), (config._SLLeft, config._SLTop));
         }
 
         [Fact]

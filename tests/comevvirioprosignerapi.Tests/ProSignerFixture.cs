@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -12,15 +13,16 @@ using Xunit;
 namespace comevvirioprosignerapi.Tests
 {
     // The stand-in signing server on a free loopback port, over a data folder made here: a test CA, alice (PFX, policy 3:
-    // chain) and carol (her certificate names a CRL, policy 13: CRL), API keys app1 (gzip) and app2 (none).
+    // chain) and carol (her certificate names a CRL, policy 13: CRL), API keys app1 (gzip) and app2 (none). A second node
+    // (Url2) shares the data folder, as a cluster's nodes share their tokens.
     public class ProSignerFixture : IDisposable
     {
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         public const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAQAAAACCAIAAADwyuo0AAAAEElEQVR4nGP4z8AARwzIHABvqgf5gNwAKAAAAABJRU5ErkJggg==";
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "prosigner-" + Guid.NewGuid().ToString("N"));
-        public readonly string Url;
+        public readonly string Url, Url2;
         public readonly string DownUrl = "http://127.0.0.1:" + FreePort();
-        readonly Process _server;
+        readonly List<Process> _servers = new List<Process>();
 
         public ProSignerFixture()
         {
@@ -43,15 +45,22 @@ namespace comevvirioprosignerapi.Tests
                 ""Width"": 200, ""Height"": 60, ""Sigpage"": ""last"", ""Reason"": ""Approval"", ""MaxSigCount"": 2, ""PolicyId"": 3 } },
                 { ""cuid"": ""carol"", ""pin"": ""1234"", ""pfx"": ""carol.pfx"", ""layout"": { ""Width"": 90, ""Height"": 30, ""PolicyId"": 13 } } ] }");
             File.WriteAllBytes(Path.Combine(Dir, "stamp.png"), Convert.FromBase64String(Png));
+            Url = Start();
+            Url2 = Start();
+        }
+
+        string Start()
+        {
             var port = FreePort();
-            Url = "http://127.0.0.1:" + port;
-            _server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "ProSignerServer.exe")}\" {port} \"{Dir}\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            _server.StandardOutput.ReadLine();
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "ProSignerServer.exe")}\" {port} \"{Dir}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            server.StandardOutput.ReadLine();
+            _servers.Add(server);
+            return "http://127.0.0.1:" + port;
         }
 
         public void Dispose()
         {
-            _server.Kill();
+            _servers.ForEach(s => s.Kill());
             Directory.Delete(Dir, true);
         }
 

@@ -18,22 +18,27 @@ namespace comevvirioprosignerapi.Tests
         // pdf, cuid, pin, x, y, width, height, scale, page, reason, location, contact, image, image only, retry interval,
         // retries, primary, secondary, API id, API key, server mode, operation mode (0 local, 1 server), sig type, key index
         (int code, string output) Run(string pdf, string mode, string cuid = "alice", string pin = "1234", string key = "k3y",
-            string primary = null, string secondary = null, string box = "100 100 150 50", string image = "stamp.png")
+            string primary = null, string secondary = null, string box = "100 100 150 50", string image = "stamp.png", string cluster = "0")
         {
             var args = new[] { pdf, cuid, pin }.Concat(box.Split(' ')).Concat(new[] { "0", "0", "Mine", "Tel Aviv", "a@b.c",
-                Path.Combine(_f.Dir, image), "0", "0", "1", primary ?? _f.Url, secondary ?? _f.Url, "app1", key, "0", mode, "0", "0" });
+                Path.Combine(_f.Dir, image), "0", "0", "1", primary ?? _f.Url, secondary ?? _f.Url, "app1", key, cluster, mode, "0", "0" });
             return _f.Exec("mono", "ValroTo.exe \"" + string.Join("\" \"", args) + "\"", ProSignerFixture.Bin);
         }
 
         [Theory]
         [InlineData("1", "Signature1")]
         [InlineData("0", "sig-0")]
-        public void SignsThePdfInPlaceThroughTheSecondaryWhenThePrimaryIsDown(string mode, string field)
+        public void SignsThePdfInPlaceThroughTheSecondaryWhenThePrimaryIsDownOrOverTwoLoadBalancedNodes(string mode, string field)
         {
             var pdf = _f.Pdf();
             var (code, output) = Run(pdf, mode, primary: _f.DownUrl);
             Assert.Equal(0, code);
             Assert.Contains("File signed and saved to: " + pdf, output);
+            _f.Verify(File.ReadAllBytes(pdf), field);
+
+            // Load-balanced, the login and the signing go to different nodes of one data folder.
+            pdf = _f.Pdf();
+            Assert.Equal(0, Run(pdf, mode, primary: _f.Url2, cluster: "1").code);
             _f.Verify(File.ReadAllBytes(pdf), field);
         }
 

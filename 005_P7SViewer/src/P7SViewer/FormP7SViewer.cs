@@ -389,7 +389,7 @@ namespace P7SViewer
                 string tempOpenFilePath = Path.GetTempPath() + tempDocumentName;
                 File.WriteAllBytes(tempOpenFilePath, pv.GetUnsignedDocument(inputBox.Text));
 
-                System.Diagnostics.Process.Start(tempOpenFilePath);
+                System.Diagnostics.Process.Start("xdg-open", "\"" + tempOpenFilePath + "\"");
             }
             catch (Exception exc)
             {
