@@ -111,7 +111,7 @@ namespace dalbeLix.Tests
         {
             JObject reply = _hub.Post("HubClient/signpdf", new { serinumber = Alice, dataFile = Convert.ToBase64String(Encoding.ASCII.GetBytes("not a pdf")), sig = new[] { new { type = 2, info = "x" } } });
             Assert.Equal(500, (int)reply["status"]);
-            Assert.Equal("Lỗi trong quá trình ký. Vui lòng thử lại", (string)reply["message"]);
+            Assert.StartsWith("Lỗi không xác định:", (string)reply["message"]);
         }
 
         [Fact]

@@ -209,21 +209,8 @@ namespace dalbeLix.Controller
 
                     var pdfService = new PdfService();
                     result = pdfService.SignPdf(signPdfRequest.dataFile, signPdfRequest.sig[i].image, signPdfRequest.sig[i].type, signPdfRequest.sig[i].info, select_certificate, signPdfRequest.sig[i].page, signPdfRequest.sig[i].x, signPdfRequest.sig[i].y, signPdfRequest.sig[i].w, signPdfRequest.sig[i].h, signPdfRequest.sig[i].sigField);
-                    if (result == null)
-                    {
-                        break;
-                    }
                     signPdfRequest.dataFile = Convert.ToBase64String(result);
 
-                }
-                if (result == null)
-                {
-                    _logger.Error("signpdf " + signPdfRequest.serinumber);
-                    return new SignPdfResponse
-                    {
-                        status = 500,
-                        message = "Lỗi trong quá trình ký. Vui lòng thử lại",
-                    };
                 }
                 _logger.Info("END signpdf:" + signPdfRequest.serinumber);
                 return new SignPdfResponse
