@@ -9,7 +9,7 @@ static class AppUtils
 {
     /// <summary>
     /// Starts this same executable in /dumpdf mode to render pages to pngFile + ".0", ".1" and so
-    /// on. It returns without waiting, so the images may not exist yet when the caller reads them.
+    /// on, and returns once that child has ended.
     /// </summary>
     public static string DumpPdfToJpg(string pdfFile)
     {        
@@ -21,7 +21,7 @@ static class AppUtils
           Arguments = $"\"{Assembly.GetExecutingAssembly().Location}\" /dumpdf \"{pdfFile}\" \"{pngFile}\"",
           
           UseShellExecute = false
-        });
+        }).WaitForExit();
         // GetTempFileName creates an empty file; only its unique name is needed as the prefix for
         // the page images.
         try{

@@ -216,8 +216,7 @@ namespace GtkMimeTor.Tests
                 Messages.Clear();
                 form.Destroy();
             });
-            for (int i = 0; i < 300 && !(File.Exists(Path.Combine(Home, "visor.key")) && new FileInfo(Path.Combine(Home, "visor.key")).Length > 0); i++)
-                Thread.Sleep(100);
+            // The child has ended by the time the preview reads the pages.
             Assert.Equal("ABCDE", File.ReadAllText(Path.Combine(Home, "visor.key")));
         }
 
@@ -366,18 +365,43 @@ namespace GtkMimeTor.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Home, "doc[FU].pdf")));
             Assert.Throws<ArgumentException>(() => signer.SavePDF(Pdf, new byte[0], false));
 
+            // Subir on a window that holds signed bytes: the click returns before the server answers, and the answer
+            // is shown once it comes.
             var url = FreeUrl() + "subir/";
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(url);
                 listener.Start();
-                var post = LxSigner.PdfPostAsync(Encoding.ASCII.GetBytes("%PDF-signed"), "subida.pdf", url);
-                var context = listener.GetContext();
-                var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                context.Response.StatusCode = 201;
-                context.Response.Close();
-                Assert.Equal(HttpStatusCode.Created, post.Result.StatusCode);
-                Assert.Equal("POST", context.Request.HttpMethod);
+                var clicked = new ManualResetEventSlim();
+                HttpListenerRequest request = null;
+                string body = null;
+                new Thread(() =>
+                {
+                    var context = listener.GetContext();
+                    request = context.Request;
+                    body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    clicked.Wait(10000);
+                    context.Response.StatusCode = 201;
+                    context.Response.Close();
+                }) { IsBackground = true }.Start();
+                OnGtk(() =>
+                {
+                    var form = new MainForm();
+                    Messages.Clear();
+                    typeof(MainForm).GetField("signedPdf", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, Encoding.ASCII.GetBytes("%PDF-signed"));
+                    All(form).OfType<Entry>().First().Text = Path.Combine(Home, "subida.pdf");
+                    All(form).OfType<Entry>().Single(e => e.TooltipText == "URL de subida").Text = url;
+                    Find(form, "Subir").Sensitive = true;
+                    Find(form, "Subir").Click();
+                    clicked.Set();
+                    var end = DateTime.Now.AddSeconds(30);
+                    while (Messages.Count == 0 && DateTime.Now < end)
+                        Application.RunIteration(false);
+                    Assert.Equal(new[] { "Respuesta: 201 Created" }, Messages);
+                    Messages.Clear();
+                    form.Destroy();
+                });
+                Assert.Equal("POST", request.HttpMethod);
                 Assert.Contains("name=file; filename=subida.pdf", body);
                 Assert.Contains("\r\n\r\n%PDF-signed\r\n", body);
             }

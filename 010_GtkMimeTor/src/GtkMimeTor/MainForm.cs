@@ -159,11 +159,12 @@ namespace GtkMimeTor
             AppUtils.MsgBox(this, "Guardado en " + path, "MimeTor", ButtonsType.Ok);
         }
 
-        void OnUpload(object sender, EventArgs e)
+        // Awaited, so the window goes on answering while the post runs; the answer is shown back on the Gtk thread.
+        async void OnUpload(object sender, EventArgs e)
         {
             try
             {
-                var response = LxSigner.PdfPostAsync(signedPdf, System.IO.Path.GetFileName(txtPdf.Text), txtUrl.Text).GetAwaiter().GetResult();
+                var response = await LxSigner.PdfPostAsync(signedPdf, System.IO.Path.GetFileName(txtPdf.Text), txtUrl.Text);
                 AppUtils.MsgBox(this, "Respuesta: " + (int)response.StatusCode + " " + response.ReasonPhrase, "MimeTor", ButtonsType.Ok);
             }
             catch (Exception ex)
