@@ -1,7 +1,7 @@
 // Stand-in for the SMTP submission server (smtp.gmail.com:587) that 015_SendEmail sends the licence mail to.
 // Usage: SmtpServer.exe <port> <data folder>
 // Data folder: smtp.pfx (the server certificate with its key, empty password) and users.txt ("user password" per
-// line). It speaks EHLO, STARTTLS, AUTH PLAIN/LOGIN (only after STARTTLS), MAIL, RCPT, DATA, RSET, NOOP and QUIT,
+// line). It speaks EHLO, STARTTLS, AUTH LOGIN (only after STARTTLS), MAIL, RCPT, DATA and QUIT,
 // asks for TLS and a known user before MAIL, and stores each message it receives as mail/<id>.eml.
 using System;
 using System.IO;
@@ -64,11 +64,9 @@ namespace SmtpServer
                 if (verb == "EHLO")
                 {
                     writer.WriteLine("250-" + Dns.GetHostName());
-                    writer.WriteLine(tls ? "250-AUTH LOGIN PLAIN" : "250-STARTTLS");
+                    writer.WriteLine(tls ? "250-AUTH LOGIN" : "250-STARTTLS");
                     writer.WriteLine("250 8BITMIME");
                 }
-                else if (verb == "HELO" || verb == "NOOP")
-                    writer.WriteLine("250 OK");
                 else if (verb == "STARTTLS" && !tls)
                 {
                     writer.WriteLine("220 Ready to start TLS");
@@ -82,23 +80,13 @@ namespace SmtpServer
                 else if (verb == "AUTH" && tls)
                 {
                     string[] parts = arg.Split(' ');
-                    string name, password;
-                    if (parts[0].ToUpperInvariant() == "PLAIN")
-                    {
-                        string[] plain = Decode(parts.Length > 1 ? parts[1] : Ask(reader, writer, "")).Split('\0');
-                        name = plain.Length == 3 ? plain[1] : "";
-                        password = plain.Length == 3 ? plain[2] : "";
-                    }
-                    else if (parts[0].ToUpperInvariant() == "LOGIN")
-                    {
-                        name = Decode(parts.Length > 1 ? parts[1] : Ask(reader, writer, "Username:"));
-                        password = Decode(Ask(reader, writer, "Password:"));
-                    }
-                    else
+                    if (parts[0].ToUpperInvariant() != "LOGIN")
                     {
                         writer.WriteLine("504 5.5.4 Unrecognized authentication type");
                         continue;
                     }
+                    string name = Decode(parts.Length > 1 ? parts[1] : Ask(reader, writer, "Username:"));
+                    string password = Decode(Ask(reader, writer, "Password:"));
                     bool known = File.ReadAllLines(Path.Combine(DataDir, "users.txt"))
                         .Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                         .Any(u => u.Length == 2 && u[0] == name && u[1] == password);
@@ -134,11 +122,6 @@ namespace SmtpServer
                     Console.WriteLine($"Stored mail from {user} ({from}) in {path}");
                     from = null;
                     writer.WriteLine("250 2.0.0 OK " + id);
-                }
-                else if (verb == "RSET")
-                {
-                    from = null;
-                    writer.WriteLine("250 2.1.5 Flushed");
                 }
                 else if (verb == "QUIT")
                 {

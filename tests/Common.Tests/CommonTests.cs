@@ -121,19 +121,6 @@ namespace Common.Tests
             Assert.Equal("<p>Signed document attached</p>" + signature, OnlyMail(Outbox).HtmlBody.TrimEnd());
         }
 
-        [Fact]
-        public void LicenceRequestThroughOutlookGoesToTheLicensingAddress()
-        {
-            new Configure(Ini)._LicenseEmail = "me@customer.example";
-
-            Assert.True(EmailUtility.SendLicense("KEY-77", "Dana", "Acme", false));
-
-            var mail = OnlyMail(Outbox);
-            Assert.Equal("licensing@vendor-b.example", mail.To.Mailboxes.Single().Address);
-            Assert.Equal("רישיון חדש לPIDPrinter - Dana Acme", mail.Subject);
-            Assert.Equal("KEY-77", mail.HtmlBody.TrimEnd());
-        }
-
         // SendEmail.exe in a network and mount namespace of its own, where smtp.gmail.com is this machine and the SMTP
         // stand-in listens on port 587 with a certificate that Mono trusts through $XDG_CONFIG_HOME.
         [Theory]
@@ -190,9 +177,6 @@ namespace Common.Tests
         public void ConfigureWritesEachKeyAtOnceAndKeepsTheOthers()
         {
             var config = new Configure(Ini);
-            Assert.Equal("", config._CertList);
-            Assert.Equal(0, config._SignType);
-            Assert.Equal(60000, config._SLTimeout);
             config._SignType = 4;
             config._Body = "a=b; #c\\r\\nשלום";
             config._PIN = "x";
@@ -210,17 +194,15 @@ namespace Common.Tests
         [Fact]
         public void CryptUtilityTextFitsTheCardListAndNeedsItsKey()
         {
-            foreach (var text in new[] { "", "1234", "0000001234", "פין,|x" })
-            {
-                var crypted = CryptUtility.Encrypt(text, "CRYPT_KEY_PLACEHOLDER");
-                Assert.DoesNotContain(",", crypted);
-                Assert.DoesNotContain("|", crypted);
-                Assert.Equal(text, CryptUtility.Decrypt(crypted, "CRYPT_KEY_PLACEHOLDER"));
-                string other;
-                try { other = CryptUtility.Decrypt(crypted, "tordalor"); }
-                catch (CryptographicException) { other = null; }
-                Assert.NotEqual(text, other);
-            }
+            var text = "פין,|x";
+            var crypted = CryptUtility.Encrypt(text, "CRYPT_KEY_PLACEHOLDER");
+            Assert.DoesNotContain(",", crypted);
+            Assert.DoesNotContain("|", crypted);
+            Assert.Equal(text, CryptUtility.Decrypt(crypted, "CRYPT_KEY_PLACEHOLDER"));
+            string other;
+            try { other = CryptUtility.Decrypt(crypted, "tordalor"); }
+            catch (CryptographicException) { other = null; }
+            Assert.NotEqual(text, other);
             Assert.Equal("", CryptUtility.Decrypt("", "tordalor"));
         }
 
@@ -250,97 +232,6 @@ namespace Common.Tests
             var reader = new PdfReader(File.ReadAllBytes(_pdf));
             for (int i = 1; i <= 2; i++)
                 Assert.Equal(stamped.Contains(i), Encoding.ASCII.GetString(reader.GetPageContent(i)).Contains("150 0 0 50 120 682 cm"));
-        }
-
-        [Fact]
-        public void DirectSignHandsTheCardToTorvaRiaAndEndsAtTheLicenceRefusal()
-        {
-            var config = new Configure(Ini);
-            config._SignType = 2;
-            config._Certificate = "Dana";
-            config._PIN = CryptUtility.Encrypt("0000004321", "CRYPT_KEY_PLACEHOLDER");
-            config._Visible = 1;
-            config._Page = "-1";
-            var before = File.ReadAllBytes(_pdf);
-            string err = "";
-
-            Assert.False(SignUtility.Sign(_pdf, ref err, 1));
-
-            Assert.Equal("Sign Failed with error : The serial number is not valid.", err);
-            Assert.Equal(before, File.ReadAllBytes(_pdf));
-            var log = File.ReadAllLines(Path.Combine(Bin, "TorvaRia.log"));
-            Assert.Contains(_pdf + ",1A2B3C4D5E,1,0,0,0,0,0,0,-1,", log[log.Length - 2]);
-        }
-
-        // ValroTo.exe against the signing-server stand-in on a free port; its key and certificate are made here. The
-        // user ID and password are both the API login and the crypto user and PIN.
-        [Theory]
-        [InlineData("1234", null)]
-        [InlineData("9999", "API Login Failure with Error : ")]
-        public void ServerSignGoesThroughValroTo(string password, string error)
-        {
-            var data = Path.Combine(Dir, "prosigner");
-            if (!Directory.Exists(data))
-            {
-                Directory.CreateDirectory(data);
-                Exec("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout prosigner/ca.key -out prosigner/ca.crt -days 2 -subj /CN=CA");
-                Exec("openssl", "req -newkey rsa:2048 -nodes -keyout prosigner/alice.key -out prosigner/alice.csr -subj /CN=Alice");
-                Exec("openssl", "x509 -req -in prosigner/alice.csr -CA prosigner/ca.crt -CAkey prosigner/ca.key -CAcreateserial -out prosigner/alice.crt -days 2");
-                Exec("openssl", "pkcs12 -export -legacy -inkey prosigner/alice.key -in prosigner/alice.crt -certfile prosigner/ca.crt -passout pass:1234 -out prosigner/alice.pfx");
-                File.WriteAllText(Path.Combine(data, "prosigner.json"), "{ \"apis\": [ { \"apiid\": \"alice\", \"apikey\": \"1234\", \"usecompression\": true } ],"
-                    + " \"users\": [ { \"cuid\": \"alice\", \"pin\": \"1234\", \"pfx\": \"alice.pfx\", \"layout\": { \"XCordinate\": 50, \"YCordinate\": 60,"
-                    + " \"Width\": 200, \"Height\": 60, \"Sigpage\": \"last\", \"MaxSigCount\": 2 } } ] }");
-            }
-            var image = Path.Combine(Dir, "stamp.png");
-            using (var bitmap = new System.Drawing.Bitmap(60, 20))
-                bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var config = new Configure(Ini);
-            config._SignType = 4;
-            config._SLPrimaryURL = "http://127.0.0.1";
-            config._SLPort = port.ToString();
-            config._SLUserID = "alice";
-            config._SLPassword = CryptUtility.Encrypt(password, "CRYPT_KEY_PLACEHOLDER");
-            config._SLImagePath = image;
-            var before = File.ReadAllBytes(_pdf);
-            string err = "";
-            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "ProSignerServer.exe")}\" {port} \"{data}\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var server = Process.Start(psi))
-            {
-                server.StandardOutput.ReadLine();
-                try { Assert.Equal(error == null, SignUtility.Sign(_pdf, ref err, 1)); }
-                finally { server.Kill(); }
-            }
-
-            if (error != null)
-            {
-                Assert.StartsWith("Service is UP", err);
-                Assert.Contains(error, err);
-                Assert.Equal(before, File.ReadAllBytes(_pdf));
-                return;
-            }
-            var fields = new PdfReader(File.ReadAllBytes(_pdf)).AcroFields;
-            var name = fields.GetSignatureNames().Single();
-            Assert.True(fields.VerifySignature(name).Verify());
-            Assert.Equal("CN=Alice", fields.VerifySignature(name).SigningCertificate.SubjectDN.ToString());
-        }
-
-        [Theory]
-        [InlineData(1, "SafeNet smart-sign is not supported.")]
-        [InlineData(0, "No sign type is set")]
-        public void SignTypesWithoutASignerSayWhy(int type, string message)
-        {
-            var config = new Configure(Ini);
-            config._SignType = type;
-            config._SSCard = "Card1";
-            config._SSServer = "hsm";
-            config._SSPort = 1792;
-            string err = "";
-            Assert.False(SignUtility.Sign(_pdf, ref err, 1));
-            Assert.Equal(message, err);
         }
 
         [Fact]

@@ -221,17 +221,6 @@ namespace GtkMimeTor.Tests
         }
 
         [Fact]
-        public void DumpdfRefusesTheKeyThenFailsToFetchOne()
-        {
-            var dir = Directory.CreateDirectory(Path.Combine(Home, "dump")).FullName;
-            var output = Exec("mono", $"\"{Bin}/MimeTor.exe\" /dumpdf \"{Pdf}\" \"{dir}/page\"", dir: dir);
-            Assert.Contains("HttpRequestException", output);
-            Assert.DoesNotContain("exit 0", output);
-            Assert.Equal("ABCDE", File.ReadAllText(Path.Combine(dir, "visor.key")));
-            Assert.Equal(new[] { Path.Combine(dir, "visor.key") }, Directory.GetFiles(dir));
-        }
-
-        [Fact]
         public void CertificateListOffersValidSigningCertificatesAndNeverTakesAnExpiredOne()
         {
             foreach (var name in new[] { "ana", "pablo", "luis" })

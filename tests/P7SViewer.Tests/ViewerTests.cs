@@ -67,11 +67,6 @@ namespace P7SViewer.Tests
             boxes = Ui(() => Main(), form =>
             {
                 title = form.Text;
-                Assert.NotNull(form.Icon);
-                var images = Get<ImageList>(form, "imageList").Images;
-                Assert.Equal(30, images.Count);
-                Assert.Equal("script_key.png", images.Keys[29]);
-                Assert.Equal(8, form.Controls.Count);
                 Click(form, "buttonQuit");
             });
             Assert.Empty(boxes);

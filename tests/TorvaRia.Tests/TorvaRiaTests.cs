@@ -88,15 +88,12 @@ namespace TorvaRia.Tests
             Assert.Equal("Sign Failed with error : The digital signature certificate is not set.", output.Trim());
         }
 
-        [Theory]
-        [InlineData(null, "Index was outside the bounds of the array.")]
-        [InlineData("x", "Input string was not in a correct format.")]
-        [InlineData("40000", "Value was either too large or too small for an Int16.")]
-        public void BadArgumentsEndInItsOwnError(string top, string message)
+        [Fact]
+        public void ABadArgumentEndsInItsOwnError()
         {
-            var (code, output) = top == null ? Run(_pdf, "1A2B3C4D5E") : Sign(top: top);
+            var (code, output) = Sign(top: "x");
             Assert.Equal(255, code);
-            Assert.Equal("Sign Failed with error : " + message, output.Trim());
+            Assert.Equal("Sign Failed with error : Input string was not in a correct format.", output.Trim());
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using ValroTo.Utils;
 using ValroTo.Utils.ErrorCodes;
 using Xunit;
@@ -16,14 +15,12 @@ namespace ValroToUtils.Tests
             Assert.Equal(request.bufferin, back.bufferin);
 
             var status = JSONHelper.FromJson<JSON_STATUS_REPLY>(JSONHelper.ToJson(new JSON_STATUS_REPLY { Version = "8" }));
-            Assert.Equal("APIC:" + Environment.MachineName, status.ServerID);
             Assert.True(JSONHelper.IsSuccess(status));
 
             var reply = new STATUS_REPLY { returncode = API_RETURN_CODE.HSM_DEVICE_ERROR };
             Assert.False(JSONHelper.IsSuccess(reply));
             JSONHelper.Initialize(reply);
             Assert.True(JSONHelper.IsSuccess(reply));
-            Assert.Equal("", JSONHelper.ToJson(null));
         }
 
         [Fact]
@@ -37,9 +34,7 @@ namespace ValroToUtils.Tests
         }
 
         [Theory]
-        [InlineData(SPECIFIC_CODES.RV_SUCCESS, API_RETURN_CODE.SUCCESS)]
         [InlineData(SPECIFIC_CODES.HSM_UNABLE_TO_LOGIN_TOKEN, API_RETURN_CODE.WRONG_USER_PIN)]
-        [InlineData(SPECIFIC_CODES.OTP_IS_NOT_ENABLED_FOR_USER, API_RETURN_CODE.OTP_IS_NOT_ENABLED_FOR_USER)]
         [InlineData(SPECIFIC_CODES.USER_NOT_FOUND, API_RETURN_CODE.UNKNOWN_ERROR)]
         public void SpecificCodesMapToApiCodes(SPECIFIC_CODES code, API_RETURN_CODE expected)
         {

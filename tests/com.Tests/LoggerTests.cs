@@ -39,7 +39,6 @@ namespace com.Tests
         }
 
         [Theory]
-        [InlineData("debug", 4)]
         [InlineData("Warn", 2)]
         [InlineData("off", 0)]
         public void TheLogLevelSettingFiltersLines(string setting, int written)

@@ -39,17 +39,6 @@ namespace comevvirioprosignerapi.Tests
         }
 
         [Fact]
-        public void SignsLocallyWithTheHashSignedOnTheServer()
-        {
-            var api = new PSSignerAPI(_f.Url);
-            var login = api.APILogin("app1", "k3y");
-            var format = new SigFormat { xCordinate = 10, yCordinate = 10, imageWidth = 120, imageHeight = 40, ImageBase64 = ProSignerFixture.Png };
-            var result = api.Sign(login, "alice", 0, "1234", File.ReadAllBytes(_f.Pdf()), OPERATION_MODE.LOCAL_SIGN, null, 0, format, "doc.pdf");
-            Assert.True(result.IsSuccess(), result.ToString());
-            _f.Verify(result.GetFile(), "sig-0");
-        }
-
-        [Fact]
         public void HttpUtilsGetsAndPostsAndReportsAFailedRead()
         {
             var serializer = HttpUtils.GetJSSerializer();

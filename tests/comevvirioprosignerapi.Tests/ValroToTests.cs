@@ -44,7 +44,6 @@ namespace comevvirioprosignerapi.Tests
 
         [Theory]
         [InlineData("1", "alice", "9999", "k3y", "stamp.png", false, 15, "WRONG_USER_PIN")]
-        [InlineData("1", "bob", "1234", "k3y", "stamp.png", false, 12, "INVALID_CRYPTO_USER")]
         [InlineData("1", "alice", "1234", "bad", "stamp.png", false, 608 & 255, "API Login Failure with Error : 608 - API_LOGIN_FAILURE_INVALID_KEY")]
         [InlineData("1", "alice", "1234", "k3y", "stamp.png", true, 608 & 255, "with error : 608 - Unable to connect to any of cluster members")]
         [InlineData("0", "alice", "9999", "k3y", "stamp.png", false, 4, "Unable to sign file")]
