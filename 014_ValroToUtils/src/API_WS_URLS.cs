@@ -27,8 +27,8 @@ namespace ValroTo.Utils
         public const String PROSIGNER_API_SIGN_FILE = ControllerName + delimeter + SIGN_FILE;
         public const String PROSIGNER_API_SIGN_HASH = ControllerName + delimeter + SIGN_HASH;
         public const String PROSIGNER_API_GET_CONFIG = ControllerName + delimeter + GET_CONFIG;
-        public const String PROSIGNER_API_ENCRYPT = ControllerName + "//" + ENCRYPT;
-        public const String PROSIGNER_API_DECRYPT = ControllerName + "//" + DECRYPT;
+        public const String PROSIGNER_API_ENCRYPT = ControllerName + delimeter + ENCRYPT;
+        public const String PROSIGNER_API_DECRYPT = ControllerName + delimeter + DECRYPT;
 
 
         //NODE methods

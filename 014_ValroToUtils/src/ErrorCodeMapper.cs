@@ -24,7 +24,7 @@ namespace ValroTo.Utils
         /// Lazily created shared instance; getInstance does no locking, so two threads calling it
         /// first at the same time may each build one.
         /// </summary>
-        private static ErrorCodeMapper instance = null;
+        private static volatile ErrorCodeMapper instance = null;
 
        
 
@@ -32,10 +32,11 @@ namespace ValroTo.Utils
         {
             if (instance == null)
             {
-                instance = new ErrorCodeMapper();
-                // The table is filled before getInstance returns, so callers always see it
-                // complete in single-threaded use.
-                instance.init();
+                ErrorCodeMapper mapper = new ErrorCodeMapper();
+                // The table is filled before the instance is shared, so no caller sees it empty
+                // or partly filled.
+                mapper.init();
+                instance = mapper;
             }
 
             return instance;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text;
 
@@ -9,8 +10,8 @@ namespace ValroTo.Utils.Diagnostics
     /// </summary>
     public class PerformanceCounter
     {
-        public static Dictionary<string, DateTime> counters_start = new Dictionary<string, DateTime>();
-        public static Dictionary<string, DateTime> counters_end = new Dictionary<string, DateTime>();
+        public static ConcurrentDictionary<string, DateTime> counters_start = new ConcurrentDictionary<string, DateTime>();
+        public static ConcurrentDictionary<string, DateTime> counters_end = new ConcurrentDictionary<string, DateTime>();
 
         public static void TickStart(string id)
         {
@@ -40,11 +41,8 @@ namespace ValroTo.Utils.Diagnostics
 
         public static void Clear()
         {
-            foreach (string k in counters_start.Keys)
-            {
-                counters_start = new Dictionary<string, DateTime>();
-                counters_end = new Dictionary<string, DateTime>();
-            }
+            counters_start = new ConcurrentDictionary<string, DateTime>();
+            counters_end = new ConcurrentDictionary<string, DateTime>();
         }
 
         /// <summary>
