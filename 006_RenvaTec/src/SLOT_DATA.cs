@@ -22,9 +22,7 @@ namespace RenvaTec
         /// </summary>
         public override string ToString()
         {
-            // The interpolated string is already fully formatted before string.Format sees it, so
-            // a brace inside Label would be read as a format item and could throw.
-            return string.Format($"ID: {Id}, Label: {Label}");
+            return $"ID: {Id}, Label: {Label}";
         }
     }
 }

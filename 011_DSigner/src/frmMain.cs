@@ -602,9 +602,8 @@ namespace DSigner
                     string fd;
                     // A file already ending in "p7s" keeps its name, so a further signature is
                     // applied to the existing signature file. Other files get ".p7s" appended,
-                    // e.g. a.pdf becomes a.pdf.p7s. A name under 3 characters makes Substring
-                    // throw, and that is reported as an error on that file.
-                    if (file.Name.ToString().Substring(file.Name.ToString().Length - 3, 3) == "p7s")//Addition sign
+                    // e.g. a.pdf becomes a.pdf.p7s.
+                    if (file.Name.ToString().EndsWith("p7s"))//Addition sign
                         fd = target.FullName + "\\" + file.Name;
                     else
                         fd = target.FullName + "\\" + file.Name + ".p7s";
@@ -657,7 +656,7 @@ namespace DSigner
                         }
                     }
                     string fd;
-                    if (file.Name.ToString().Substring(file.Name.ToString().Length - 3, 3) == "p7s")//Addition sign
+                    if (file.Name.ToString().EndsWith("p7s"))//Addition sign
                         fd = target.FullName + "\\" + file.Name;
                     else
                         fd = target.FullName + "\\" + file.Name + ".p7s";

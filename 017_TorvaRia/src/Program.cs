@@ -178,15 +178,15 @@ namespace TorvaRia
             }
 
 
-            short posleft = Convert.ToInt16(nLeft); //Left 
+            short posleft = Convert.ToInt16(left); //Left 
             // The top argument is measured down from the top edge, while the rectangle's y is
             // taken from point.Y. So y = point.Y - top - height; for example 842 - 100 - 50 = 692.
             // Convert.ToInt16 throws OverflowException outside -32768..32767.
-            short postop = Convert.ToInt16(point.Y - Convert.ToInt16(nTop) - Convert.ToInt16(nHeight)); //Top
+            short postop = Convert.ToInt16(point.Y - Convert.ToInt16(top) - Convert.ToInt16(height)); //Top
 
-            short width1 = Convert.ToInt16(nWidth);
-            short height1 = Convert.ToInt16(nHeight);
-            pdf.SignatureAdvancedPosition = new Rectangle((int)posleft, (int)postop, (int)Convert.ToInt16(nWidth), (int)Convert.ToInt16(nHeight));
+            short width1 = Convert.ToInt16(width);
+            short height1 = Convert.ToInt16(height);
+            pdf.SignatureAdvancedPosition = new Rectangle((int)posleft, (int)postop, (int)Convert.ToInt16(width), (int)Convert.ToInt16(height));
 
             pdf.VisibleSignature = bVisible;
             if (bVisible == true)

@@ -63,7 +63,7 @@ namespace ValroTo.Logger.snmp
                         community,      // community string
                         new Oid(OID_VALROTO_ORGANIZATION + ".0"),       // enterprise oid
                         new IpAddress(sourceIp),   // sender address
-                        3,              // generic trap
+                        6,              // generic trap: enterprise specific
                         0,              // specific trap
                         13432,          // time-stamp
                         coll
