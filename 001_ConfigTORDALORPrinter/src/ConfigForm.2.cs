@@ -212,9 +212,7 @@ namespace ConfigTORDALORPrinter
                     txtSLContact.Text = config._SLContact;
                     txtSLImagePath.Text = config._SLImagePath;
                     chkSLImageOnly.Checked = config._SLImageOnly == 1;
-                    // Only checks that a path is set, not that the file exists; a missing file
-                    // throws and ends the load at this point.
-                    if (config._SLImagePath.Length > 0)
+                    if (File.Exists(config._SLImagePath))
                     {
                         picSLImage.SizeMode = PictureBoxSizeMode.Zoom;
                         picSLImage.Image = new Bitmap(config._SLImagePath);

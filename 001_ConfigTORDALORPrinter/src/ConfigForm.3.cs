@@ -24,6 +24,7 @@ namespace ConfigTORDALORPrinter
                 // handler Explorer actually uses for PDF files.
                 RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(".pdf");
                 String sKeyName = regKey.GetValue("").ToString();
+                regKey.Close();
 
                 // When the ProgID has a CurVer subkey, its default value names the versioned
                 // ProgID that Explorer follows, so that one replaces sKeyName. Without a CurVer
@@ -32,12 +33,14 @@ namespace ConfigTORDALORPrinter
                 if (regKey != null)
                 {
                     sKeyName = regKey.GetValue("").ToString();
+                    regKey.Close();
                 }
                 regKey = Registry.LocalMachine.OpenSubKey("Software\\Classes\\" + sKeyName + "\\Shell", true);
                 // The existing command under oldKey is reused when present, so a renamed entry
                 // keeps its command line. Only when that command is missing is a new one built
                 // from the startup folder.
                 RegistryKey regKeyOld = regKey.OpenSubKey(oldKey + "\\command", true);
+                regKey.Close();
                 String sPath = "";
                 if (regKeyOld == null)
                 {
@@ -49,6 +52,7 @@ namespace ConfigTORDALORPrinter
                 else
                 {
                     sPath = regKeyOld.GetValue("").ToString();
+                    regKeyOld.Close();
                 }
                 // The old entry must be deleted before the new one is created. When oldKey equals
                 // newKey, this order means the key is rebuilt with the saved command instead of
@@ -316,9 +320,11 @@ namespace ConfigTORDALORPrinter
                 if (OpenFile1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     picImage.SizeMode = PictureBoxSizeMode.Zoom;
-                    // The Bitmap keeps the image file open while it is displayed. An unreadable
-                    // image ends in the catch block below.
+                    // The Bitmap keeps the image file open while it is displayed, so the one it
+                    // replaces is disposed. An unreadable image ends in the catch block below.
+                    System.Drawing.Image old = picImage.Image;
                     picImage.Image = new System.Drawing.Bitmap(OpenFile1.FileName);
+                    if (old != null) old.Dispose();
                     txtImage.Text = OpenFile1.FileName;
                 }
             }
@@ -546,7 +552,9 @@ namespace ConfigTORDALORPrinter
                 if (OpenFile1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     picIOImg.SizeMode = PictureBoxSizeMode.Zoom;
+                    System.Drawing.Image old = picIOImg.Image;
                     picIOImg.Image = new System.Drawing.Bitmap(OpenFile1.FileName);
+                    if (old != null) old.Dispose();
                     txtIOImgPath.Text = OpenFile1.FileName;
                 }
             }
@@ -732,7 +740,9 @@ namespace ConfigTORDALORPrinter
                 if (OpenFile1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     picSLImage.SizeMode = PictureBoxSizeMode.Zoom;
+                    System.Drawing.Image old = picSLImage.Image;
                     picSLImage.Image = new System.Drawing.Bitmap(OpenFile1.FileName);
+                    if (old != null) old.Dispose();
                     txtSLImagePath.Text = OpenFile1.FileName;
                 }
             }
@@ -807,6 +817,7 @@ namespace ConfigTORDALORPrinter
             {
                 System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(txtImage.Text);
                 picImage.SizeMode = PictureBoxSizeMode.StretchImage;
+                if (picImage.Image != null) picImage.Image.Dispose();
                 picImage.Image = bitmap;
             }
 

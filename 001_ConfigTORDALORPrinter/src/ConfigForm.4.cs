@@ -40,7 +40,8 @@ namespace ConfigTORDALORPrinter
                             // treats the card as permanently saved.
                             DateTime dtAG = DateTime.ParseExact(a, "ddMMyy", CultureInfo.InvariantCulture);
                             // Days are counted from today's date. Zero or fewer means the saved
-                            // PIN has expired, so the configured PIN is cleared.
+                            // PIN has expired, so the configured PIN is cleared and neither shown nor
+                            // used for the serial number.
                             int days = Convert.ToInt32((dtAG - System.DateTime.Now.Date).TotalDays);
                             if (days <= 0)
                             {
@@ -53,6 +54,7 @@ namespace ConfigTORDALORPrinter
                                     lblSaveSign.Text = "PIN not Saved";
                                 }
                                 config._PIN = "";
+                                sPIN = "";
                             }
                             else if (bHeb)
                             {

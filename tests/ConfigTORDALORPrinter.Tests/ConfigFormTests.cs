@@ -285,7 +285,7 @@ namespace ConfigTORDALORPrinter.Tests
             Assert.Equal(("Work", "1A2B3C4D5E"), (config._SignName, config._SerialNumber));
         }
 
-        // The stored PIN begins with its expiry (ddMMyy), or 000000 when it is kept for good; an expired one is cleared.
+        // The stored PIN begins with its expiry (ddMMyy), or 000000 when it is kept for good; an expired one is cleared, not shown.
         [Theory]
         [InlineData(-1, "PIN not Saved", "")]
         [InlineData(5, "PIN saved for 5 days", "x")]
@@ -295,7 +295,7 @@ namespace ConfigTORDALORPrinter.Tests
             var prefix = days == 0 ? "000000" : DateTime.Now.AddDays(days).ToString("ddMMyy");
             var crypted = CryptUtility.Encrypt(prefix + "4321", "CRYPT_KEY_PLACEHOLDER");
             Config("SignType=2;SignName=Work;PIN=x;CertList=Work,Dana,1A2B3C4D5E," + crypted + ",0");
-            Run(f => Assert.Equal((shown, "4321"), (Text(f, "lblSaveSign"), Text(f, "txtPin").Substring(Text(f, "txtPin").Length - 4))));
+            Run(f => Assert.Equal((shown, pin == "" ? "" : "4321"), (Text(f, "lblSaveSign"), Text(f, "txtPin"))));
             Assert.Equal(pin, new Configure(Ini)._PIN);
         }
 
@@ -316,7 +316,7 @@ namespace ConfigTORDALORPrinter.Tests
         [Fact]
         public void SmartSignTypeSurvivesLoadAndSave()
         {
-            Config("Advanced=1;SignType=1;SSCard=Card1;SSServer=hsm;SSPort=1792");
+            Config("Advanced=1;SignType=1;SSCard=Card1;SSServer=hsm;SSPort=1792;SLImagePath=/missing.png");
             var (form, boxes) = Run(f =>
             {
                 Assert.Equal((1, "Card1", true, false), (Get<ComboBox>(f, "cmbSignType").SelectedIndex, Text(f, "txtCardName"), Get<TabPage>(f, "tabSmartSign").Enabled, Get<TabPage>(f, "tabDirectSign").Enabled));
