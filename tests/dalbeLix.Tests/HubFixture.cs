@@ -89,7 +89,7 @@ namespace dalbeLix.Tests
             _tsa.StandardOutput.ReadLine();
             SetTsa(false);
             int port = FreePort();
-            File.WriteAllText("dalbeLix.exe.config", "<configuration><appSettings><add key=\"port\" value=\"" + port + "\" /></appSettings></configuration>");
+            File.WriteAllText("dalbeLix.exe.config", "<configuration><appSettings><add key=\"port\" value=\"" + port + "\" /><add key=\"origins\" value=\"http://bank.example\" /></appSettings></configuration>");
             Client.BaseAddress = new Uri("http://localhost:" + port + "/api/");
             _hub = Start("dalbeLix.exe");
             for (int i = 0; i < 100; i++)

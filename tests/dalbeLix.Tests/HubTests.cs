@@ -37,11 +37,14 @@ namespace dalbeLix.Tests
             preflight.Headers.Add("Access-Control-Request-Method", "POST");
             preflight.Headers.Add("Access-Control-Request-Headers", "content-type");
             HttpResponseMessage response = _hub.Client.SendAsync(preflight).Result;
-            Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            Assert.Equal("http://bank.example", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
             Assert.Equal("content-type", response.Headers.GetValues("Access-Control-Allow-Headers").Single());
             var post = new HttpRequestMessage(HttpMethod.Post, "HubClient/GetCert") { Content = new StringContent("") };
             post.Headers.Add("Origin", "http://bank.example");
-            Assert.Equal("*", _hub.Client.SendAsync(post).Result.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            Assert.Equal("http://bank.example", _hub.Client.SendAsync(post).Result.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            var other = new HttpRequestMessage(HttpMethod.Post, "HubClient/GetCert") { Content = new StringContent("") };
+            other.Headers.Add("Origin", "http://other.example");
+            Assert.False(_hub.Client.SendAsync(other).Result.Headers.Contains("Access-Control-Allow-Origin"));
         }
 
         [Fact]
@@ -165,6 +168,8 @@ namespace dalbeLix.Tests
             using (var form = new frm_Waiting(() => { System.Threading.Thread.Sleep(300); ran = true; }))
                 form.ShowDialog();
             Assert.True(ran);
+            using (var form = new frm_Waiting(() => throw new InvalidOperationException("failed")))
+                Assert.Equal(System.Windows.Forms.DialogResult.Abort, form.ShowDialog());
         }
 
         static string Pdf()

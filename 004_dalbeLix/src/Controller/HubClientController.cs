@@ -23,7 +23,7 @@ using dalbeLix.Forms;
 
 namespace dalbeLix.Controller
 {
-    [EnableCorsAttribute("*", "*", "*")]
+    [nCors]
     public class HubClientController : ApiController
     {
         private static readonly ILog _logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);

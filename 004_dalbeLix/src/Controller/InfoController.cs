@@ -3,10 +3,11 @@ using System.Web.Http;
 using dalbeLix.Service;
 using System.Security.Cryptography.X509Certificates;
 using System.Web.Http.Cors;
+using dalbeLix.Common;
 
 namespace dalbeLix.Controller
 {
-    [EnableCorsAttribute("*", "*", "*")]
+    [nCors]
     public class InfoController : ApiController
     {
         [HttpPost]

@@ -3,10 +3,11 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Web.Http;
 using System.Web.Http.Cors;
+using dalbeLix.Common;
 
 namespace dalbeLix.Controller
 {
-    [EnableCorsAttribute("*", "*", "*")]
+    [nCors]
     public class SignHashController : ApiController
     {
         [HttpPost]

@@ -24,6 +24,9 @@ namespace dalbeLix.Forms
             Task.Factory.StartNew(Worker)
                     .ContinueWith(delegate(Task t)
                     {
+                        // A worker that threw closes the form with Abort, not as a finished job.
+                        if (t.IsFaulted)
+                            this.DialogResult = DialogResult.Abort;
                         this.Close();
                     }, TaskScheduler.FromCurrentSynchronizationContext());
         }

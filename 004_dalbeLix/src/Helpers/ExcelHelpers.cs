@@ -9,13 +9,13 @@ namespace dalbeLix.Helpers
     {
         public static List<ListSignatureForExcel> DataForExcels = new List<ListSignatureForExcel>();
         /// <summary>
-        /// The workbook must already exist at this path with at least one sheet.
+        /// The workbook must already exist at testfolder/test.xlsx beside the program with at least one sheet.
         /// </summary>
         public static void AddRowToExcel(List<ListSignatureForExcel> listSignatureForExcels)
         {
             // EPPlus requires the license context to be set before a package is created.
             ExcelPackage.LicenseContext = LicenseContext.Commercial;
-            string excelPath = @"D:\LanlaDor\HSMduan\KDTTCT\TCTCLIENT\testfolder\test.xlsx";
+            string excelPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "testfolder", "test.xlsx");
 
             using (ExcelPackage package = new ExcelPackage(new FileInfo(excelPath)))
             {
@@ -30,7 +30,7 @@ namespace dalbeLix.Helpers
                 for (int i = 0; i < listSignatureForExcels.Count; i++)
                 {
                     // Thêm dữ liệu vào các ô cụ thể trong dòng kế tiếp
-                    worksheet.Cells[newRow, 1].Value = rowCount;
+                    worksheet.Cells[newRow, 1].Value = newRow - 1;
                     worksheet.Cells[newRow, 2].Value = listSignatureForExcels[i].FileName;
                     worksheet.Cells[newRow, 3].Value = listSignatureForExcels[i].FileSignature;
                     worksheet.Cells[newRow, 4].Value = listSignatureForExcels[i].NumberSignature;
@@ -41,6 +41,7 @@ namespace dalbeLix.Helpers
                         t = t + 1;
                         worksheet.Cells[newRow, t].Value = item;
                     }
+                    newRow++;
                 }
 
                 // Lưu thay đổi vào file Excel

@@ -294,7 +294,7 @@ namespace dalbeLix.Service
 
         /// <summary>
         /// Ids are looked up as Id, then id, then ID, and last as any attribute with one of those
-        /// local names in any namespace. The first match in document order wins.
+        /// local names or iD in any namespace. The first match in document order wins.
         /// </summary>
         private class CustomSignedXml : SignedXml
         {
@@ -316,7 +316,7 @@ namespace dalbeLix.Service
                 result = document.SelectSingleNode("//*[@ID='" + idValue + "']") as XmlElement;
                 if (result != null) return result;
                 XmlNamespaceManager nsManager = new XmlNamespaceManager(document.NameTable);
-                result = document.SelectSingleNode("//*[@*[local-name()='Id' or local-name()='id' or local-name()='ID']='" + idValue + "']", nsManager) as XmlElement;
+                result = document.SelectSingleNode("//*[@*[local-name()='Id' or local-name()='id' or local-name()='ID' or local-name()='iD']='" + idValue + "']", nsManager) as XmlElement;
                 return result;
             }
         }
