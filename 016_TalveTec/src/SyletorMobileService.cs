@@ -28,7 +28,7 @@ namespace TalveTec
         private SyletorMobileService()
         {
             this._mVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
         public static SyletorMobileService GetInstance()
@@ -207,7 +207,7 @@ namespace TalveTec
 
                 var url = this._mBaseServerUrl + "/" + string.Format(this._mPullDocument, documentTo.DocumentId, extra);
 
-                authenticatedHttpClient.GetAsync(url).Wait();
+                authenticatedHttpClient.GetAsync(url).Result.EnsureSuccessStatusCode();
             }
         }
     }
