@@ -79,7 +79,8 @@ namespace TalveTec
                     var loginResult = JsonConvert.DeserializeObject<LoginResultTo>(result.Content.ReadAsStringAsync().Result);
 
                     this._mAccessToken   = loginResult.AccessToken;
-                    this._mBaseServerUrl = loginResult.ServerAPIUrl.Replace("/api", "").TrimEnd('/');
+                    // Only "/api" path segments go, not the "api" of a host name such as api.example.com.
+                    this._mBaseServerUrl = System.Text.RegularExpressions.Regex.Replace(loginResult.ServerAPIUrl, "(?<!/)/api(?=/|$)", "").TrimEnd('/');
                     this._mServerMode    = loginResult.ServerMode;
                 }
             }

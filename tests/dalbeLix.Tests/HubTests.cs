@@ -143,6 +143,7 @@ namespace dalbeLix.Tests
             XmlDocument signed = Load(new MemoryStream(Convert.FromBase64String((string)reply["data"])));
             Assert.True(Verify(signed, (XmlElement)signed.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]));
             Assert.NotEmpty(signed.GetElementsByTagName("SigningTime")[0].InnerText);
+            Assert.Single(signed.GetElementsByTagName("NBan"));
 
             reply = _hub.Post("HubClient/signxml", new { serinumber = Bob, request.cks, request.dataBV, request.dataFile });
             Assert.Equal(500, (int)reply["status"]);

@@ -99,11 +99,11 @@ namespace dalbeLix.Service
                             nodes = paNode.SelectNodes(".");
                         }
                         XmlNode nodeCVdoan = null;
-                        // The path is relative to the document node, so it matches only when
-                        // nodeSignature is the root element.
+                        // The first tagSigner under a nodeSignature element anywhere in the
+                        // document (the container need not be the root element).
                         foreach (XmlNode node in nodes)
                         {
-                            nodeCVdoan = xmlDocumentToSign.SelectSingleNode("*[local-name()='" + nodeSignature + "']/*[local-name()='" + tagSigner + "']");
+                            nodeCVdoan = xmlDocumentToSign.SelectSingleNode("//*[local-name()='" + nodeSignature + "']/*[local-name()='" + tagSigner + "']");
                         }
 
                         // With no container name, the first tagSigner anywhere in the document is
