@@ -28,7 +28,7 @@ namespace TalveTec
         private SyletorMobileService()
         {
             this._mVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
         public static SyletorMobileService GetInstance()
@@ -79,7 +79,8 @@ namespace TalveTec
                     var loginResult = JsonConvert.DeserializeObject<LoginResultTo>(result.Content.ReadAsStringAsync().Result);
 
                     this._mAccessToken   = loginResult.AccessToken;
-                    this._mBaseServerUrl = loginResult.ServerAPIUrl.Replace("/api", "").TrimEnd('/');
+                    // Only "/api" path segments go, not the "api" of a host name such as api.example.com.
+                    this._mBaseServerUrl = System.Text.RegularExpressions.Regex.Replace(loginResult.ServerAPIUrl, "(?<!/)/api(?=/|$)", "").TrimEnd('/');
                     this._mServerMode    = loginResult.ServerMode;
                 }
             }
@@ -207,7 +208,7 @@ namespace TalveTec
 
                 var url = this._mBaseServerUrl + "/" + string.Format(this._mPullDocument, documentTo.DocumentId, extra);
 
-                authenticatedHttpClient.GetAsync(url).Wait();
+                authenticatedHttpClient.GetAsync(url).Result.EnsureSuccessStatusCode();
             }
         }
     }
