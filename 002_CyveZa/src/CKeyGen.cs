@@ -211,8 +211,8 @@ public class CKeyGen
     if (resultCode != CTResult.SUCCESS)
       return resultCode;
     // Signing below looks up the key by credData.KeyLabel, so it must now name the new private
-    // key.
-    credData.KeyLabel = prvUserTemplate.Label;
+    // key, whose label may have been generated.
+    credData.KeyLabel = new string(keyPair.PrivateKey.Label.Value);
     AsymmetricKeyParameter pubKeyAlg = (AsymmetricKeyParameter) null;
     string sigAlg = "";
     switch (keyPair.PublicKey)

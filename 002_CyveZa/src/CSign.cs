@@ -563,7 +563,8 @@ namespace CyveZa {
             var unit = new Pkcs11SlotUnit();
 
             var result = unit.InitAdminUnit(credData.Driver);
-            unit.SetPincode(adminPIN);
+            if (result == CTResult.SUCCESS)
+                result = unit.SetPincode(adminPIN);
             if (result == CTResult.SUCCESS)
             {
                 return unit.InitSlot_PSI(credData);
@@ -703,7 +704,7 @@ namespace CyveZa {
             _logger.LogDebug("Response, status: {status}, timeStampToken: {timeStampToken}, response: {response}",
                 tsaResponse.Status, tsaResponse.TimeStampToken, tsaResponse.GetStatusString());
 
-            if (tsaResponse.Status != 0)
+            if (tsaResponse.Status != (int)PkiStatus.Granted && tsaResponse.Status != (int)PkiStatus.GrantedWithMods)
                 return null;
 
             var token = tsaResponse.TimeStampToken;
@@ -715,6 +716,8 @@ namespace CyveZa {
         {
             try {
                 byte[] token = GetTimeStampToken(tsaUrl, tsImprint);
+                if (token == null)
+                    return (CTResult.TSA_EXTERNAL_ACQUIRE_ERROR, null);
                 return (CTResult.SUCCESS, token);
             }
             catch (Exception e)

@@ -74,57 +74,61 @@ namespace CyveZa
                 byte[] urlArray = new byte[cbUrlArrayRequired];
                 IntPtr pUrlInfo = Marshal.AllocHGlobal(cbUrlInfoRequired);
 
-                // The second call fills urlArray with the URL structure itself, and its raw bytes
-                // are parsed textually below.
-                if (CryptGetObjectUrl(URL_OID_CERTIFICATE_CRL_DIST_POINT,
-                              cert.Handle,
-                              2,
-                              urlArray,
-                              ref cbUrlArrayRequired,
-                              pUrlInfo,
-                              ref cbUrlInfoRequired, 0))
+                try
                 {
-                    // Format(true) produces space-separated hex bytes. The loop keeps every other
-                    // token, so it takes the low byte of each UTF-16 character and turns wide URLs
-                    // into plain chars.
-                    string content = new System.Security.Cryptography.AsnEncodedData(urlArray).Format(true);
-                    var aa = new StringBuilder();
-                    var dd = 0;
-                    foreach (var bb in content.Split(' '))
+                    // The second call fills urlArray with the URL structure itself, and its raw bytes
+                    // are parsed textually below.
+                    if (CryptGetObjectUrl(URL_OID_CERTIFICATE_CRL_DIST_POINT,
+                                  cert.Handle,
+                                  2,
+                                  urlArray,
+                                  ref cbUrlArrayRequired,
+                                  pUrlInfo,
+                                  ref cbUrlInfoRequired, 0))
                     {
-                        if (dd++ % 2 == 1) continue;
-                        aa.Append((char)byte.Parse(bb, NumberStyles.HexNumber));
-                    }
-
-                    // Entries are NUL-separated. Each entry that contains "http" is trimmed to
-                    // start there, and every match is downloaded. A failed download throws out of
-                    // the method.
-                    foreach (var url in aa.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("http")).Select(a => a.Substring(a.IndexOf("http"))))
-                    {
-                        using (WebClient wb = new WebClient())
+                        // Format(true) produces space-separated hex bytes. The loop keeps every other
+                        // token, so it takes the low byte of each UTF-16 character and turns wide URLs
+                        // into plain chars.
+                        string content = new System.Security.Cryptography.AsnEncodedData(urlArray).Format(true);
+                        var aa = new StringBuilder();
+                        var dd = 0;
+                        foreach (var bb in content.Split(' '))
                         {
-                            _logger.LogDebug("Downloading CRL from: {url}", url);
-                            var temp = wb.DownloadData(url);
-                            ls.Add(temp);
+                            if (dd++ % 2 == 1) continue;
+                            aa.Append((char)byte.Parse(bb, NumberStyles.HexNumber));
                         }
-                    }
 
-                    // File-scheme points are used only when no HTTP CRL was obtained.
-                    if (!ls.Any())
-                    foreach (var url in aa.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("file")).Select(a => a.Substring(a.IndexOf("file"))))
-                    {
-                        using (WebClient wb = new WebClient())
+                        // Entries are NUL-separated. Each entry that contains "http" is trimmed to
+                        // start there, and every match is downloaded. A failed download throws out of
+                        // the method.
+                        foreach (var url in aa.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("http")).Select(a => a.Substring(a.IndexOf("http"))))
                         {
-                            _logger.LogDebug("Downloading CRL from: {url}", url);
-                            var temp = wb.DownloadData(url);
-                            ls.Add(temp);
+                            using (WebClient wb = new WebClient())
+                            {
+                                _logger.LogDebug("Downloading CRL from: {url}", url);
+                                var temp = wb.DownloadData(url);
+                                ls.Add(temp);
+                            }
+                        }
+
+                        // File-scheme points are used only when no HTTP CRL was obtained.
+                        if (!ls.Any())
+                        foreach (var url in aa.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("file")).Select(a => a.Substring(a.IndexOf("file"))))
+                        {
+                            using (WebClient wb = new WebClient())
+                            {
+                                _logger.LogDebug("Downloading CRL from: {url}", url);
+                                var temp = wb.DownloadData(url);
+                                ls.Add(temp);
+                            }
                         }
                     }
                 }
-
-                // pUrlInfo is freed only on this path. An exception thrown by a download above
-                // skips this line.
-                Marshal.FreeHGlobal(pUrlInfo);
+                finally
+                {
+                    // Freed also when a download above throws.
+                    Marshal.FreeHGlobal(pUrlInfo);
+                }
             }
 
             return ls;

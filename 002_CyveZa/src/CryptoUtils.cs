@@ -46,7 +46,7 @@ namespace CyveZa
 
         /// <summary>
         /// Returns the DER SET of signed attributes. The caller must sign exactly this encoding and
-        /// pass it back as pbAttrs to EncodeSignedData.
+        /// pass it back to EncodeSignedData as pbAttrs, tagged [0] IMPLICIT.
         /// </summary>
         public static Asn1Object BuildSignedAttributes(
             byte[] pbDigest,
@@ -98,7 +98,7 @@ namespace CyveZa
 
         /// <summary>
         /// Assembles a ContentInfo of type SignedData around an existing signature. pbAttrs must be
-        /// the exact bytes that were signed, and pbSignature is placed unchanged.
+        /// the signed SET of attributes tagged [0] IMPLICIT, and pbSignature is placed unchanged.
         /// </summary>
         public static byte[] EncodeSignedData(X509Certificate signCert,
             List<X509Certificate> chainList,
@@ -153,8 +153,8 @@ namespace CyveZa
                 new DerInteger(signCert.SerialNumber)));
             //digAlg
             signerInfo.Add(new DerSequence(digestAlg, DerNull.Instance));
-            // pbAttrs must already be a DER SET; it is inserted in place as the [0] signedAttrs
-            // field without re-encoding.
+            // pbAttrs must already be the [0] IMPLICIT encoding of the DER SET; it is inserted in
+            // place as the signedAttrs field without re-encoding.
             signerInfo.Add(Asn1Object.FromByteArray(pbAttrs));
             Asn1EncodableVector signAlgVec = new Asn1EncodableVector();
             signAlgVec.Add(signAlg);

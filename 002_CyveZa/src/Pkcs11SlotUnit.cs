@@ -285,7 +285,7 @@ namespace CyveZa
                 if (tokenException.ErrorCode == CKR.CRYPTOKI_ALREADY_INITIALIZED)
                 {
                     _logger.LogDebug("Module is already initialized, {logData}", GetLogData());
-                    return CTResult.SUCCESS;
+                    return CTResult.CANNOT_LOAD_MODULE;
                 }
 
                 _logger.LogError(6, tokenException, "Token error: {pkcs11ErrorCode}", tokenException.ErrorCode);
@@ -452,7 +452,7 @@ namespace CyveZa
                         _logger.LogDebug("FindPrivateKey - reference to private key found in cache: {logData}", GetLogData());
                         return (CTResult.SUCCESS, privKey);
                     }
-                    else if (m_keyLabel2priv.TryGetValue(keyLabel, out privKey))
+                    else if (keyLabel != null && m_keyLabel2priv.TryGetValue(keyLabel, out privKey))
                     {
                         _logger.LogDebug("FindPrivateKey - reference to private key found in cache: {logData}", GetLogData());
                         return (CTResult.SUCCESS, privKey);
@@ -642,6 +642,11 @@ namespace CyveZa
                 var parser = new X509CertificateParser();
                 X509Certificate certificate = parser.ReadCertificate(xcer2.RawData);
                 CmsSignedData signedData = new CmsSignedData(signedHash);
+                if (signedData.GetSignerInfos().Count == 0)
+                {
+                    _logger.LogError(21, "No signer infos: {logData}", GetLogData());
+                    return CTResult.SIG_VERIFICATION_ERROR;
+                }
                 foreach (SignerInformation signer in signedData.GetSignerInfos().GetSigners())
                 {
                     bool verified = signer.Verify(certificate);
@@ -750,7 +755,7 @@ namespace CyveZa
                 if (tokenException.ErrorCode == CKR.CRYPTOKI_ALREADY_INITIALIZED)
                 {
                     _logger.LogDebug("Module is already initialized");
-                    return CTResult.SUCCESS;
+                    return CTResult.CANNOT_LOAD_MODULE;
                 }
 
                 _logger.LogError(6, tokenException, "Token error: {pkcs11ErrorCode}", tokenException.ErrorCode);

@@ -77,13 +77,13 @@ namespace CyveZa
                     foreach (int id in m_signingUnits_id.Where(a => a.Value.Equals(oldSigningUnit)).Select(a => a.Key).ToList())
                     {
                         m_signingUnits_id.TryRemove(id, out Pkcs11SlotUnit removedOldSigningUnit);
-                        removedOldSigningUnit.Dispose();
+                        removedOldSigningUnit?.Dispose();
                     }
 
                     foreach (string label in m_signingUnits_label.Where(a => a.Value.Equals(oldSigningUnit)).Select(a => a.Key).ToList())
                     {
                         m_signingUnits_label.TryRemove(label, out Pkcs11SlotUnit removedOldSigningUnit);
-                        removedOldSigningUnit.Dispose();
+                        removedOldSigningUnit?.Dispose();
                     }
                 }
             }
@@ -221,16 +221,17 @@ namespace CyveZa
         {
             isValid = false;
             isInCache = false;
+            SecureString cachedPin;
 
             lock (m_cachedPins)
             {
-                if (!m_cachedPins.ContainsKey(signingUnit)) return;
+                if (!m_cachedPins.TryGetValue(signingUnit, out cachedPin)) return;
             }
             isInCache = true;
 
             lock (m_cachedPins)
             {
-                if (ConvertToUnsecureString(m_cachedPins[signingUnit]).Equals(pincode)) isValid = true;
+                if (ConvertToUnsecureString(cachedPin).Equals(pincode)) isValid = true;
             }
         }
 
@@ -336,11 +337,11 @@ namespace CyveZa
 
                 if (certData.BuildCRL)
                 {
-                    // Refetched when any cached CRL is past NextUpdate. For example, a CRL due at
-                    // 10:00 forces a fetch on the first call after 10:00. An empty cached list
-                    // counts as fresh.
+                    // Refetched when any cached CRL is past NextUpdate (UTC). For example, a CRL
+                    // due at 10:00 UTC forces a fetch on the first call after 10:00 UTC. An empty
+                    // cached list counts as fresh.
                     if (!m_xcer2crls.ContainsKey(certData.SignCert) ||
-                        m_xcer2crls[certData.SignCert].Any(c => c.NextUpdate.Value < DateTime.Now))
+                        m_xcer2crls[certData.SignCert].Any(c => c.NextUpdate.Value < DateTime.UtcNow))
                     {
                         _logger.LogDebug("Building CRL - not in cache");
 
@@ -439,8 +440,8 @@ namespace CyveZa
         }
 
         /// <summary>
-        /// Caches the built chain by thumbprint in MemoryCache with a one-hour sliding expiry. Each
-        /// access resets that expiry, so a chain in steady use keeps its first revocation result.
+        /// Caches the built chain by thumbprint in MemoryCache for one hour from its build, so its
+        /// revocation result is at most an hour old however often it is used.
         /// The Build result is not checked, so callers must read ChainStatus. The lock makes the
         /// check and the add atomic.
         /// </summary>
@@ -465,7 +466,7 @@ namespace CyveZa
                     chain.ChainPolicy.UrlRetrievalTimeout = TimeSpan.FromSeconds(10);
                     chain.ChainPolicy.VerificationTime = DateTime.Now;
                     chain.Build(signingCert);
-                    m_cache.Add(new CacheItem(signingCert.Thumbprint, chain), new CacheItemPolicy() { SlidingExpiration = TimeSpan.FromHours(1) });
+                    m_cache.Add(new CacheItem(signingCert.Thumbprint, chain), new CacheItemPolicy() { AbsoluteExpiration = DateTimeOffset.Now.AddHours(1) });
                 }
             }
             return chain;

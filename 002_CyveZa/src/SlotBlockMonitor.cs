@@ -57,6 +57,11 @@ namespace CyveZa
         CacheItemPolicy policy = null;
 
         /// <summary>
+        /// Static like the counters it guards, which every instance shares.
+        /// </summary>
+        private static readonly object _stateSync = new object();
+
+        /// <summary>
         /// Other instances still use MemoryCache.Default, so counters are shared with the
         /// singleton.
         /// </summary>
@@ -76,28 +81,32 @@ namespace CyveZa
 
                 if (res == CTResult.LOGIN_FAILED)
                 {
-                    object v = null;
-                    if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) v = cache.Get(credData.Slot.ToString());
-                    else if (credData.SlotFind == SLOT_FIND_BY.LABEL) v = cache.Get(credData.Label);
-                    SlotBlockState a;
-                    if (v == null)
+                    // Wrong-PIN results of the same slot are counted one at a time.
+                    lock (_stateSync)
                     {
-                        a = new SlotBlockState() { TRIALS_USED = 1 };
-                        if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cache.Set(credData.Slot.ToString(), a, policy);
-                        else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cache.Set(credData.Label, a, policy);
-                    }
-                    else
-                    {
-                        a = (SlotBlockState)v;
-                        a.TRIALS_USED++;
-                        _logger.LogWarning("Signer: {certId} wrong attempt #{trialsUsed} out of {maxConsecutiveErrLoginNumber}", credData.CertId, a.TRIALS_USED, GlobalOptions.MaxConsecutiveErrLoginNumber);
-                    }
-                    if (a.IsBlocked())
-                    {
-                        _logger.LogWarning("Signer is blocked, certId: {certId}", credData.CertId);
-                        // This runs on every failure past the limit, not only the first one.
-                        GlobalOptions.InvokeBlockSigner(credData.CertId);
-                        return CTResult.PIN_BLOCKED;
+                        object v = null;
+                        if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) v = cache.Get(credData.Slot.ToString());
+                        else if (credData.SlotFind == SLOT_FIND_BY.LABEL) v = cache.Get(credData.Label);
+                        SlotBlockState a;
+                        if (v == null)
+                        {
+                            a = new SlotBlockState() { TRIALS_USED = 1 };
+                            if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cache.Set(credData.Slot.ToString(), a, policy);
+                            else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cache.Set(credData.Label, a, policy);
+                        }
+                        else
+                        {
+                            a = (SlotBlockState)v;
+                            a.TRIALS_USED++;
+                            _logger?.LogWarning("Signer: {certId} wrong attempt #{trialsUsed} out of {maxConsecutiveErrLoginNumber}", credData.CertId, a.TRIALS_USED, GlobalOptions.MaxConsecutiveErrLoginNumber);
+                        }
+                        if (a.IsBlocked())
+                        {
+                            _logger?.LogWarning("Signer is blocked, certId: {certId}", credData.CertId);
+                            // This runs on every failure past the limit, not only the first one.
+                            GlobalOptions.InvokeBlockSigner(credData.CertId);
+                            return CTResult.PIN_BLOCKED;
+                        }
                     }
                 }
                 else

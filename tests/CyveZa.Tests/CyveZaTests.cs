@@ -321,6 +321,8 @@ namespace CyveZa.Tests
             Assert.Equal(CTResult.ALGORITHM_NOT_ALLOWED, _sign.SignTime(Cred("rsa"), _t.Rsa, new TIME_REQUEST_PROPERTIES(), sha1Request.GetEncoded(), out _, out response));
             Assert.Equal(2, new TimeStampResponse(response).Status);
             Assert.Equal(CTResult.TSA_EXTERNAL_ACQUIRE_ERROR, _sign.SignTimeUrl("http://127.0.0.1:1/", tsRequest.GetEncoded()).Item1);
+            // The TSA rejects a digest algorithm it does not know.
+            Assert.Equal(CTResult.TSA_EXTERNAL_ACQUIRE_ERROR, _sign.SignTimeUrl(_t.TsaUrl, new TimeStampRequestGenerator().Generate("1.2.3.4", Hash).GetEncoded()).Item1);
         }
 
         [Fact]
@@ -349,6 +351,7 @@ namespace CyveZa.Tests
             Assert.Equal(CTResult.SIG_VERIFICATION_ERROR, _sign.VerifyCMS_Digest(cms, new byte[32], true));
             Assert.Equal(CTResult.SIG_VERIFICATION_ERROR, _sign.VerifyCMS_Digest(tampered, Hash, true));
             Assert.Equal(CTResult.SIG_VERIFICATION_ERROR, _sign.VerifyCMS_Digest(Content, Hash, true));
+            Assert.Equal(CTResult.SIG_VERIFICATION_ERROR, new Pkcs11SlotUnit().Verify(new CmsSignedDataGenerator().Generate(new CmsProcessableByteArray(Content), true).GetEncoded(), _t.Rsa.SignCert));
             Assert.Equal(CTResult.SIG_VERIFICATION_ERROR, _sign.VerifyCMS_Content(tampered, Content, true));
             Assert.Equal(CTResult.SIG_VERIFICATION_ERROR, _sign.VerifyCMS_Complete(cms, Encoding.UTF8.GetBytes("other content")).Item1);
             // The test CA is trusted nowhere, so a full check fails at the certificate.
@@ -377,6 +380,9 @@ namespace CyveZa.Tests
             Assert.Equal(CTResult.SUCCESS, keyGen.GenerateKeyPair(new PUB_USER_TEMPLATE { Label = "x", Token = true, KeySize = KeySize.KEY_RSA_1024 },
                 new PRV_USER_TEMPLATE { Label = "x", Token = true, Private = true }, Cred("x"), out string rsaXml));
             Assert.Matches("^<RSAKeyValue><Modulus>[^<]{172}</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>$", rsaXml);
+            // A private key without a label gets a generated one, which signs the CSR.
+            Assert.Equal(CTResult.SUCCESS, keyGen.GenerateCSR(new PUB_USER_TEMPLATE { Label = "x", Token = true, KeyType = KeyType.ECC, KeySize = KeySize.KEY_ECC_256 },
+                new PRV_USER_TEMPLATE { Private = true, Sign = true }, Cred("x"), new CSR_DATA { EncodedDN = new X509Name("CN=x").GetDerEncoded() }, out _));
 
             Assert.Equal(CTResult.SUCCESS, keyGen.DeleteObjects(Cred("x")));
             var keyData = new KEY_DATA();
