@@ -2,6 +2,7 @@ using Org.BouncyCastle.Crypto.Digests;
 using ValroTo.Utils;
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using Xfinium.Pdf;
 using Xfinium.Pdf.Annotations;
@@ -37,6 +38,7 @@ namespace com.evvirio.prosigner.api
         private static LocalXMLSigner m_instance;
         private RemoteSigWSData m_wsData;
         private CachedObject m_configCach;
+        private string m_configKey;
 
         /// <summary>
         /// Returns one shared instance per process; the cluster passed on later calls is ignored
@@ -56,8 +58,9 @@ namespace com.evvirio.prosigner.api
 
         /// <summary>
         /// Casts sp to PDFSignatureParams, so any other ISigParams type throws InvalidCastException
-        /// here.
+        /// here. Calls run one at a time, because OnComputeSignature reads this call's fields.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public SignatureActionResult Sign(APILoginResult loginRes, 
                                           RemoteSigWSData wsData,
                                           ISigParams sp,
@@ -79,20 +82,22 @@ namespace com.evvirio.prosigner.api
             CRYPTO_SIGN_CONFIG_REPLY tmpConfig = null;
 
             // fetch signature config
-            // if using cache avoid calling CO
-            if (m_configCach == null || !m_configCach.isValid())
+            // if using cache avoid calling CO; the cache serves only the user, key and login it was
+            // fetched for
+            string configKey = wsData.cryptoUserID + "<->" + wsData.tokenindex + "<->" + loginRes?.jwt_token;
+            if (m_configCach == null || !m_configCach.isValid() || m_configKey != configKey)
             {
-                // Runs only when there is no cached config or it has expired, which keeps remote
-                // calls to one per cache lifetime.
+                // Runs only when there is no cached config for this user, key and login or it has
+                // expired, which keeps remote calls to one per cache lifetime.
                 tmpConfig = RemoteHashSigner.GetSigConfig(loginRes, wsData.cryptoUserID, wsData.tokenindex, m_Cluster);
                 if (tmpConfig.returncode != API_RETURN_CODE.OK)
                 {
                     ret.actionRes = ACTION_RESULT.ERROR_CANT_SIGN;
                     return ret;
                 }
-                // Cached for 600 as passed to CachedObject; the cache is shared across users
-                // because the instance is shared.
+                // Cached for 600 as passed to CachedObject.
                 m_configCach = new CachedObject(tmpConfig, 600);
+                m_configKey = configKey;
             }
 
             // Read from the cache even right after fetching, so both paths use the same object.
@@ -318,8 +323,8 @@ namespace com.evvirio.prosigner.api
         /// <returns></returns>
         private byte[] CreateDigestInfo(byte[] hash, string hashOid)
         {
-            // The parameters are left null, so they are omitted rather than encoded as DER NULL.
-            return new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), null), hash).GetDerEncoded();
+            // The parameters are encoded as DER NULL, as PKCS #1 v1.5 prescribes.
+            return new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), DerNull.Instance), hash).GetDerEncoded();
         }
 
         // not using time stamp

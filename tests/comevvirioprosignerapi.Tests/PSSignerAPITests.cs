@@ -38,6 +38,34 @@ namespace comevvirioprosignerapi.Tests
             _f.Verify(result.GetFile(), "Signature1");
         }
 
+        // Active/standby: the standby serves while the primary is down; when the standby fails in turn, the primary is
+        // tried again.
+        [Fact]
+        public void ActiveStandbyGoesBackToThePrimaryWhenTheStandbyFails()
+        {
+            int port = ProSignerFixture.FreePort();
+            var api = new PSSignerAPI("http://127.0.0.1:" + port, _f.Url2, 5000);
+            Assert.True(api.Status().IsSuccess());
+            _f.StopUrl2();
+            _f.Start(port);
+            Assert.True(api.Status().IsSuccess());
+        }
+
+        // Local mode on the shared signer: each user's signature carries that user's own certificate (carol's config is
+        // not reused for alice), and a form's other empty fields are no signature slots.
+        [Fact]
+        public void LocalSignTakesEachUsersConfigAndTheNextEmptySignatureSlot()
+        {
+            var api = new PSSignerAPI(_f.Url);
+            var login = api.APILogin("app2", "k3y");
+            var format = new SigFormat { ImageBase64 = ProSignerFixture.Png };
+            _f.Verify(api.Sign(login, "carol", 0, "1234", File.ReadAllBytes(_f.Pdf()), OPERATION_MODE.LOCAL_SIGN, null, 0, format).GetFile(), "sig-0");
+            var pdf = File.ReadAllBytes(_f.Pdf(true));
+            for (int i = 0; i < 2; i++)
+                pdf = api.Sign(login, "alice", 0, "1234", pdf, OPERATION_MODE.LOCAL_SIGN, null, 0, format).GetFile();
+            _f.Verify(pdf, "sig-0", "sig-1");
+        }
+
         [Fact]
         public void HttpUtilsGetsAndPostsAndReportsAFailedRead()
         {
@@ -51,9 +79,9 @@ namespace comevvirioprosignerapi.Tests
         [Fact]
         public void InitFromSigInfoMergesTheFormatIntoTheSessionsConfiguration()
         {
-            var config = new JSON_CLIENT_CONFIG_REPLY { Reason = "server", Contact = "s@x", x_cordinate = 5, width = 70, ImageOnly = 1 };
+            var config = new JSON_CLIENT_CONFIG_REPLY { Reason = "server", Contact = "s@x", x_cordinate = 5, width = 70, height = 40, ImageOnly = 1 };
             com.evvirio.prosigner.api.utils.Utils.InitFromSigInfo(new SigFormat { Reason = "mine", xCordinate = 9, imageWidth = -1 }, config);
-            Assert.Equal(("mine", "s@x", 9, 70, 0), (config.Reason, config.Contact, config.x_cordinate, config.width, config.ImageOnly));
+            Assert.Equal(("mine", "s@x", 9, 70, 40, 0), (config.Reason, config.Contact, config.x_cordinate, config.width, config.height, config.ImageOnly));
             var id = new ClientSessionID("alice", "t0k");
             ClientSession.Put(id, config);
             Assert.Same(config, ClientSession.Get(new ClientSessionID("alice", "t0k")));

@@ -49,9 +49,12 @@ namespace comevvirioprosignerapi.Tests
             Url2 = Start();
         }
 
-        string Start()
+        /// <summary>
+        /// Starts a node on the data folder, on the given port or a free one.
+        /// </summary>
+        public string Start(int port = 0)
         {
-            var port = FreePort();
+            port = port > 0 ? port : FreePort();
             var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "ProSignerServer.exe")}\" {port} \"{Dir}\"") { UseShellExecute = false, RedirectStandardOutput = true });
             server.StandardOutput.ReadLine();
             _servers.Add(server);
@@ -64,7 +67,17 @@ namespace comevvirioprosignerapi.Tests
             Directory.Delete(Dir, true);
         }
 
-        static int FreePort()
+        /// <summary>
+        /// Stops the node of Url2.
+        /// </summary>
+        public void StopUrl2()
+        {
+            _servers[1].Kill();
+            _servers[1].WaitForExit();
+            _servers.RemoveAt(1);
+        }
+
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -87,16 +100,18 @@ namespace comevvirioprosignerapi.Tests
         }
 
         /// <summary>
-        /// A new two-page A4 PDF in the data folder.
+        /// A new two-page A4 PDF in the data folder, with an empty text field "name" when asked.
         /// </summary>
-        public string Pdf()
+        public string Pdf(bool textField = false)
         {
             var path = Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".pdf");
             var doc = new Document(PageSize.A4);
             using (var file = new FileStream(path, FileMode.Create))
             {
-                PdfWriter.GetInstance(doc, file);
+                var writer = PdfWriter.GetInstance(doc, file);
                 doc.Open();
+                if (textField)
+                    writer.AddAnnotation(new TextField(writer, new Rectangle(50, 50, 200, 70), "name").GetTextField());
                 doc.Add(new Paragraph("page 1"));
                 doc.NewPage();
                 doc.Add(new Paragraph("page 2"));

@@ -6,19 +6,20 @@ namespace com.evvirio.prosigner.api.cluster
     {
         public ActiveStandbyCluster(IWebServiceNode primary, IWebServiceNode secondary, int timeout) : base(primary, secondary, timeout)
         {
-            // A new node's flag defaults to false, so without this the first request would go to
-            // the standby.
+            // The first request goes to the primary.
             primary.SetLastRequestStatus(true);
         }
 
         /// <summary>
-        /// Picks the primary while its last request succeeded, otherwise the standby; the caller
-        /// must update the flags.
+        /// Picks the primary while its last request succeeded or after the standby's failed,
+        /// otherwise the standby; the caller must update the flags. Picking the primary makes the
+        /// standby the fallback again, should the primary fail.
         /// </summary>
         public override IWebServiceNode GetNextNode()
         {
-            if (node1.IsLastRequestOK())
+            if (node1.IsLastRequestOK() || !node2.IsLastRequestOK())
             {
+                node2.SetLastRequestStatus(true);
                 return node1;
             }
             else

@@ -61,6 +61,7 @@ namespace com.evvirio.prosigner.api.digisign
         private AClientSideCluster m_Cluster;
         private RemoteSigWSData m_wsData;
         private CachedObject m_configCach;
+        private string m_configKey;
 
         /// <summary>
         /// Shared instance. The first cluster passed in is kept, and later calls return the same
@@ -304,9 +305,8 @@ namespace com.evvirio.prosigner.api.digisign
         }
 
         /// <summary>
-        /// Returns the position of the first form field with an empty value, or -1 when every field
-        /// is filled or there are none. The position counts all form fields, so it lines up with
-        /// "sig-N" only if the signature fields are the only fields in the form.
+        /// Returns the position N of the first "sig-N" field with an empty value, or -1 when every
+        /// one is filled or there are none. Other form fields are skipped.
         /// </summary>
         private int GetNextInLine(PdfFixedDocument document)
         {
@@ -315,6 +315,7 @@ namespace com.evvirio.prosigner.api.digisign
             int i = 0;
             foreach (PdfField field in fields)
             {
+                if (!field.Name.StartsWith("sig-")) continue;
                 if (string.IsNullOrEmpty((string)field.Value))
                 {
                     break;
@@ -322,7 +323,7 @@ namespace com.evvirio.prosigner.api.digisign
                 i++;
             }
 
-            if (i < fields.Count) return i;
+            if (HasSignatureField(document, (uint)i)) return i;
 
             return -1;
 
@@ -347,9 +348,11 @@ namespace com.evvirio.prosigner.api.digisign
                 m_wsData = wsData;
 
                 CRYPTO_SIGN_CONFIG_REPLY resConfig = null;
-                // The server config is cached for 600 seconds. A failed fetch leaves the old cache
-                // in place and returns SIGNATURE_CONFIG_FAILURE.
-                if ((m_configCach == null) || (!m_configCach.isValid()))
+                // The server config is cached for 600 seconds, for the user, key and login it was
+                // fetched for. A failed fetch leaves the old cache in place and returns
+                // SIGNATURE_CONFIG_FAILURE.
+                string configKey = wsData.cryptoUserID + "<->" + wsData.tokenindex + "<->" + loginRes?.jwt_token;
+                if ((m_configCach == null) || (!m_configCach.isValid()) || (m_configKey != configKey))
                 {
                     resConfig = RemoteHashSigner.GetSigConfig(loginRes, wsData.cryptoUserID, wsData.tokenindex, m_Cluster);
                     if (resConfig.returncode != API_RETURN_CODE.SUCCESS)
@@ -358,6 +361,7 @@ namespace com.evvirio.prosigner.api.digisign
                         return resp;
                     }
                     m_configCach = new CachedObject(resConfig, 600);
+                    m_configKey = configKey;
                 }
 
                 resConfig = (CRYPTO_SIGN_CONFIG_REPLY)m_configCach.GetObject();

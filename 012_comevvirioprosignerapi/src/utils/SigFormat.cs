@@ -1,8 +1,8 @@
 namespace com.evvirio.prosigner.api.utils
 {
     /// <summary>
-    /// Caller overrides for signature layout; null strings and negative ints mean use the
-    /// configured value.
+    /// Caller overrides for signature layout; null strings and negative ints (the numbers'
+    /// default) mean use the configured value.
     /// </summary>
     public class SigFormat
     {
@@ -11,10 +11,10 @@ namespace com.evvirio.prosigner.api.utils
         public string sigpage { get; set; }
         public string Contact { get; set; }
         public string ImageBase64 { get; set; }
-        public int xCordinate { get; set; }
-        public int yCordinate { get; set; }
-        public int imageWidth { get; set; }
-        public int imageHeight { get; set; }
+        public int xCordinate { get; set; } = -1;
+        public int yCordinate { get; set; } = -1;
+        public int imageWidth { get; set; } = -1;
+        public int imageHeight { get; set; } = -1;
         public bool ImageOnly { get; set; }
         public string fontid { get; set; }
         /// <summary>
