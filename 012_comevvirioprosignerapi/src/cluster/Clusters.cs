@@ -74,9 +74,7 @@ namespace com.evvirio.prosigner.api.cluster
                 catch (Exception x1)
                 {
                     LoggerManager.Instance().GetLogger().ToLog("Faild to access URL: " + url_);
-                    // The original exception x is logged, not x1, so the retry's own failure
-                    // message is lost.
-                    LoggerManager.Instance().GetLogger().ToLog(x.Message);
+                    LoggerManager.Instance().GetLogger().ToLog(x1.Message);
 
                     // Any earlier APIException is replaced by a plain Exception at this point.
                     throw new Exception("Unable to connect to any of cluster members, please check your configuration and/or network connectivity");
@@ -124,7 +122,7 @@ namespace com.evvirio.prosigner.api.cluster
                 catch (Exception x1)
                 {
                     LoggerManager.Instance().GetLogger().ToLog("Faild to access URL: " + url_);
-                    LoggerManager.Instance().GetLogger().ToLog(x.Message);
+                    LoggerManager.Instance().GetLogger().ToLog(x1.Message);
 
                     throw new Exception("Unable to connect to any of cluster members, please check your configuration and/or network connectivity");
                 }

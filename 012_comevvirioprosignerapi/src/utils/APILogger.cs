@@ -42,9 +42,7 @@ namespace com.evvirio.prosigner.api.utils
 
         public void Error(string message, Exception ex = null)
         {
-            // Only the inner exception is passed on, so an exception without one is logged with no
-            // exception detail.
-            smLogger?.Error(message, ex?.InnerException);
+            smLogger?.Error(message, ex);
         }
     }
 }

@@ -21,14 +21,11 @@ namespace com.evvirio.prosigner.api.utils
         {
             try
             {
-                // An exception while reading leaves the stream unclosed, because Close is only
-                // reached on success.
-                var fileStream = new WebClient().OpenRead(url);
-                var streamReader = new System.IO.StreamReader(fileStream);
-                string s = streamReader.ReadToEnd();
-                fileStream.Close();
-                streamReader.Close();
-                return s;
+                using (WebClient client = new WebClient())
+                using (var streamReader = new System.IO.StreamReader(client.OpenRead(url)))
+                {
+                    return streamReader.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {
