@@ -100,7 +100,12 @@ namespace P7SViewer.Tests
             Set(signer, "HashAlgorithm", new Oid("2.16.840.1.101.3.4.2.1"));
             var stamp = signer.Timestamping;
             Set(stamp, "IsTimeStamped", true);
-            Set(stamp, "SignatureTime", now);
+            // A timestamp of the other season than today's in Bucharest shows that season's local time.
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Bucharest");
+            TimeZoneInfo.ClearCachedData();
+            var month = TimeZoneInfo.Local.IsDaylightSavingTime(DateTime.Now) ? 1 : 7;
+            Set(stamp, "SignatureTime", new DateTime(2020, month, 15, 9, 0, 0, DateTimeKind.Utc));
             Set(stamp, "Certificate", _pki.Issue("CN=Test TSA", 4, now.AddDays(-1), now.AddDays(1)));
             Set(stamp, "HashAlgorithm", new Oid("2.16.840.1.101.3.4.2.1"));
             Set(stamp, "Policy", new Oid("1.2.3.4"));
@@ -130,6 +135,9 @@ namespace P7SViewer.Tests
                 Click(form, "buttonCheckCert");
                 Click(form, "buttonOpenUnsignedFile");
                 Click(form, "buttonShowCertificate");
+                // A file that then fails verification leaves no timestamp button of the signer before.
+                form.GetType().GetMethod("ShowSignedFile", Any).Invoke(form, new object[] { Get<Label>(form, "inputBox").Text });
+                Assert.False(Get<Button>(form, "buttonTimeStampInformation").Enabled);
                 form.Close();
             }, form =>
             {
@@ -139,18 +147,23 @@ namespace P7SViewer.Tests
                 form.Close();
             });
 
-            // Times and algorithm names are the platform's wording: only their rows' labels are fixed.
-            Assert.StartsWith("Momentul semnarii (TSA) = ", rows[3]);
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
+            var local = new DateTime(2020, month, 15, month == 1 ? 11 : 12, 0, 0).ToString();
+            Assert.Equal("Momentul semnarii (TSA) = " + local, rows[3]);
+            Assert.Equal("Data emiterii mărcii = " + local, stampRows[1]);
+            // Algorithm names are the platform's wording: only their rows' labels are fixed.
             Assert.StartsWith("Algoritm semnare = ", rows[5]);
             Assert.Equal(new[] { "Emis de = Test CA", "Nume semnatar = Ion Popescu", "Nume companie = Test SRL",
                 "Server marcare temporala = Test TSA", "Nume document = contract.txt", "Status certificat digital = Certificatul este expirat",
                 "Integritate semnatura electronica = Semnatura este nemodificata" }, rows.Where((row, i) => i != 3 && i != 5));
             Assert.Equal(new[] { "Server TSA = Test TSA", "Acuratețe = 1 sec. 500 millis. ", "Politica TSA = 1.2.3.4", "Seria marcii = 2A",
                 "Nonce = Câmpul Nonce nu este disponibil" }, stampRows.Where((row, i) => i != 1 && i != 3));
-            Assert.Equal(3, boxes.Count);
+            Assert.Equal(4, boxes.Count);
             Assert.Equal("Eroare: Certificatul este revocat. Nu este recomandată utilizarea acestuia pentru semnarea documentelor.", boxes[0]);
             Assert.Equal("Eroare: Eroare la deschiderea documentului original: Eroare obtinere document original din semnatura.", boxes[1]);
             Assert.StartsWith("Eroare: ", boxes[2]);
+            Assert.Equal("Eroare: Eroare la verificarea semnăturii: The serial number is not valid.", boxes[3]);
         }
 
         [Fact]

@@ -134,6 +134,7 @@ namespace P7SViewer
             catch (Exception exc)
             {
                 ButtonsEnableButtons(false);
+                buttonTimeStampInformation.Enabled = false;
                 MessageBox.Show("Eroare la verificarea semnăturii: " + exc.Message, StringEN.MessageBoxError, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
@@ -250,13 +251,13 @@ namespace P7SViewer
                         {
                             newItem = listViewSignedFileProperties.Items.Add("Momentul semnarii");
                             newItem.ImageIndex = 25;
-                            newItem.SubItems.Add(signer.SignatureTime.Add(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now)).ToString());
+                            newItem.SubItems.Add(signer.SignatureTime.ToLocalTime().ToString());
                         }
                         else
                         {
                             newItem = listViewSignedFileProperties.Items.Add("Momentul semnarii (TSA)");
                             newItem.ImageIndex = 25;
-                            newItem.SubItems.Add(signer.Timestamping.SignatureTime.Add(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now)).ToString());
+                            newItem.SubItems.Add(signer.Timestamping.SignatureTime.ToLocalTime().ToString());
                         }
                     }
                     else

@@ -222,9 +222,9 @@ namespace P7SViewer
             try
             {
                 item = this.listViewSignedFileProperties.Items.Add("Data emiterii mărcii");
-                // SignatureTime is treated as UTC and shifted by the local offset in effect now,
-                // e.g. 10:00 with a +03:00 offset shows 13:00.
-                item.SubItems.Add(this.tsi.SignatureTime.Add(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now)).ToString());
+                // SignatureTime is treated as UTC and shown in the local time of that date, e.g.
+                // 10:00 on a date of +03:00 offset shows 13:00.
+                item.SubItems.Add(this.tsi.SignatureTime.ToLocalTime().ToString());
                 item.ImageIndex = 0x19;
             }
             catch
