@@ -97,6 +97,27 @@ namespace ValroTo.Tests
             Assert.Equal(before, File.ReadAllBytes(pdf));
         }
 
+        // A refused attempt, then one that signs (alice's pin is put right during the pause): the exit code is 0.
+        [Fact]
+        public void ARetryThatSignsEndsWithZero()
+        {
+            var data = Path.Combine(_f.Dir, "prosigner.json");
+            var json = File.ReadAllText(data);
+            File.WriteAllText(data, json.Replace("\"alice\", \"pin\": \"1234\"", "\"alice\", \"pin\": \"4321\""));
+            File.Delete(Path.Combine(_f.Dir, "sessions.txt"));
+            var pdf = Pdf();
+            var args = Args(pdf, "alice", "app1", "k3y", "0", "0");
+            args[14] = "4000";
+            args[15] = "2";
+            var run = System.Threading.Tasks.Task.Run(() => Main(args));
+            while (!File.Exists(Path.Combine(_f.Dir, "sessions.txt")))
+                System.Threading.Thread.Sleep(50);
+            System.Threading.Thread.Sleep(2000);
+            File.WriteAllText(data, json);
+            Assert.Equal(0, run.Result.code);
+            _f.Verify(File.ReadAllBytes(pdf), "sig-0");
+        }
+
         // 012.5: a session opens and closes on a token; with no token, or no server, each call comes back as a failed result.
         [Fact]
         public void SessionCallsRefuseAMissingToken()

@@ -225,6 +225,7 @@ namespace ValroTo
                                 Log.Write2Log("File signed and saved to: " + szInFile);
 
                                 bSucceeded = true;
+                                nRet = 0;
  
                                 break;
                             }
