@@ -10,6 +10,7 @@ public class AboutDialog : Dialog
     Label label;
     Random rnd = new Random();
     bool visible = true;
+    uint timer;
 
     public AboutDialog(Gtk.Window parent) : base()
     {
@@ -37,9 +38,10 @@ public class AboutDialog : Dialog
             "</span>";
 
         ModifyBg(StateType.Normal, new Gdk.Color(0, 0, 0));
-        // Returning true from OnTimer keeps this timeout running; it is never removed, so it fires
-        // as long as the main loop runs.
-        GLib.Timeout.Add(250, new GLib.TimeoutHandler(OnTimer));
+        // Returning true from OnTimer keeps this timeout running until the dialog is destroyed,
+        // which removes it.
+        timer = GLib.Timeout.Add(250, new GLib.TimeoutHandler(OnTimer));
+        this.Destroyed += (o, args) => GLib.Source.Remove(timer);
         contentArea.PackStart(label, true, true, 0);
         this.ShowAll();
 

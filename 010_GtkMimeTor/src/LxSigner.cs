@@ -62,7 +62,7 @@ class LxSigner
 
         // http or https stamps are downloaded synchronously; anything else is read as an embedded
         // resource name.
-        var httpClient = new HttpClient();
+        using var httpClient = new HttpClient();
         if(IsUrl(stamp)){
             pdfSign.SignatureImage = httpClient.GetByteArrayAsync(stamp).GetAwaiter().GetResult();  
         }else{
@@ -119,7 +119,7 @@ class LxSigner
         pdfSign.HashAlgorithm = HashAlgorithm.SHA256;
         pdfSign.SignatureStandard = PdfSignatureStandard.Cades;
         
-        var httpClient = new HttpClient();
+        using var httpClient = new HttpClient();
         if(IsUrl(stamp)){
             pdfSign.SignatureImage = httpClient.GetByteArrayAsync(stamp).GetAwaiter().GetResult();  
         }else{
@@ -213,10 +213,16 @@ class LxSigner
 
         form.Add(content, "file", tmpName);
 
-        var response = await client.PostAsync(url, form);
-
-        // Reached only if the post does not throw; on an exception the temp file stays behind.
-        try { File.Delete(tempPath); } catch {}
+        HttpResponseMessage response;
+        try
+        {
+            response = await client.PostAsync(url, form);
+        }
+        finally
+        {
+            // Also when the post throws, so no temp file stays behind.
+            try { File.Delete(tempPath); } catch {}
+        }
 
         return response;
     }

@@ -236,11 +236,11 @@ namespace GtkMimeTor.Tests
                 Assert.False((bool)tree.Model.GetValue(rows["Luis"], 1));
                 Assert.True(Find(dialog, "Aceptar").Sensitive);
 
+                tree.Selection.SelectIter(rows["Ana"]);
+                Assert.Equal("Ana", dialog.X509Cert2.GetNameInfo(X509NameType.SimpleName, false));
                 tree.Selection.SelectIter(rows["Luis"]);
                 Assert.Null(dialog.X509Cert2);
                 Assert.Equal(0, tree.Selection.CountSelectedRows());
-                tree.Selection.SelectIter(rows["Ana"]);
-                Assert.Equal("Ana", dialog.X509Cert2.GetNameInfo(X509NameType.SimpleName, false));
                 dialog.Respond(ResponseType.Ok);
                 Clicked.Clear();
             });
@@ -296,9 +296,16 @@ namespace GtkMimeTor.Tests
                 Assert.False(wait.Visible);
 
                 var about = new AboutDialog(null);
-                Assert.Contains("Desarrollado en OTI", All(about).OfType<Label>().Single(l => l.Text.Contains("MimeTor")).Text);
+                var label = All(about).OfType<Label>().Single(l => l.Text.Contains("MimeTor"));
+                Assert.Contains("Desarrollado en OTI", label.Text);
                 Assert.Equal((int)ResponseType.Close, about.Run());
                 Assert.False(about.Visible);
+                // Closed, its label blinks no more.
+                label.Visible = true;
+                end = DateTime.Now.AddSeconds(3);
+                while (DateTime.Now < end && label.Visible)
+                    Application.RunIteration(false);
+                Assert.True(label.Visible);
             });
         }
 

@@ -134,10 +134,12 @@ namespace GtkMimeTor
             var selection = (TreeSelection)sender;
             if (selection.GetSelected(out TreeIter iter))
             {
-                // Rows for expired certificates are unselected straight away and not taken.
+                // Rows for expired certificates are unselected straight away and not taken; an
+                // earlier choice is dropped with them.
                 bool valido = (bool)store.GetValue(iter, 1);
                 if (!valido)
                 {
+                    X509Cert2 = null;
                     selection.UnselectIter(iter);
                     return;
                 }
@@ -195,12 +197,12 @@ namespace GtkMimeTor
                     // listed greyed out with the second icon.
                     if (expirationDate > currentDate)
                     {
-                       this.store.AppendValues($"<span size='9000'>{cert.GetNameInfo(X509NameType.SimpleName, false)}</span>\n<span size='8200'>{cert.Issuer}</span>\n<span size='8000'>Fecha de vencimiento: {cert.GetExpirationDateString()} </span>", true, icoOk);                        
+                       this.store.AppendValues($"<span size='9000'>{GLib.Markup.EscapeText(cert.GetNameInfo(X509NameType.SimpleName, false))}</span>\n<span size='8200'>{GLib.Markup.EscapeText(cert.Issuer)}</span>\n<span size='8000'>Fecha de vencimiento: {cert.GetExpirationDateString()} </span>", true, icoOk);                        
                        btnAceptar.Sensitive = true;                       
                     } 
                     else
                     {
-                        this.store.AppendValues($"<span size='9000'>{cert.GetNameInfo(X509NameType.SimpleName, false)}</span>\n<span size='8200'>{cert.Issuer} </span>\n<span size='8000'>Fecha de vencimiento: {cert.GetExpirationDateString()} </span>", false, icoNo);
+                        this.store.AppendValues($"<span size='9000'>{GLib.Markup.EscapeText(cert.GetNameInfo(X509NameType.SimpleName, false))}</span>\n<span size='8200'>{GLib.Markup.EscapeText(cert.Issuer)} </span>\n<span size='8000'>Fecha de vencimiento: {cert.GetExpirationDateString()} </span>", false, icoNo);
                     }
                     ListCerts.Add(cert);
                 }
