@@ -6,6 +6,7 @@ using System.Security.AccessControl;
 using System.Reflection;
 using System.Diagnostics;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
@@ -64,7 +65,7 @@ namespace Common
                 // write settings to xml
                 string sXmlPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\newemail.xml";
                 XmlSerializer writer = new System.Xml.Serialization.XmlSerializer(typeof(EmailMsg));
-                System.IO.TextWriter textWriter = new System.IO.StreamWriter(sXmlPath);
+                using System.IO.TextWriter textWriter = new System.IO.StreamWriter(sXmlPath);
                 EmailMsg msg = new EmailMsg();
                 msg.EmailType = "0";    // Send License
                 msg.LicenseEmail = sLicenseEmail;
@@ -87,9 +88,11 @@ namespace Common
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
                 bool bRet = p.Start();
-                // Both outputs are captured so they can be shown if the helper fails.
+                // Both outputs are captured so they can be shown if the helper fails; the error
+                // output is read alongside, so that neither pipe fills while the other is read.
+                Task<string> errRead = p.StandardError.ReadToEndAsync();
                 string output = p.StandardOutput.ReadToEnd();
-                string err = p.StandardError.ReadToEnd();
+                string err = errRead.Result;
                 p.WaitForExit();
 
                 int iRet = p.ExitCode;
@@ -166,7 +169,7 @@ namespace Common
             // write settings to xml
             string sXmlPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\newemail.xml";
             XmlSerializer writer = new System.Xml.Serialization.XmlSerializer(typeof(EmailMsg));
-            System.IO.TextWriter textWriter = new System.IO.StreamWriter(sXmlPath);
+            using System.IO.TextWriter textWriter = new System.IO.StreamWriter(sXmlPath);
             EmailMsg msg = new EmailMsg();
             msg.EmailType = "1";    // Send Pickup file 
             msg.FilePath = sFilePath;
@@ -191,9 +194,11 @@ namespace Common
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
                 bool bRet = p.Start();
+                // Both outputs are read before the wait, so the helper never blocks on a full pipe.
+                Task<string> err = p.StandardError.ReadToEndAsync();
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 int iRet = p.ExitCode;
-                string output = p.StandardOutput.ReadToEnd();
                 p.Close();
                 return true;
             }

@@ -19,7 +19,7 @@ namespace Common
 		{
 			// Stays 0 when the user cancels the dialog, which makes the method return false.
 			int iRetVal = 0;
-			SelectPrinterForm dialog = new SelectPrinterForm();
+			using SelectPrinterForm dialog = new SelectPrinterForm();
 			if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
 				string appPath = System.Windows.Forms.Application.StartupPath;
@@ -39,7 +39,10 @@ namespace Common
 				{
 					return false;
 				}
-				pdfLibrary.LoadFromFile(sDocName, "");
+				if (pdfLibrary.LoadFromFile(sDocName, "") == 0)
+				{
+					return false;
+				}
 
 				int iPageCount = pdfLibrary.PageCount();
 				int iResHandle = pdfLibrary.PrintOptions(0, 0, System.IO.Path.GetFileNameWithoutExtension(sDocName));
@@ -76,7 +79,10 @@ namespace Common
 			{
 				return false;
 			}
-			pdfLibrary.LoadFromFile(sDocName, "");
+			if (pdfLibrary.LoadFromFile(sDocName, "") == 0)
+			{
+				return false;
+			}
 
 			// Unlike the dialog overload, both leading options are passed as 1 here
 			// (Convert.ToInt16(true)) rather than 0.
