@@ -110,7 +110,7 @@ namespace ValroTo.Tests
             args[14] = "4000";
             args[15] = "2";
             var run = System.Threading.Tasks.Task.Run(() => Main(args));
-            while (!File.Exists(Path.Combine(_f.Dir, "sessions.txt")))
+            while (!File.Exists(Path.Combine(_f.Dir, "sessions.txt")) && !run.IsCompleted)
                 System.Threading.Thread.Sleep(50);
             System.Threading.Thread.Sleep(2000);
             File.WriteAllText(data, json);
