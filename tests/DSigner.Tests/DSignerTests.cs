@@ -14,8 +14,9 @@ using Xunit;
 namespace DSigner.Tests
 {
     // A folder of the tests' own: the user's settings, certificate store and desktop (a PDF viewer stand-in that notes what
-    // it opens) under XDG_DATA_HOME/XDG_CONFIG_HOME there; a two-page PDF, a PNG and a .p12 made for the run. The windows go
-    // to an Xvfb display of their own, out of reach of other tests' keystrokes.
+    // it opens) under XDG_DATA_HOME/XDG_CONFIG_HOME there, the folder itself as the desktop that file dialogs open on; a
+    // two-page PDF, a PNG and a .p12 made for the run. The windows go to an Xvfb display of their own, out of reach of
+    // other tests' keystrokes.
     public class Files : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "dsigner-" + Guid.NewGuid().ToString("N"));
@@ -41,6 +42,7 @@ namespace DSigner.Tests
             Sh("chmod", "+x viewer.sh");
             File.WriteAllText(Path.Combine(Dir, "applications", "viewer.desktop"),
                 "[Desktop Entry]\nType=Application\nName=Viewer\nExec=" + Path.Combine(Dir, "viewer.sh") + " %f\nMimeType=application/pdf;\n");
+            File.WriteAllText(Path.Combine(Dir, "user-dirs.dirs"), "XDG_DESKTOP_DIR=\"" + Dir + "\"\n");
             File.WriteAllText(Path.Combine(Dir, "mimeapps.list"), "[Default Applications]\napplication/pdf=viewer.desktop\n");
 
             using (var stream = File.Create(Pdf))
