@@ -306,9 +306,9 @@ namespace dalbeLix.Controller
             try
             {
                 _logger.Info("START signxml");
-                string newkey = String.Empty;
-                string secretkey = String.Empty;
-                string orderName = String.Empty;
+                string nodeSignature = String.Empty;
+                string tagSigner = String.Empty;
+                string errorMessage = String.Empty;
                 X509Certificate2 certificate = null;
 
                 if (nKey.isUserP12 == true)
@@ -345,9 +345,9 @@ namespace dalbeLix.Controller
 
                 DateTime SigningTime = DateTime.Now;
                 var datacks = signXmlRequest.cks.Split('/');
-                newkey = datacks[0];
-                secretkey = datacks[1];
-                var reqId = SigningTime.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                nodeSignature = datacks[0];
+                tagSigner = datacks[1];
+                var signingTimeText = SigningTime.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
                 var xmlService = new XmlService();
 
@@ -357,14 +357,14 @@ namespace dalbeLix.Controller
                     string base64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(input));
                     signXmlRequest.dataFile = base64;
                 }
-                var result = xmlService.SignXmlTT78(signXmlRequest.dataFile, signXmlRequest.dataBV[0], newkey, secretkey, ref orderName, SigningTime, reqId, String.Empty, certificate, false);
+                var result = xmlService.SignXmlTT78(signXmlRequest.dataFile, signXmlRequest.dataBV[0], nodeSignature, tagSigner, ref errorMessage, SigningTime, signingTimeText, String.Empty, certificate, false);
                 if (result == null)
                 {
-                    _logger.Error("signxml: " + orderName);
+                    _logger.Error("signxml: " + errorMessage);
                     return new SignPdfResponse
                     {
                         status = 500,
-                        message = orderName,
+                        message = errorMessage,
                     };
                 }
                 _logger.Info("END signxml SUCCESS: " + signXmlRequest.serinumber);

@@ -27,7 +27,7 @@ namespace dalbeLix.Service
         /// Returns the signed XML as base64 UTF-8, or null with the failure reason left in message.
         /// A sign date before the certificate's NotBefore is rejected before any revocation check.
         /// </summary>
-        public string SignXmlTT78(string fileData, string tagSign, string nodeSignature, string tagSigner, ref string message, DateTime signDate, string signDate2, string alg, X509Certificate2 certSign, bool isFile)
+        public string SignXmlTT78(string fileData, string tagSign, string nodeSignature, string tagSigner, ref string message, DateTime signDate, string signingTimeText, string alg, X509Certificate2 certSign, bool isFile)
         {
 
             _logger.Info("GET CERT");
@@ -119,21 +119,21 @@ namespace dalbeLix.Service
                         if ((nodeCVdoan == null ? "" : nodeCVdoan.Name) == "")
                         {
                             XmlNode c = xmlDocumentToSign.SelectSingleNode("//*[local-name()='" + nodeSignature + "']");
-                            string ctIdEquals = c.Attributes["xmlns"]?.Value;
+                            string containerNamespace = c.Attributes["xmlns"]?.Value;
                             XmlElement el = null;
-                            if (ctIdEquals != null && ctIdEquals != "")
+                            if (containerNamespace != null && containerNamespace != "")
                             {
-                                el = xmlDocumentToSign.CreateElement(tagSigner, ctIdEquals);
+                                el = xmlDocumentToSign.CreateElement(tagSigner, containerNamespace);
                             }
                             else
                             {
                                 el = xmlDocumentToSign.CreateElement(tagSigner);
                             }
                             c.AppendChild(el);
-                            if (ctIdEquals != null && ctIdEquals != "")
+                            if (containerNamespace != null && containerNamespace != "")
                             {
                                 var nsmgr = new XmlNamespaceManager(xmlDocumentToSign.NameTable);
-                                nsmgr.AddNamespace("ns", ctIdEquals);
+                                nsmgr.AddNamespace("ns", containerNamespace);
                                 nodeCVdoan = c.SelectSingleNode("ns:" + tagSigner, nsmgr);
                             }
                             else
@@ -222,7 +222,7 @@ namespace dalbeLix.Service
 
                         // The object must be added before ComputeSignature so that the
                         // "#Object..." reference can be resolved.
-                        AddXAdESPropertiesTT78(xmlDocumentToSign, customSignedXml, certSign, signDate2, Idsign);
+                        AddXAdESPropertiesTT78(xmlDocumentToSign, customSignedXml, certSign, signingTimeText, Idsign);
 
                         // Two references are built: the element being signed and the SigningTime
                         // object. Each is digested after C14N.
