@@ -186,7 +186,7 @@ namespace TorvaRia
 
             short width1 = Convert.ToInt16(width);
             short height1 = Convert.ToInt16(height);
-            pdf.SignatureAdvancedPosition = new Rectangle((int)posleft, (int)postop, (int)Convert.ToInt16(width), (int)Convert.ToInt16(height));
+            pdf.SignatureAdvancedPosition = new Rectangle(posleft, postop, Convert.ToInt16(width), Convert.ToInt16(height));
 
             pdf.VisibleSignature = bVisible;
             if (bVisible == true)
