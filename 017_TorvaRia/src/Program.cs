@@ -184,9 +184,9 @@ namespace TorvaRia
             // Convert.ToInt16 throws OverflowException outside -32768..32767.
             short postop = Convert.ToInt16(point.Y - Convert.ToInt16(top) - Convert.ToInt16(height)); //Top
 
-            short width1 = Convert.ToInt16(width);
-            short height1 = Convert.ToInt16(height);
-            pdf.SignatureAdvancedPosition = new Rectangle(posleft, postop, Convert.ToInt16(width), Convert.ToInt16(height));
+            short poswidth = Convert.ToInt16(width);
+            short posheight = Convert.ToInt16(height);
+            pdf.SignatureAdvancedPosition = new Rectangle(posleft, postop, poswidth, posheight);
 
             pdf.VisibleSignature = bVisible;
             if (bVisible == true)
