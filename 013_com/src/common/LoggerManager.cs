@@ -98,7 +98,7 @@ namespace com.evvirio.prosigner.logger.common
             if(!string.IsNullOrEmpty(m_DefaultLoggerID)){
                 return GetLogger(m_DefaultLoggerID);
             }
-            return GetLogger("ps-default");
+            return GetLogger(LogSource.DEFAULT_LOG_FILE_NAME);
         }
     }
 }
