@@ -12,14 +12,14 @@ namespace com.evvirio.prosigner.logger.csv
     {
         private string mLogFilePath = null;
         private uint mBufferSize = 100;
-        public CSVLogConsumer(string mLogFilePath,uint mBufferSize = 100)
+        public CSVLogConsumer(string logFilePath,uint bufferSize = 100)
         {
-            this.mLogFilePath = mLogFilePath;
+            this.mLogFilePath = logFilePath;
             // The buffer size is capped at 1000, so each Read returns at most 1000 records.
-            if (mBufferSize > 1000) {
-                mBufferSize = 1000;
+            if (bufferSize > 1000) {
+                bufferSize = 1000;
             }
-            this.mBufferSize = mBufferSize;
+            this.mBufferSize = bufferSize;
         }
         /// <summary>
         /// startPos is the number of the first line to read, and each record's LogID is its line
