@@ -122,8 +122,7 @@ namespace ValroTo.Utils
                     var reader = new X509CrlParser();
 
                     //get X509CrlParser object
-                    X509Crl crlObject = reader.ReadCrl(data);
-                    crlobj = crlObject;
+                    crlobj = reader.ReadCrl(data);
 
                     return ACTION_RESULT.SUCCESS;
 

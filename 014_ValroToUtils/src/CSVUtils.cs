@@ -70,8 +70,7 @@ namespace ValroTo.Utils
                 // used. Headings are not quoted.
                 if (attrValues.ContainsKey("DisplayName"))
                 {
-                    var val = attrValues["DisplayName"];
-                    builder.Append(val);
+                    builder.Append(attrValues["DisplayName"]);
                 }
                 else
                 {

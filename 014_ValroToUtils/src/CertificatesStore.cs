@@ -44,8 +44,7 @@ namespace ValroTo.Utils
             {
                 
 
-                String serialNumber = x509.SerialNumber;
-                if (certSerialToLookFor.ToLower() == serialNumber.ToLower())
+                if (certSerialToLookFor.ToLower() == x509.SerialNumber.ToLower())
                 {
                     store.Close();
                     return x509;
