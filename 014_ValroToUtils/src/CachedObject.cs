@@ -40,8 +40,8 @@ using System;
         public Object GetObject() { return this.tobecached; }
         public override string ToString()
         {
-            double fr = secondsToCach - (DateTime.Now - cachedFrom).TotalSeconds;
-            return "CachedObject" + (tobecached == null ? "null" : tobecached.GetType().Name) + " Remains: " + fr;
+            double remains = secondsToCach - (DateTime.Now - cachedFrom).TotalSeconds;
+            return "CachedObject" + (tobecached == null ? "null" : tobecached.GetType().Name) + " Remains: " + remains;
         }
     }
 }

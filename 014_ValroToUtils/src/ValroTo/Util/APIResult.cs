@@ -51,11 +51,11 @@ namespace ValroTo.Util
             // The text is split on every "~", so a description, value or config string containing
             // "~" shifts the fields and the round trip breaks. Fewer than four fields throws
             // IndexOutOfRangeException; a non-numeric first field throws FormatException.
-            string[] f = resultString.Split(token.ToCharArray());
-            code        = (SPECIFIC_CODES)int.Parse(f[0]);
-            description = f[1];
-            value       = f[2];
-            ConfigString= f[3];
+            string[] fields = resultString.Split(token.ToCharArray());
+            code        = (SPECIFIC_CODES)int.Parse(fields[0]);
+            description = fields[1];
+            value       = fields[2];
+            ConfigString= fields[3];
         }
 
         public string getResultString()
