@@ -46,11 +46,9 @@ namespace Common
             sSubject = config._Subject;
             // BodyType 0 means a plain-text body; any other value means HTML.
             bBodyText = (config._BodyType == 0);
-            string str = config._Body;
             // The INI stores line breaks as the literal characters \r\n. For example, the text
             // Hi\r\nBye becomes two lines, "Hi" and "Bye".
-            str = str.Replace("\\r\\n", "\r\n");
-            sBody = str;
+            sBody = config._Body.Replace("\\r\\n", "\r\n");
             sHTML = config._HtmlPath;
             sAttach = config._Attachment;
             sLicenseEmail = config._LicenseEmail;
@@ -87,7 +85,7 @@ namespace Common
                 p.StartInfo.RedirectStandardInput = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
-                bool bRet = p.Start();
+                p.Start();
                 // Both outputs are captured so they can be shown if the helper fails; the error
                 // output is read alongside, so that neither pipe fills while the other is read.
                 Task<string> errRead = p.StandardError.ReadToEndAsync();
@@ -193,12 +191,11 @@ namespace Common
                 p.StartInfo.RedirectStandardInput = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
-                bool bRet = p.Start();
+                p.Start();
                 // Both outputs are read before the wait, so the helper never blocks on a full pipe.
                 Task<string> err = p.StandardError.ReadToEndAsync();
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
-                int iRet = p.ExitCode;
                 p.Close();
                 return true;
             }
