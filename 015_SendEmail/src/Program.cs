@@ -142,8 +142,7 @@ namespace SendEmail
                 {
 
                     oMsg.BodyFormat = OlBodyFormat.olFormatHTML;
-                    var input = System.IO.File.ReadAllText(sHTML);
-                    oMsg.HTMLBody= input +sSignature;
+                    oMsg.HTMLBody= System.IO.File.ReadAllText(sHTML) +sSignature;
                   
                 }
                 else if ((sSignature.Length > 0) || (sBody.IndexOf('<')>=0))
@@ -236,7 +235,6 @@ namespace SendEmail
         /// </summary>
         public static bool SendLicense(string sKey, string sName, string sCompany, bool bSMTP)
         {
-            bool result;
             Microsoft.Office.Interop.Outlook.MailItem email;
 
             try
@@ -264,8 +262,7 @@ namespace SendEmail
                         mail.Subject = "רישיון חדש ל" + sProdName + " - " + sName + " " + sCompany;
                         mail.Body = sKey;
                         SmtpServer.Send(mail);
-                        result = true;
-                        return result;
+                        return true;
                     }
                     MailMessage mail1 = new MailMessage();
                     SmtpClient SmtpServer1 = new SmtpClient();
@@ -282,10 +279,8 @@ namespace SendEmail
                     mail1.Body = sKey;
                     
                     SmtpServer1.Send(mail1);
-                    result = true;
-                    return result;
+                    return true;
                 }
-                email = null;
                 var outlookApp = new Microsoft.Office.Interop.Outlook.Application();
                 email = outlookApp.CreateItem(OlItemType.olMailItem) as Microsoft.Office.Interop.Outlook.MailItem ;
                 email.BodyFormat = OlBodyFormat.olFormatHTML;
@@ -300,8 +295,7 @@ namespace SendEmail
                 // Display(true) waits for the user to close the window before Send runs.
                 email.Display(true);
                 email.Send();
-                result = true;
-                return result;
+                return true;
             }
             catch (System.Exception e)
             {
