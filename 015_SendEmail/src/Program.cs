@@ -188,9 +188,9 @@ namespace SendEmail
         /// </summary>
         public static string ReadSignature()
         {
-            string sVSTOPath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Signatures";
-            string s="";
-            System.IO.DirectoryInfo info = new System.IO.DirectoryInfo(sVSTOPath);
+            string sSignFolder = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Signatures";
+            string sSign="";
+            System.IO.DirectoryInfo info = new System.IO.DirectoryInfo(sSignFolder);
            
             if (info.Exists)
             {
@@ -208,25 +208,25 @@ namespace SendEmail
                     {
                         using (System.IO.StreamReader streamReader = new System.IO.StreamReader(source, System.Text.Encoding.Default))
                         { 
-                            s = streamReader.ReadToEnd();
-                            if (!string.IsNullOrEmpty(s))
+                            sSign = streamReader.ReadToEnd();
+                            if (!string.IsNullOrEmpty(sSign))
                             {
-                                string sTemp = files[0].Name.Replace(files[0].Extension, string.Empty);
+                                string sImgName = files[0].Name.Replace(files[0].Extension, string.Empty);
                                 // Signature HTML refers to its images relative to a
                                 // "<name>_files/" folder; rewriting that prefix to the full
                                 // signature folder keeps the images resolvable once the HTML is
                                 // embedded in another message. For "Work.htm" the prefix is
                                 // "Work_files/".
-                                s = s.Replace(sTemp + "_files/", sVSTOPath + "/" + sTemp + "_files/");
+                                sSign = sSign.Replace(sImgName + "_files/", sSignFolder + "/" + sImgName + "_files/");
                             }
-                            return s;
+                            return sSign;
                         }
                         }
                    
                 }
             }
          
-            return s;
+            return sSign;
         }
 
         /// <summary>
