@@ -131,9 +131,7 @@ static class AppUtils
         string Arg1 = args[0];
         int index = Arg1.IndexOf(':');
         if(index == -1)return(null);
-        string key = Arg1.Substring(0, index);
-        string val = Arg1.Substring(index+1);
-        return(val);
+        return(Arg1.Substring(index+1));
     }
 
     /// <summary>

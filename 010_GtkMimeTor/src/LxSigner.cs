@@ -170,10 +170,8 @@ class LxSigner
     if (string.IsNullOrWhiteSpace(pathOrUrl))
         return false;
 
-    bool esUrl = Uri.TryCreate(pathOrUrl, UriKind.Absolute, out Uri? uri)
+    return Uri.TryCreate(pathOrUrl, UriKind.Absolute, out Uri? uri)
                  && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
-
-    return esUrl;
     }
     /// <summary>
     /// Writes beside destPdf with "[FU]" added to the name, and returns that path; IsCopy does not
