@@ -59,8 +59,8 @@ static class AppUtils
     public static Pixbuf LoadRes(string res)
     {
         Assembly assembly = Assembly.GetExecutingAssembly();
-        var resNamespace = "GtkMimeTor.res." + res;
-        using (Stream stream = assembly.GetManifestResourceStream(resNamespace))
+        var resName = "GtkMimeTor.res." + res;
+        using (Stream stream = assembly.GetManifestResourceStream(resName))
         {
             if (stream != null)
             {
@@ -74,8 +74,8 @@ static class AppUtils
         {
              
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            var resNamespace = "GtkMimeTor.res."+res;
-            using (Stream stream = assembly.GetManifestResourceStream(resNamespace))
+            var resName = "GtkMimeTor.res."+res;
+            using (Stream stream = assembly.GetManifestResourceStream(resName))
             {
                 if (stream == null)
                     throw new FileNotFoundException($"Recurso no encontrado: {res}");

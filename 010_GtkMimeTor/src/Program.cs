@@ -116,9 +116,9 @@ class Program
         if (args.Length == 1)
         {
             string argb64   = AppUtils.GetArgParam(args);
-            string prueba =  AppUtils.Base64Decode(argb64) ;
-            string arg3     = AppUtils.GetSubParam(prueba, "arg3");
-            AppUtils.MsgBox(AppUtils.GetSubParam(prueba, "arg1"),"arg1");
+            string arg =  AppUtils.Base64Decode(argb64) ;
+            string arg3     = AppUtils.GetSubParam(arg, "arg3");
+            AppUtils.MsgBox(AppUtils.GetSubParam(arg, "arg1"),"arg1");
             AppUtils.MsgBox(arg3,"arg3");
         }
         else{     
