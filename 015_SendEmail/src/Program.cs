@@ -142,8 +142,7 @@ namespace SendEmail
                 {
 
                     oMsg.BodyFormat = OlBodyFormat.olFormatHTML;
-                    var input = System.IO.File.ReadAllText(sHTML);
-                    oMsg.HTMLBody= input +sSignature;
+                    oMsg.HTMLBody= System.IO.File.ReadAllText(sHTML) +sSignature;
                   
                 }
                 else if ((sSignature.Length > 0) || (sBody.IndexOf('<')>=0))
@@ -189,9 +188,9 @@ namespace SendEmail
         /// </summary>
         public static string ReadSignature()
         {
-            string sVSTOPath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Signatures";
-            string s="";
-            System.IO.DirectoryInfo info = new System.IO.DirectoryInfo(sVSTOPath);
+            string sSignFolder = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Signatures";
+            string sSign="";
+            System.IO.DirectoryInfo info = new System.IO.DirectoryInfo(sSignFolder);
            
             if (info.Exists)
             {
@@ -209,25 +208,25 @@ namespace SendEmail
                     {
                         using (System.IO.StreamReader streamReader = new System.IO.StreamReader(source, System.Text.Encoding.Default))
                         { 
-                            s = streamReader.ReadToEnd();
-                            if (!string.IsNullOrEmpty(s))
+                            sSign = streamReader.ReadToEnd();
+                            if (!string.IsNullOrEmpty(sSign))
                             {
-                                string sTemp = files[0].Name.Replace(files[0].Extension, string.Empty);
+                                string sImgName = files[0].Name.Replace(files[0].Extension, string.Empty);
                                 // Signature HTML refers to its images relative to a
                                 // "<name>_files/" folder; rewriting that prefix to the full
                                 // signature folder keeps the images resolvable once the HTML is
                                 // embedded in another message. For "Work.htm" the prefix is
                                 // "Work_files/".
-                                s = s.Replace(sTemp + "_files/", sVSTOPath + "/" + sTemp + "_files/");
+                                sSign = sSign.Replace(sImgName + "_files/", sSignFolder + "/" + sImgName + "_files/");
                             }
-                            return s;
+                            return sSign;
                         }
                         }
                    
                 }
             }
          
-            return s;
+            return sSign;
         }
 
         /// <summary>
@@ -236,7 +235,6 @@ namespace SendEmail
         /// </summary>
         public static bool SendLicense(string sKey, string sName, string sCompany, bool bSMTP)
         {
-            bool result;
             Microsoft.Office.Interop.Outlook.MailItem email;
 
             try
@@ -264,8 +262,7 @@ namespace SendEmail
                         mail.Subject = "רישיון חדש ל" + sProdName + " - " + sName + " " + sCompany;
                         mail.Body = sKey;
                         SmtpServer.Send(mail);
-                        result = true;
-                        return result;
+                        return true;
                     }
                     MailMessage mail1 = new MailMessage();
                     SmtpClient SmtpServer1 = new SmtpClient();
@@ -282,10 +279,8 @@ namespace SendEmail
                     mail1.Body = sKey;
                     
                     SmtpServer1.Send(mail1);
-                    result = true;
-                    return result;
+                    return true;
                 }
-                email = null;
                 var outlookApp = new Microsoft.Office.Interop.Outlook.Application();
                 email = outlookApp.CreateItem(OlItemType.olMailItem) as Microsoft.Office.Interop.Outlook.MailItem ;
                 email.BodyFormat = OlBodyFormat.olFormatHTML;
@@ -300,8 +295,7 @@ namespace SendEmail
                 // Display(true) waits for the user to close the window before Send runs.
                 email.Display(true);
                 email.Send();
-                result = true;
-                return result;
+                return true;
             }
             catch (System.Exception e)
             {
