@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using CyveZa.Classes;
-using Extensions = CyveZa.Classes.Extensions;
 using RenvaTec;
 using Microsoft.Extensions.Logging;
 using Net.Sf.Pkcs11;
@@ -35,7 +34,7 @@ public class CKeyGen
 
   public CKeyGen()
   {
-    this._logger = (ILogger) new NoLogger();
+    this._logger = new NoLogger();
     this._slotBlockMonitor = SlotBlockMonitor.Instance(this._logger);
   }
 
@@ -52,19 +51,19 @@ public class CKeyGen
   private static PublicKey GetPublicTemplate(PUB_USER_TEMPLATE userTemplate)
   {
     Guid guid = Guid.NewGuid();
-    PublicKey publicTemplate = (PublicKey) null;
+    PublicKey publicTemplate = null;
     switch (userTemplate.KeyType)
     {
       case KeyType.RSA:
-        publicTemplate = (PublicKey) new RSAPublicKey();
+        publicTemplate = new RSAPublicKey();
         // Public exponent 65537 as big-endian bytes 01 00 01.
-        byte[] numArray = new byte[3]{ (byte) 1, (byte) 0, (byte) 1 };
+        byte[] numArray = new byte[3]{ 1, 0, 1 };
         ((RSAPublicKey) publicTemplate).PublicExponent.Value = numArray;
         ((RSAPublicKey) publicTemplate).ModulusBits.Value = (uint) userTemplate.KeySize;
         break;
       case KeyType.ECC:
-        publicTemplate = (PublicKey) new ECCPublicKey();
-        X962Parameters x962Parameters = (X962Parameters) null;
+        publicTemplate = new ECCPublicKey();
+        X962Parameters x962Parameters = null;
         // Only 224, 256 and 384 map to a curve. Any other size leaves Params null.
         switch (userTemplate.KeySize)
         {
@@ -169,23 +168,23 @@ public class CKeyGen
     out Pkcs11SlotUnit signingUnit,
     out KeyPair keyPair)
   {
-    signingUnit = (Pkcs11SlotUnit) null;
-    keyPair = (KeyPair) null;
+    signingUnit = null;
+    keyPair = null;
     PublicKey publicTemplate = CKeyGen.GetPublicTemplate(pubUserTemplate);
     PrivateKey privateTemplate = CKeyGen.GetPrivateTemplate(prvUserTemplate);
     if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID)
-      this._logger.LogDebug("Generating CSR, certId: {certId}, slotID: {slotId}", (object) credData.CertId, (object) credData.Slot);
+      this._logger.LogDebug("Generating CSR, certId: {certId}, slotID: {slotId}", credData.CertId, credData.Slot);
     else if (credData.SlotFind == SLOT_FIND_BY.LABEL)
-      this._logger.LogDebug("Generating CSR, certId: {certId}, token label: {tokenLabel}", (object) credData.CertId, (object) credData.Label);
+      this._logger.LogDebug("Generating CSR, certId: {certId}, token label: {tokenLabel}", credData.CertId, credData.Label);
     // Checked before the slot is opened, so a blocked PIN never reaches the token.
     if (this._slotBlockMonitor.IsPinBlocked(credData))
       return CTResult.PIN_BLOCKED;
-    this._logger.LogDebug("PIN is not blocked, certId: {certId}", (object) credData.CertId);
+    this._logger.LogDebug("PIN is not blocked, certId: {certId}", credData.CertId);
     CTResult pkcs11Unit1;
     (pkcs11Unit1, signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
     if (pkcs11Unit1 != CTResult.SUCCESS)
       return pkcs11Unit1;
-    this._logger.LogDebug("Generating keypair, certId: {certId}", (object) credData.CertId);
+    this._logger.LogDebug("Generating keypair, certId: {certId}", credData.CertId);
     // Objects under the current key label are removed first, so regenerating replaces the old pair
     // instead of adding a second one beside it.
     signingUnit.DeleteObjects(credData.KeyLabel);
@@ -213,33 +212,33 @@ public class CKeyGen
     // Signing below looks up the key by credData.KeyLabel, so it must now name the new private
     // key, whose label may have been generated.
     credData.KeyLabel = new string(keyPair.PrivateKey.Label.Value);
-    AsymmetricKeyParameter pubKeyAlg = (AsymmetricKeyParameter) null;
+    AsymmetricKeyParameter pubKeyAlg = null;
     string sigAlg = "";
     switch (keyPair.PublicKey)
     {
       case RSAPublicKey publicKey1:
         byte[] b1 = publicKey1.Modulus.Value;
         byte[] b2 = publicKey1.PublicExponent.Value;
-        pubKeyAlg = (AsymmetricKeyParameter) new RsaKeyParameters(false, new Org.BouncyCastle.Math.BigInteger(1, b1), new Org.BouncyCastle.Math.BigInteger(1, b2));
+        pubKeyAlg = new RsaKeyParameters(false, new Org.BouncyCastle.Math.BigInteger(1, b1), new Org.BouncyCastle.Math.BigInteger(1, b2));
         sigAlg = PkcsObjectIdentifiers.Sha256WithRsaEncryption.Id;
         break;
       case ECCPublicKey publicKey2:
         // CKA_EC_POINT holds the encoded point wrapped in a DER OCTET STRING. It is unwrapped
         // here.
         DerOctetString derOctetString1 = Asn1Object.FromByteArray(publicKey2.EcPoint.Value) as DerOctetString;
-        X962Parameters instance1 = X962Parameters.GetInstance((object) Asn1Object.FromByteArray(publicKey2.Params.Value));
+        X962Parameters instance1 = X962Parameters.GetInstance(Asn1Object.FromByteArray(publicKey2.Params.Value));
         // Only named curves work here. Explicit curve parameters make this null.
         DerObjectIdentifier parameters1 = instance1.Parameters as DerObjectIdentifier;
         // Hand-built SubjectPublicKeyInfo: AlgorithmIdentifier {id-ecPublicKey, curve OID}, then
         // the point as a BIT STRING.
         byte[] derEncoded1 = new DerSequence(new Asn1Encodable[2]
         {
-          (Asn1Encodable) new DerSequence(new Asn1Encodable[2]
+          new DerSequence(new Asn1Encodable[2]
           {
-            (Asn1Encodable) X9ObjectIdentifiers.IdECPublicKey,
-            (Asn1Encodable) parameters1
+            X9ObjectIdentifiers.IdECPublicKey,
+            parameters1
           }),
-          (Asn1Encodable) new DerBitString(derOctetString1.GetOctets())
+          new DerBitString(derOctetString1.GetOctets())
         }).GetDerEncoded();
         pubKeyAlg = PublicKeyFactory.CreateKey(derEncoded1);
         // ecdsa-with-SHA256, matching the SHA-256 digest taken below.
@@ -248,11 +247,11 @@ public class CKeyGen
     }
     X509ExtensionsGenerator extensionsGenerator = new X509ExtensionsGenerator();
     if (csrData.EnableKUExtension)
-      extensionsGenerator.AddExtension(X509Extensions.KeyUsage, true, (Asn1Encodable) new KeyUsage(csrData.KUValue));
+      extensionsGenerator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(csrData.KUValue));
     if (csrData.EnableEKUExtension)
     {
-      DerObjectIdentifier[] array = ((IEnumerable<string>) csrData.EKUValue).Select<string, DerObjectIdentifier>((Func<string, DerObjectIdentifier>) (v => new DerObjectIdentifier(v))).ToArray<DerObjectIdentifier>();
-      extensionsGenerator.AddExtension(X509Extensions.ExtendedKeyUsage, false, (Asn1Encodable) new ExtendedKeyUsage((System.Collections.IEnumerable) array));
+      DerObjectIdentifier[] array = csrData.EKUValue.Select(v => new DerObjectIdentifier(v)).ToArray();
+      extensionsGenerator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(array));
     }
     if (csrData.EnableSANExtension)
     {
@@ -264,34 +263,34 @@ public class CKeyGen
         // otherName is SEQUENCE {type OID, [0] EXPLICIT UTF8String}.
         DerSequence otherName = new DerSequence(new Asn1Encodable[2]
         {
-          (Asn1Encodable) new DerObjectIdentifier("1.3.6.1.4.1.311.20.2.3"),
-          (Asn1Encodable) new DerTaggedObject(0, (Asn1Encodable) new DerUtf8String(csrData.SANOtherName))
+          new DerObjectIdentifier("1.3.6.1.4.1.311.20.2.3"),
+          new DerTaggedObject(0, new DerUtf8String(csrData.SANOtherName))
         });
-        generalNameList.Add(new GeneralName(0, (Asn1Encodable) otherName));
+        generalNameList.Add(new GeneralName(0, otherName));
       }
       if (csrData.SANDirectoryAddress != null)
-        generalNameList.Add(new GeneralName(4, (Asn1Encodable) X509Name.GetInstance((object) csrData.SANDirectoryAddress)));
-      GeneralNames san = GeneralNames.GetInstance((object) new DerSequence(generalNameList.ToArray()));
-      extensionsGenerator.AddExtension(X509Extensions.SubjectAlternativeName, false, (Asn1Encodable) san);
+        generalNameList.Add(new GeneralName(4, X509Name.GetInstance(csrData.SANDirectoryAddress)));
+      GeneralNames san = GeneralNames.GetInstance(new DerSequence(generalNameList.ToArray()));
+      extensionsGenerator.AddExtension(X509Extensions.SubjectAlternativeName, false, san);
     }
     SubjectPublicKeyInfo info = SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(pubKeyAlg);
     // SHA-1 over the encoded public key info, the usual key identifier method.
     SubjectKeyIdentifier subjectKeyIdentifier = SubjectKeyIdentifier.CreateSha1KeyIdentifier(info);
-    extensionsGenerator.AddExtension(X509Extensions.SubjectKeyIdentifier, false, (Asn1Encodable) subjectKeyIdentifier);
+    extensionsGenerator.AddExtension(X509Extensions.SubjectKeyIdentifier, false, subjectKeyIdentifier);
     // A QCStatements extension with a single QcSSCD statement. The statement ID alone asserts that
     // the key lives on a secure signature creation device.
-    DerSequence extension = new DerSequence((Asn1Encodable) new DerSequence((Asn1Encodable) EtsiQCObjectIdentifiers.IdEtsiQcsQcSscd));
-    extensionsGenerator.AddExtension(X509Extensions.QCStatements, false, (Asn1Encodable) extension);
-    AttributePkcs attribute = new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, (Asn1Set) new DerSet((Asn1Encodable) extensionsGenerator.Generate()));
+    DerSequence extension = new DerSequence(new DerSequence(EtsiQCObjectIdentifiers.IdEtsiQcsQcSscd));
+    extensionsGenerator.AddExtension(X509Extensions.QCStatements, false, extension);
+    AttributePkcs attribute = new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, new DerSet(extensionsGenerator.Generate()));
     // EncodedDN must be a DER-encoded Name. The request is built unsigned so the token can sign
     // its to-be-signed bytes.
-    Pkcs10CertificationRequestDelaySigned certificationRequestDelaySigned = new Pkcs10CertificationRequestDelaySigned(sigAlg, X509Name.GetInstance((object) Asn1Object.FromByteArray(csrData.EncodedDN)), pubKeyAlg, (Asn1Set) new DerSet((Asn1Encodable) attribute));
+    Pkcs10CertificationRequestDelaySigned certificationRequestDelaySigned = new Pkcs10CertificationRequestDelaySigned(sigAlg, X509Name.GetInstance(Asn1Object.FromByteArray(csrData.EncodedDN)), pubKeyAlg, new DerSet(attribute));
     // Both key types sign a SHA-256 digest of these bytes, which matches sigAlg.
-    byte[] hash = Extensions.ComputeHash(certificationRequestDelaySigned.GetDataToSign(), CTDigestAlg.SHA256);
+    byte[] hash = certificationRequestDelaySigned.GetDataToSign().ComputeHash(CTDigestAlg.SHA256);
     switch (pubUserTemplate.KeyType)
     {
       case KeyType.RSA:
-        byte[] b = (byte[]) null;
+        byte[] b = null;
         // The modulus is passed along with the hash to the raw RSA signing call.
         if (keyPair.PublicKey is RSAPublicKey publicKey)
           b = publicKey.Modulus.Value;
@@ -310,7 +309,7 @@ public class CKeyGen
       case KeyType.ECC:
         CTResult resultCode1;
         byte[] buffer2;
-        (resultCode1, buffer2) = signingUnit.SignHashRaw(hash, (byte[]) null, credData.KeyLabel, new SIGN_DATA()
+        (resultCode1, buffer2) = signingUnit.SignHashRaw(hash, null, credData.KeyLabel, new SIGN_DATA()
         {
           DigestAlg = CTDigestAlg.SHA256,
           RsaSigMode = RsaSigMode.NONE
@@ -319,10 +318,10 @@ public class CKeyGen
           return resultCode1;
         // The EC result is parsed as DER, so the token call must return an encoded signature, not
         // raw r||s. The BIT STRING carries that encoding.
-        certificationRequestDelaySigned.SignRequest(new DerBitString((Asn1Encodable) Asn1Object.FromByteArray(buffer2)));
+        certificationRequestDelaySigned.SignRequest(new DerBitString(Asn1Object.FromByteArray(buffer2)));
         break;
     }
-    byte[] derEncoded = ((Asn1Encodable) certificationRequestDelaySigned).GetDerEncoded();
+    byte[] derEncoded = certificationRequestDelaySigned.GetDerEncoded();
     base64EncodedCSR = Convert.ToBase64String(derEncoded);
     return CTResult.SUCCESS;
   }
@@ -343,13 +342,13 @@ public class CKeyGen
       return resultCode;
     if (pubUserTemplate.KeyType == KeyType.RSA)
     {
-      XDocument xdocument = new XDocument((object) new XElement((XName) "RSAKeyValue", (object) new XElement((XName) "Modulus", (object) Convert.ToBase64String(((RSAPublicKey) keyPair.PublicKey).Modulus.Encode())), (object) new XElement((XName) "Exponent", (object) Convert.ToBase64String(((RSAPublicKey) keyPair.PublicKey).PublicExponent.Encode()))));
+      XDocument xdocument = new XDocument(new XElement("RSAKeyValue", new XElement("Modulus", Convert.ToBase64String(((RSAPublicKey) keyPair.PublicKey).Modulus.Encode())), new XElement("Exponent", Convert.ToBase64String(((RSAPublicKey) keyPair.PublicKey).PublicExponent.Encode()))));
       exportedPubKey = xdocument.ToString(SaveOptions.DisableFormatting);
     }
     else
     {
       ECCPublicKey publicKey = (ECCPublicKey) keyPair.PublicKey;
-      X962Parameters instance = X962Parameters.GetInstance((object) Asn1Object.FromByteArray(publicKey.Params.Value));
+      X962Parameters instance = X962Parameters.GetInstance(Asn1Object.FromByteArray(publicKey.Params.Value));
       string id = (instance.Parameters as DerObjectIdentifier).Id;
       // Decoding the point needs the curve from SecNamedCurves, so the OID must be a curve SEC
       // names.
@@ -360,7 +359,7 @@ public class CKeyGen
       string str1 = curvePoint.XCoord.ToBigInteger().ToString();
       string str2 = curvePoint.YCoord.ToBigInteger().ToString();
       string str3 = "http://www.w3.org/2001/04/xmldsig-more#";
-      XDocument xdocument = new XDocument((object) new XElement(XName.Get("ECDSAKeyValue", str3), (object) new XElement(XName.Get("DomainParameters", str3), (object) new XElement(XName.Get("NamedCurve", str3), (object) new XAttribute((XName) "URN", (object) ("urn:oid:" + id)))), (object) new XElement(XName.Get("PublicKey", str3), (object) new XElement(XName.Get("X", str3), (object) new XAttribute((XName) "Value", (object) str1), (object) new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), (object) "PrimeFieldElemType")), (object) new XElement(XName.Get("Y", str3), (object) new XAttribute((XName) "Value", (object) str2), (object) new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), (object) "PrimeFieldElemType")))));
+      XDocument xdocument = new XDocument(new XElement(XName.Get("ECDSAKeyValue", str3), new XElement(XName.Get("DomainParameters", str3), new XElement(XName.Get("NamedCurve", str3), new XAttribute("URN", "urn:oid:" + id))), new XElement(XName.Get("PublicKey", str3), new XElement(XName.Get("X", str3), new XAttribute("Value", str1), new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), "PrimeFieldElemType")), new XElement(XName.Get("Y", str3), new XAttribute("Value", str2), new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), "PrimeFieldElemType")))));
       exportedPubKey = xdocument.ToString(SaveOptions.DisableFormatting);
     }
     return CTResult.SUCCESS;
@@ -374,17 +373,17 @@ public class CKeyGen
     string password)
   {
     if (this._slotBlockMonitor.IsPinBlocked(credData))
-      return (CTResult.PIN_BLOCKED, (string) null);
-    this._logger?.LogDebug("PIN is not blocked, certId: {certId}", (object) credData.CertId);
+      return (CTResult.PIN_BLOCKED, null);
+    this._logger?.LogDebug("PIN is not blocked, certId: {certId}", credData.CertId);
     (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    return pkcs11Unit != CTResult.SUCCESS ? (pkcs11Unit, (string) null) : signingUnit.ExportKeyPairPKCS8(credData.KeyLabel, password);
+    return pkcs11Unit != CTResult.SUCCESS ? (pkcs11Unit, null) : signingUnit.ExportKeyPairPKCS8(credData.KeyLabel, password);
   }
 
   public CTResult ImportKeyPairPKCS8(CRED_DATA credData, string password, string pkcs8)
   {
     if (this._slotBlockMonitor.IsPinBlocked(credData))
       return CTResult.PIN_BLOCKED;
-    this._logger?.LogDebug("PIN is not blocked, certId: {certId}", (object) credData.CertId);
+    this._logger?.LogDebug("PIN is not blocked, certId: {certId}", credData.CertId);
     CSign csign = new CSign(this._logger);
     csign.ReloadModule(credData);
     (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = csign.GetPkcs11Unit(credData);
