@@ -57,8 +57,8 @@ public class CKeyGen
       case KeyType.RSA:
         publicTemplate = new RSAPublicKey();
         // Public exponent 65537 as big-endian bytes 01 00 01.
-        byte[] numArray = new byte[3]{ 1, 0, 1 };
-        ((RSAPublicKey) publicTemplate).PublicExponent.Value = numArray;
+        byte[] publicExponent = new byte[3]{ 1, 0, 1 };
+        ((RSAPublicKey) publicTemplate).PublicExponent.Value = publicExponent;
         ((RSAPublicKey) publicTemplate).ModulusBits.Value = (uint) userTemplate.KeySize;
         break;
       case KeyType.ECC:
@@ -180,22 +180,21 @@ public class CKeyGen
     if (this._slotBlockMonitor.IsPinBlocked(credData))
       return CTResult.PIN_BLOCKED;
     this._logger.LogDebug("PIN is not blocked, certId: {certId}", credData.CertId);
-    CTResult pkcs11Unit1;
-    (pkcs11Unit1, signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    if (pkcs11Unit1 != CTResult.SUCCESS)
-      return pkcs11Unit1;
+    CTResult result;
+    (result, signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
+    if (result != CTResult.SUCCESS)
+      return result;
     this._logger.LogDebug("Generating keypair, certId: {certId}", credData.CertId);
     // Objects under the current key label are removed first, so regenerating replaces the old pair
     // instead of adding a second one beside it.
     signingUnit.DeleteObjects(credData.KeyLabel);
-    CTResult pkcs11Unit2 = signingUnit.GenerateKeyPair(publicTemplate, privateTemplate, out keyPair);
-    return pkcs11Unit2 != CTResult.SUCCESS ? pkcs11Unit2 : CTResult.SUCCESS;
+    return signingUnit.GenerateKeyPair(publicTemplate, privateTemplate, out keyPair);
   }
 
   public CTResult DeleteObjects(CRED_DATA credData)
   {
-    (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    return pkcs11Unit != CTResult.SUCCESS ? pkcs11Unit : signingUnit.DeleteObjects(credData.KeyLabel);
+    (CTResult result, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
+    return result != CTResult.SUCCESS ? result : signingUnit.DeleteObjects(credData.KeyLabel);
   }
 
   public CTResult GenerateCSR(
@@ -216,31 +215,31 @@ public class CKeyGen
     string sigAlg = "";
     switch (keyPair.PublicKey)
     {
-      case RSAPublicKey publicKey1:
-        byte[] b1 = publicKey1.Modulus.Value;
-        byte[] b2 = publicKey1.PublicExponent.Value;
-        pubKeyAlg = new RsaKeyParameters(false, new Org.BouncyCastle.Math.BigInteger(1, b1), new Org.BouncyCastle.Math.BigInteger(1, b2));
+      case RSAPublicKey rsaPublicKey:
+        byte[] modulus = rsaPublicKey.Modulus.Value;
+        byte[] exponent = rsaPublicKey.PublicExponent.Value;
+        pubKeyAlg = new RsaKeyParameters(false, new Org.BouncyCastle.Math.BigInteger(1, modulus), new Org.BouncyCastle.Math.BigInteger(1, exponent));
         sigAlg = PkcsObjectIdentifiers.Sha256WithRsaEncryption.Id;
         break;
-      case ECCPublicKey publicKey2:
+      case ECCPublicKey eccPublicKey:
         // CKA_EC_POINT holds the encoded point wrapped in a DER OCTET STRING. It is unwrapped
         // here.
-        DerOctetString derOctetString1 = Asn1Object.FromByteArray(publicKey2.EcPoint.Value) as DerOctetString;
-        X962Parameters instance1 = X962Parameters.GetInstance(Asn1Object.FromByteArray(publicKey2.Params.Value));
+        DerOctetString ecPoint = Asn1Object.FromByteArray(eccPublicKey.EcPoint.Value) as DerOctetString;
+        X962Parameters ecParameters = X962Parameters.GetInstance(Asn1Object.FromByteArray(eccPublicKey.Params.Value));
         // Only named curves work here. Explicit curve parameters make this null.
-        DerObjectIdentifier parameters1 = instance1.Parameters as DerObjectIdentifier;
+        DerObjectIdentifier curveOid = ecParameters.Parameters as DerObjectIdentifier;
         // Hand-built SubjectPublicKeyInfo: AlgorithmIdentifier {id-ecPublicKey, curve OID}, then
         // the point as a BIT STRING.
-        byte[] derEncoded1 = new DerSequence(new Asn1Encodable[2]
+        byte[] publicKeyInfo = new DerSequence(new Asn1Encodable[2]
         {
           new DerSequence(new Asn1Encodable[2]
           {
             X9ObjectIdentifiers.IdECPublicKey,
-            parameters1
+            curveOid
           }),
-          new DerBitString(derOctetString1.GetOctets())
+          new DerBitString(ecPoint.GetOctets())
         }).GetDerEncoded();
-        pubKeyAlg = PublicKeyFactory.CreateKey(derEncoded1);
+        pubKeyAlg = PublicKeyFactory.CreateKey(publicKeyInfo);
         // ecdsa-with-SHA256, matching the SHA-256 digest taken below.
         sigAlg = "1.2.840.10045.4.3.2";
         break;
@@ -250,8 +249,8 @@ public class CKeyGen
       extensionsGenerator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(csrData.KUValue));
     if (csrData.EnableEKUExtension)
     {
-      DerObjectIdentifier[] array = csrData.EKUValue.Select(v => new DerObjectIdentifier(v)).ToArray();
-      extensionsGenerator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(array));
+      DerObjectIdentifier[] ekuOids = csrData.EKUValue.Select(v => new DerObjectIdentifier(v)).ToArray();
+      extensionsGenerator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(ekuOids));
     }
     if (csrData.EnableSANExtension)
     {
@@ -290,35 +289,35 @@ public class CKeyGen
     switch (pubUserTemplate.KeyType)
     {
       case KeyType.RSA:
-        byte[] b = null;
+        byte[] rsaModulus = null;
         // The modulus is passed along with the hash to the raw RSA signing call.
         if (keyPair.PublicKey is RSAPublicKey publicKey)
-          b = publicKey.Modulus.Value;
-        CTResult resultCode2;
-        byte[] buffer1;
-        (resultCode2, buffer1) = signingUnit.SignHashRaw(hash, b, credData.KeyLabel, new SIGN_DATA()
+          rsaModulus = publicKey.Modulus.Value;
+        CTResult rsaResult;
+        byte[] rsaSignature;
+        (rsaResult, rsaSignature) = signingUnit.SignHashRaw(hash, rsaModulus, credData.KeyLabel, new SIGN_DATA()
         {
           DigestAlg = CTDigestAlg.SHA256,
           RsaSigMode = RsaSigMode.PKCS1
         }, true);
-        if (resultCode2 != CTResult.SUCCESS)
-          return resultCode2;
-        certificationRequestDelaySigned.SignRequest(new DerBitString(buffer1));
+        if (rsaResult != CTResult.SUCCESS)
+          return rsaResult;
+        certificationRequestDelaySigned.SignRequest(new DerBitString(rsaSignature));
         certificationRequestDelaySigned.Verify();
         break;
       case KeyType.ECC:
-        CTResult resultCode1;
-        byte[] buffer2;
-        (resultCode1, buffer2) = signingUnit.SignHashRaw(hash, null, credData.KeyLabel, new SIGN_DATA()
+        CTResult eccResult;
+        byte[] eccSignature;
+        (eccResult, eccSignature) = signingUnit.SignHashRaw(hash, null, credData.KeyLabel, new SIGN_DATA()
         {
           DigestAlg = CTDigestAlg.SHA256,
           RsaSigMode = RsaSigMode.NONE
         }, true);
-        if (resultCode1 != CTResult.SUCCESS)
-          return resultCode1;
+        if (eccResult != CTResult.SUCCESS)
+          return eccResult;
         // The EC result is parsed as DER, so the token call must return an encoded signature, not
         // raw r||s. The BIT STRING carries that encoding.
-        certificationRequestDelaySigned.SignRequest(new DerBitString(Asn1Object.FromByteArray(buffer2)));
+        certificationRequestDelaySigned.SignRequest(new DerBitString(Asn1Object.FromByteArray(eccSignature)));
         break;
     }
     byte[] derEncoded = certificationRequestDelaySigned.GetDerEncoded();
@@ -348,18 +347,18 @@ public class CKeyGen
     else
     {
       ECCPublicKey publicKey = (ECCPublicKey) keyPair.PublicKey;
-      X962Parameters instance = X962Parameters.GetInstance(Asn1Object.FromByteArray(publicKey.Params.Value));
-      string id = (instance.Parameters as DerObjectIdentifier).Id;
+      X962Parameters ecParameters = X962Parameters.GetInstance(Asn1Object.FromByteArray(publicKey.Params.Value));
+      string curveOid = (ecParameters.Parameters as DerObjectIdentifier).Id;
       // Decoding the point needs the curve from SecNamedCurves, so the OID must be a curve SEC
       // names.
-      X9ECParameters byOid = SecNamedCurves.GetByOid(instance.Parameters as DerObjectIdentifier);
+      X9ECParameters curveParameters = SecNamedCurves.GetByOid(ecParameters.Parameters as DerObjectIdentifier);
       byte[] octets = ((DerOctetString) Asn1Object.FromByteArray(publicKey.EcPoint.Value)).GetOctets();
-      ECPoint curvePoint = byOid.Curve.DecodePoint(octets);
+      ECPoint curvePoint = curveParameters.Curve.DecodePoint(octets);
       // Coordinates are written as decimal integer strings, the PrimeFieldElemType values.
-      string str1 = curvePoint.XCoord.ToBigInteger().ToString();
-      string str2 = curvePoint.YCoord.ToBigInteger().ToString();
-      string str3 = "http://www.w3.org/2001/04/xmldsig-more#";
-      XDocument xdocument = new XDocument(new XElement(XName.Get("ECDSAKeyValue", str3), new XElement(XName.Get("DomainParameters", str3), new XElement(XName.Get("NamedCurve", str3), new XAttribute("URN", "urn:oid:" + id))), new XElement(XName.Get("PublicKey", str3), new XElement(XName.Get("X", str3), new XAttribute("Value", str1), new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), "PrimeFieldElemType")), new XElement(XName.Get("Y", str3), new XAttribute("Value", str2), new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), "PrimeFieldElemType")))));
+      string x = curvePoint.XCoord.ToBigInteger().ToString();
+      string y = curvePoint.YCoord.ToBigInteger().ToString();
+      string xmldsigMore = "http://www.w3.org/2001/04/xmldsig-more#";
+      XDocument xdocument = new XDocument(new XElement(XName.Get("ECDSAKeyValue", xmldsigMore), new XElement(XName.Get("DomainParameters", xmldsigMore), new XElement(XName.Get("NamedCurve", xmldsigMore), new XAttribute("URN", "urn:oid:" + curveOid))), new XElement(XName.Get("PublicKey", xmldsigMore), new XElement(XName.Get("X", xmldsigMore), new XAttribute("Value", x), new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), "PrimeFieldElemType")), new XElement(XName.Get("Y", xmldsigMore), new XAttribute("Value", y), new XAttribute(XName.Get("type", "http://www.w3.org/2001/XMLSchema-instance"), "PrimeFieldElemType")))));
       exportedPubKey = xdocument.ToString(SaveOptions.DisableFormatting);
     }
     return CTResult.SUCCESS;
@@ -375,8 +374,8 @@ public class CKeyGen
     if (this._slotBlockMonitor.IsPinBlocked(credData))
       return (CTResult.PIN_BLOCKED, null);
     this._logger?.LogDebug("PIN is not blocked, certId: {certId}", credData.CertId);
-    (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    return pkcs11Unit != CTResult.SUCCESS ? (pkcs11Unit, null) : signingUnit.ExportKeyPairPKCS8(credData.KeyLabel, password);
+    (CTResult result, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
+    return result != CTResult.SUCCESS ? (result, null) : signingUnit.ExportKeyPairPKCS8(credData.KeyLabel, password);
   }
 
   public CTResult ImportKeyPairPKCS8(CRED_DATA credData, string password, string pkcs8)
@@ -386,20 +385,18 @@ public class CKeyGen
     this._logger?.LogDebug("PIN is not blocked, certId: {certId}", credData.CertId);
     CSign csign = new CSign(this._logger);
     csign.ReloadModule(credData);
-    (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = csign.GetPkcs11Unit(credData);
-    if (pkcs11Unit != CTResult.SUCCESS)
-      return pkcs11Unit;
-    CTResult ctResult = signingUnit.ImportKeyPairPKCS8(pkcs8, credData.KeyLabel, password);
-    return ctResult;
+    (CTResult result, Pkcs11SlotUnit signingUnit) = csign.GetPkcs11Unit(credData);
+    if (result != CTResult.SUCCESS)
+      return result;
+    return signingUnit.ImportKeyPairPKCS8(pkcs8, credData.KeyLabel, password);
   }
 
   public CTResult ImportCertificate(CRED_DATA credData, CERT_DATA certData)
   {
-    (CTResult pkcs11Unit, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
-    if (pkcs11Unit != CTResult.SUCCESS)
-      return pkcs11Unit;
-    CTResult ctResult = signingUnit.ImportCertificate(certData, credData.KeyLabel);
-    return ctResult;
+    (CTResult result, Pkcs11SlotUnit signingUnit) = new CSign(this._logger).GetPkcs11Unit(credData);
+    if (result != CTResult.SUCCESS)
+      return result;
+    return signingUnit.ImportCertificate(certData, credData.KeyLabel);
   }
 }
 }
