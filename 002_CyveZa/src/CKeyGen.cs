@@ -256,7 +256,7 @@ public class CKeyGen
     {
       List<GeneralName> generalNameList = new List<GeneralName>();
       if (!string.IsNullOrEmpty(csrData.SANRfc822))
-        generalNameList.Add(new GeneralName(1, csrData.SANRfc822));
+        generalNameList.Add(new GeneralName(GeneralName.Rfc822Name, csrData.SANRfc822));
       if (!string.IsNullOrEmpty(csrData.SANOtherName))
       {
         // otherName is SEQUENCE {type OID, [0] EXPLICIT UTF8String}.
@@ -265,10 +265,10 @@ public class CKeyGen
           new DerObjectIdentifier("1.3.6.1.4.1.311.20.2.3"),
           new DerTaggedObject(0, new DerUtf8String(csrData.SANOtherName))
         });
-        generalNameList.Add(new GeneralName(0, otherName));
+        generalNameList.Add(new GeneralName(GeneralName.OtherName, otherName));
       }
       if (csrData.SANDirectoryAddress != null)
-        generalNameList.Add(new GeneralName(4, X509Name.GetInstance(csrData.SANDirectoryAddress)));
+        generalNameList.Add(new GeneralName(GeneralName.DirectoryName, X509Name.GetInstance(csrData.SANDirectoryAddress)));
       GeneralNames san = GeneralNames.GetInstance(new DerSequence(generalNameList.ToArray()));
       extensionsGenerator.AddExtension(X509Extensions.SubjectAlternativeName, false, san);
     }

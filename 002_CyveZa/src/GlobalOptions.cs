@@ -7,7 +7,7 @@ internal static class GlobalOptions
     /// <summary>
     /// 1 * 60 * 1000 = 60000 milliseconds, one minute.
     /// </summary>
-    internal static int CachedSessionTimeSpan { get; set; } = 1 * 60 * 1000;
+    internal static int CachedSessionTimeSpan { get; set; } = CSign.TIME_SPAN_CLEAR_SESSION;
     internal static bool EnablePinBlockPolicy { get; set; } = false;
     internal static int MaxConsecutiveErrLoginNumber { get; set; } = 5;
     internal static int ErrLoginBlockTimespanMinutes { get; set; } = 1;

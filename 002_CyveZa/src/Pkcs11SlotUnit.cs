@@ -138,12 +138,12 @@ namespace CyveZa
             var res = resOut.Item1;
             var signature = resOut.Item2;
 
-            if (res != 0)
+            if (res != CTResult.SUCCESS)
             {
                 var resOut1 = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
                 res = resOut1.Item1;
                 signature = resOut1.Item2;
-                if (res != 0) return res;
+                if (res != CTResult.SUCCESS) return res;
             }
 
             attrDer = new DerTaggedObject(false, 0, sAttr).GetDerEncoded();

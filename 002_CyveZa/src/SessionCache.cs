@@ -308,7 +308,7 @@ namespace CyveZa
                         {
                             // The elements are cached even when Build fails, so a partial chain is
                             // kept for this certificate.
-                            _logger.LogWarning("Errors while building chain result: {chainBuildError}", chain.ChainStatus.FirstOrDefault(c => c.Status != 0).StatusInformation);
+                            _logger.LogWarning("Errors while building chain result: {chainBuildError}", chain.ChainStatus.FirstOrDefault(c => c.Status != X509ChainStatusFlags.NoError).StatusInformation);
                         }
                         // X509Chain lists elements from the end-entity certificate up to the root.
                         m_xcer2bcerChain[certData.SignCert] = chain.ChainElements.Cast<X509ChainElement>().Select(a => DotNetUtilities.FromX509Certificate(a.Certificate)).ToList();
