@@ -357,7 +357,7 @@ namespace CyveZa {
             if (certData != null)
             {
                 _sessionCache.UpdateCertCache(certData);
-                if ((_sessionCache.GetBouncyCert(certData.SignCert).GetPublicKey() as RsaKeyParameters) is RsaKeyParameters rsa)
+                if (_sessionCache.GetBouncyCert(certData.SignCert).GetPublicKey() is RsaKeyParameters rsa)
                     modulus = rsa?.Modulus?.ToByteArrayUnsigned();
             }
 
@@ -707,9 +707,7 @@ namespace CyveZa {
             if (tsaResponse.Status != (int)PkiStatus.Granted && tsaResponse.Status != (int)PkiStatus.GrantedWithMods)
                 return null;
 
-            var token = tsaResponse.TimeStampToken;
-            byte[] valToReturn = token.GetEncoded();
-            return valToReturn;
+            return tsaResponse.TimeStampToken.GetEncoded();
         }
 
         public (CTResult, byte[]) SignTimeUrl(string tsaUrl, byte[] tsImprint)

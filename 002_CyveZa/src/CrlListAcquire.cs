@@ -106,8 +106,7 @@ namespace CyveZa
                             using (WebClient wb = new WebClient())
                             {
                                 _logger.LogDebug("Downloading CRL from: {url}", url);
-                                var temp = wb.DownloadData(url);
-                                ls.Add(temp);
+                                ls.Add(wb.DownloadData(url));
                             }
                         }
 
@@ -118,8 +117,7 @@ namespace CyveZa
                             using (WebClient wb = new WebClient())
                             {
                                 _logger.LogDebug("Downloading CRL from: {url}", url);
-                                var temp = wb.DownloadData(url);
-                                ls.Add(temp);
+                                ls.Add(wb.DownloadData(url));
                             }
                         }
                     }

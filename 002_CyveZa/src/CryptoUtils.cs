@@ -38,9 +38,7 @@ namespace CyveZa
 
                 // Wraps the single attribute as a SEQUENCE of OID and value SET, so the caller can
                 // place it inside the [1] unsignedAttrs SET.
-                Asn1EncodableVector v = new Asn1EncodableVector(new DerSequence(tempAttr));
-
-                return v;
+                return new Asn1EncodableVector(new DerSequence(tempAttr));
             }
         }
 
@@ -70,7 +68,7 @@ namespace CyveZa
             if (crls != null && crls.Count > 0)
             {
                 foreach (var crl in crls)
-                    crlvec.Add((Asn1Object)new Asn1InputStream(crl.GetEncoded()).ReadObject());
+                    crlvec.Add(new Asn1InputStream(crl.GetEncoded()).ReadObject());
             }
 
             // CRLs go in explicit context tag 0 of the revocation-info attribute. Each one is
@@ -114,7 +112,7 @@ namespace CyveZa
             Asn1EncodableVector v = new Asn1EncodableVector();
             foreach (X509Certificate certificate  in chainList)
             {
-                v.Add((Asn1Object)new Asn1InputStream(certificate.GetEncoded()).ReadObject());
+                v.Add(new Asn1InputStream(certificate.GetEncoded()).ReadObject());
             }
                
             Asn1Object timestampTag=null;

@@ -69,8 +69,7 @@ namespace CyveZa
         {
             lock (s_deviceSync)
             {
-                var module = s_device2module.GetOrAdd(device, Module.GetInstance);
-                return module;
+                return s_device2module.GetOrAdd(device, Module.GetInstance);
             }
         }
 
@@ -134,15 +133,11 @@ namespace CyveZa
             var attrDer = sAttr.GetDerEncoded();
 
             var attrDerHash = attrDer.ComputeHash(pkcs7input.SignData.DigestAlg);
-            var resOut = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
-            var res = resOut.Item1;
-            var signature = resOut.Item2;
+            var (res, signature) = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
 
             if (res != CTResult.SUCCESS)
             {
-                var resOut1 = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
-                res = resOut1.Item1;
-                signature = resOut1.Item2;
+                (res, signature) = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
                 if (res != CTResult.SUCCESS) return res;
             }
 
@@ -513,8 +508,7 @@ namespace CyveZa
         {
             if (s_device2module.TryGetValue(m_device, out var module))
             {
-                var slot = module.WaitForSlotEvent(true);
-                return slot;
+                return module.WaitForSlotEvent(true);
             }
             else
                 return null;
@@ -914,10 +908,9 @@ namespace CyveZa
                 var objs = m_session.FindObjects(1);
                 while (objs != null && objs.Length > 0)
                 {
-                    if (objs[0] is Net.Sf.Pkcs11.Objects.Slot)
+                    if (objs[0] is Net.Sf.Pkcs11.Objects.Slot slotObject)
                     {
-                        var tmpObj = objs[0] as Net.Sf.Pkcs11.Objects.Slot;
-                        if (tmpObj.Slot_Id.Value.Equals(Convert.ToUInt32(slotId)))
+                        if (slotObject.Slot_Id.Value.Equals(Convert.ToUInt32(slotId)))
                         {
                             try
                             {
@@ -1124,9 +1117,8 @@ namespace CyveZa
                 var objs = m_session.FindObjects(1);
                 while (objs != null && objs.Length > 0)
                 {
-                    if (objs[0] is RSAPublicKey)
+                    if (objs[0] is RSAPublicKey pubKey)
                     {
-                        var pubKey = objs[0] as RSAPublicKey;
                         if (pubKey.Label.Value.SequenceEqual(label.ToCharArray()))
                         {
                             _logger.LogDebug("GetPublicKey - found key, extracting values: {logData}", GetLogData());
@@ -1191,7 +1183,6 @@ namespace CyveZa
         public CTResult ReloadModule(CRED_DATA credData)
         {
             _logger.LogDebug("ReloadModule");
-            CTResult res = CTResult.SUCCESS;
             try
             {
                 if (s_device2module.TryRemove(credData.Driver, out var module))
@@ -1206,7 +1197,7 @@ namespace CyveZa
                 return CTResult.TOKEN_ERROR;
             }
 
-            return res;
+            return CTResult.SUCCESS;
         }
 
         public (CTResult, string) ExportKeyPairPKCS8(string keyLabel, string password)
@@ -1260,9 +1251,7 @@ namespace CyveZa
                 pemWriter.WriteObject(pem);
                 pemWriter.Writer.Flush();
 
-                var str = writer.ToString();
-
-                return (CTResult.SUCCESS, str);
+                return (CTResult.SUCCESS, writer.ToString());
             }
             catch (Exception exc)
             {
@@ -1366,7 +1355,7 @@ namespace CyveZa
                 x509PublicKeyCertificate.Value.Value = certData.SignCert.RawData;
                 x509PublicKeyCertificate.Issuer.Value = xcer.IssuerDN.GetDerEncoded();
                 x509PublicKeyCertificate.SerialNumber.Value = new DerInteger(xcer.SerialNumber).GetDerEncoded();
-                var obj = m_session.CreateObject(x509PublicKeyCertificate);
+                m_session.CreateObject(x509PublicKeyCertificate);
             }
             catch (Exception exc)
             {

@@ -111,11 +111,7 @@ namespace CyveZa
             }
         }
 
-        private static readonly Lazy<SessionCache> _instance = new Lazy<SessionCache>(() =>
-        {
-            SessionCache instance = new SessionCache();
-            return instance;
-        });
+        private static readonly Lazy<SessionCache> _instance = new Lazy<SessionCache>(() => new SessionCache());
 
         public static SessionCache Instance(ILogger logger = null)
         {
@@ -290,9 +286,7 @@ namespace CyveZa
                     if (certData.BuildChain)
                     {
                         _logger.LogDebug("Building chain...");
-                        X509Chain chain = null;
-
-                        chain = X509Chain.Create();
+                        X509Chain chain = X509Chain.Create();
                         // Revocation is not checked here; CRLs are gathered separately below.
                         // Unknown roots are allowed so that a chain to an untrusted root still
                         // yields its elements.

@@ -23,11 +23,7 @@ namespace CyveZa
             }
         }
 
-        private static readonly System.Lazy<SlotBlockMonitor> _instance = new Lazy<SlotBlockMonitor>(() =>
-        {
-            SlotBlockMonitor instance = new SlotBlockMonitor();
-            return instance;
-        });
+        private static readonly System.Lazy<SlotBlockMonitor> _instance = new Lazy<SlotBlockMonitor>(() => new SlotBlockMonitor());
 
         public static SlotBlockMonitor Instance(ILogger logger = null)
         {
