@@ -268,7 +268,7 @@ namespace CyveZa {
                 PkcsObjectIdentifiers.IdAAEtsSigPolicyID,
                 new DerSet(DerNull.Instance));
 
-            Asn1EncodableVector v = new Asn1EncodableVector
+            Asn1EncodableVector attributes = new Asn1EncodableVector
             {
                 documentDigestAttribute,
                 contentTypeAttribute,
@@ -276,7 +276,7 @@ namespace CyveZa {
                 signaturePolicyId
             };
 
-            SimpleAttributeTableGenerator tableGenerator = new SimpleAttributeTableGenerator(new AttributeTable(v));
+            SimpleAttributeTableGenerator tableGenerator = new SimpleAttributeTableGenerator(new AttributeTable(attributes));
 
             SignerInfoGeneratorBuilder siGeneratorBuilder = new SignerInfoGeneratorBuilder();
             siGeneratorBuilder.WithSignedAttributeGenerator(tableGenerator);
@@ -809,8 +809,8 @@ namespace CyveZa {
             var cache = SessionCache.Instance(_logger);
             cache.UpdateCertCache(certData);
 
-            var r = new TimeStampRequest(tsRequest);
-            var timeSignData = new TIME_SIGN_DATA { signedTsToken = tstInfo.ToAsn1Object(), isCertRequired = r.CertReq };
+            var timeStampRequest = new TimeStampRequest(tsRequest);
+            var timeSignData = new TIME_SIGN_DATA { signedTsToken = tstInfo.ToAsn1Object(), isCertRequired = timeStampRequest.CertReq };
             var input = new PKCS7SignInput
             {
                 SigningCertificate = cache.GetBouncyCert(certData.SignCert),
@@ -842,7 +842,7 @@ namespace CyveZa {
             tsResponse = tsaResponse.GetEncoded();
 
             try {
-                tsaResponse.Validate(r);
+                tsaResponse.Validate(timeStampRequest);
             } catch (Exception e) {
                 tsResponse = GetErrResponse(new PkiFailureInfo(PkiFailureInfo.BadRequest), "Could not validate request.");
                 _logger.LogError(10, e, "SignTime, exception...");
@@ -885,9 +885,9 @@ namespace CyveZa {
                 CmsSignedData signed = new CmsSignedData(map, sig);
                 var certs = signed.GetCertificates("Collection");
                 var signerInfos = signed.GetSignerInfos();
-                var c = signerInfos.GetSigners();
+                var signers = signerInfos.GetSigners();
 
-                foreach (SignerInformation signer in c)
+                foreach (SignerInformation signer in signers)
                 {
                     var certCollection = certs.GetMatches(signer.SignerID);
                     var cert = certCollection.OfType<X509Certificate>().FirstOrDefault();

@@ -58,7 +58,7 @@ namespace CyveZa
             int cbUrlArrayRequired = 0;
             int cbUrlInfoRequired = 0;
 
-            var ls= new List<byte[]>();
+            var crls= new List<byte[]>();
 
 
             // The first call passes a null buffer to learn the required sizes. The constant 2 is
@@ -90,34 +90,34 @@ namespace CyveZa
                         // token, so it takes the low byte of each UTF-16 character and turns wide URLs
                         // into plain chars.
                         string content = new System.Security.Cryptography.AsnEncodedData(urlArray).Format(true);
-                        var aa = new StringBuilder();
-                        var dd = 0;
-                        foreach (var bb in content.Split(' '))
+                        var urlText = new StringBuilder();
+                        var index = 0;
+                        foreach (var hexByte in content.Split(' '))
                         {
-                            if (dd++ % 2 == 1) continue;
-                            aa.Append((char)byte.Parse(bb, NumberStyles.HexNumber));
+                            if (index++ % 2 == 1) continue;
+                            urlText.Append((char)byte.Parse(hexByte, NumberStyles.HexNumber));
                         }
 
                         // Entries are NUL-separated. Each entry that contains "http" is trimmed to
                         // start there, and every match is downloaded. A failed download throws out of
                         // the method.
-                        foreach (var url in aa.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("http")).Select(a => a.Substring(a.IndexOf("http"))))
+                        foreach (var url in urlText.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("http")).Select(a => a.Substring(a.IndexOf("http"))))
                         {
-                            using (WebClient wb = new WebClient())
+                            using (WebClient webClient = new WebClient())
                             {
                                 _logger.LogDebug("Downloading CRL from: {url}", url);
-                                ls.Add(wb.DownloadData(url));
+                                crls.Add(webClient.DownloadData(url));
                             }
                         }
 
                         // File-scheme points are used only when no HTTP CRL was obtained.
-                        if (!ls.Any())
-                        foreach (var url in aa.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("file")).Select(a => a.Substring(a.IndexOf("file"))))
+                        if (!crls.Any())
+                        foreach (var url in urlText.ToString().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.Contains("file")).Select(a => a.Substring(a.IndexOf("file"))))
                         {
-                            using (WebClient wb = new WebClient())
+                            using (WebClient webClient = new WebClient())
                             {
                                 _logger.LogDebug("Downloading CRL from: {url}", url);
-                                ls.Add(wb.DownloadData(url));
+                                crls.Add(webClient.DownloadData(url));
                             }
                         }
                     }
@@ -129,7 +129,7 @@ namespace CyveZa
                 }
             }
 
-            return ls;
+            return crls;
         }
 
     }

@@ -31,14 +31,14 @@ namespace CyveZa
             // InvalidCastException.
             using (Asn1InputStream stream = new Asn1InputStream(timeStampToken))
             {
-                Asn1EncodableVector tempAttr = new Asn1EncodableVector(
+                Asn1EncodableVector timeStampAttribute = new Asn1EncodableVector(
                     PkcsObjectIdentifiers.IdAASignatureTimeStampToken,
                     new DerSet((Asn1Sequence)stream.ReadObject())
                     );
 
                 // Wraps the single attribute as a SEQUENCE of OID and value SET, so the caller can
                 // place it inside the [1] unsignedAttrs SET.
-                return new Asn1EncodableVector(new DerSequence(tempAttr));
+                return new Asn1EncodableVector(new DerSequence(timeStampAttribute));
             }
         }
 
@@ -54,39 +54,39 @@ namespace CyveZa
         )
         {
             //start sign cert attr
-            var bytes = signingCert.GetEncoded().ComputeHash(CTDigestAlg.SHA256);
+            var certHash = signingCert.GetEncoded().ComputeHash(CTDigestAlg.SHA256);
             // The ESSCertIDv2 hash is SHA-256 over the whole encoded signing certificate, so the
             // algorithm identifier must stay SHA-256 to match it.
             EssCertIDv2 essCertIDv2 = new EssCertIDv2(new AlgorithmIdentifier(NistObjectIdentifiers.IdSha256,
-         DerNull.Instance), bytes);
-            var SignedCertAttrs = new SigningCertificateV2(new[] { essCertIDv2 });
+         DerNull.Instance), certHash);
+            var signingCertificateV2 = new SigningCertificateV2(new[] { essCertIDv2 });
             //end sign cert attr
 
             //start crl attr
-            Asn1EncodableVector crlvec = new Asn1EncodableVector();
+            Asn1EncodableVector crlObjects = new Asn1EncodableVector();
             // With no CRLs the attribute is still emitted, holding an empty [0] SEQUENCE.
             if (crls != null && crls.Count > 0)
             {
                 foreach (var crl in crls)
-                    crlvec.Add(new Asn1InputStream(crl.GetEncoded()).ReadObject());
+                    crlObjects.Add(new Asn1InputStream(crl.GetEncoded()).ReadObject());
             }
 
             // CRLs go in explicit context tag 0 of the revocation-info attribute. Each one is
             // re-parsed so the SEQUENCE holds structured objects, not opaque bytes.
-            DerTaggedObject CertTagObj = new DerTaggedObject(0, new DerSequence(crlvec));
+            DerTaggedObject taggedCrls = new DerTaggedObject(0, new DerSequence(crlObjects));
             //end crl attr
 
             //start Cms & content attr
-            DerObjectIdentifier CmsData = isTimestamp ? PkcsObjectIdentifiers.IdCTTstInfo : PkcsObjectIdentifiers.Data;
+            DerObjectIdentifier contentType = isTimestamp ? PkcsObjectIdentifiers.IdCTTstInfo : PkcsObjectIdentifiers.Data;
             //end Cms & content attr
 
             var signedAttr = new DerSet(
-                new DerSequence(PkcsObjectIdentifiers.Pkcs9AtContentType, new DerSet(CmsData)),
+                new DerSequence(PkcsObjectIdentifiers.Pkcs9AtContentType, new DerSet(contentType)),
                 new DerSequence(PkcsObjectIdentifiers.Pkcs9AtMessageDigest, new DerSet(new DerOctetString(pbDigest))),
-                new DerSequence(PkcsObjectIdentifiers.IdAASigningCertificateV2, new DerSet(SignedCertAttrs)),
+                new DerSequence(PkcsObjectIdentifiers.IdAASigningCertificateV2, new DerSet(signingCertificateV2)),
                 new DerSequence(PkcsObjectIdentifiers.Pkcs9AtSigningTime, new DerSet(new DerUtcTime(DateTime.UtcNow))),
                 new DerSequence(PkcsObjectIdentifiers.IdAAEtsSigPolicyID, new DerSet(DerNull.Instance)),
-                new DerSequence(new DerObjectIdentifier("1.2.840.113583.1.1.8"), new DerSet(new DerSequence(CertTagObj)))
+                new DerSequence(new DerObjectIdentifier("1.2.840.113583.1.1.8"), new DerSet(new DerSequence(taggedCrls)))
             );
 
             // DerSet sorts its elements by encoding, so the order written above does not survive
@@ -109,10 +109,10 @@ namespace CyveZa
             TIME_SIGN_DATA timeSignData
         )
         {
-            Asn1EncodableVector v = new Asn1EncodableVector();
+            Asn1EncodableVector certificates = new Asn1EncodableVector();
             foreach (X509Certificate certificate  in chainList)
             {
-                v.Add(new Asn1InputStream(certificate.GetEncoded()).ReadObject());
+                certificates.Add(new Asn1InputStream(certificate.GetEncoded()).ReadObject());
             }
                
             Asn1Object timestampTag=null;
@@ -205,41 +205,41 @@ namespace CyveZa
 
             DerSet signerInfos = new DerSet(new DerSequence(signerInfo));
 
-            Asn1EncodableVector v3 = new Asn1EncodableVector();
-            v3.Add(CmsObjectIdentifiers.Data);
+            Asn1EncodableVector encapContentInfo = new Asn1EncodableVector();
+            encapContentInfo.Add(CmsObjectIdentifiers.Data);
             // When data is null the content is detached and only the content type is written.
             if (data!=null)
-                v3.Add(new DerTaggedObject(0, new DerOctetString(data)));
+                encapContentInfo.Add(new DerTaggedObject(0, new DerOctetString(data)));
 
-            Asn1EncodableVector v2 = new Asn1EncodableVector();
+            Asn1EncodableVector signedDataFields = new Asn1EncodableVector();
             // With timeSignData the version becomes 3, and the encapsulated content is the
             // timestamp token under the TSTInfo content type instead of data.
             if(timeSignData!=null)
-                v2.Add(new DerInteger(3));
+                signedDataFields.Add(new DerInteger(3));
             else
-                v2.Add(new DerInteger(1));
+                signedDataFields.Add(new DerInteger(1));
 
-            v2.Add(new DerSet(new DerSequence(digestAlg, DerNull.Instance)));
+            signedDataFields.Add(new DerSet(new DerSequence(digestAlg, DerNull.Instance)));
             if (timeSignData!=null)
             {
-                v2.Add(
+                signedDataFields.Add(
                     new DerSequence(PkcsObjectIdentifiers.IdCTTstInfo, new DerTaggedObject(true, 0,
                     new DerOctetString(timeSignData.signedTsToken)))
                 ); 
             }
             else
             {
-                v2.Add(new DerSequence(v3));
+                signedDataFields.Add(new DerSequence(encapContentInfo));
             }
 
 
             // Certificates go in implicit tag [0] as a SET of the chain entries parsed earlier.
-            v2.Add(new DerTaggedObject(false, 0, new DerSet(v)));
-            v2.Add(signerInfos);
+            signedDataFields.Add(new DerTaggedObject(false, 0, new DerSet(certificates)));
+            signedDataFields.Add(signerInfos);
 
             Asn1Object signedData = new DerSequence(
                 CmsObjectIdentifiers.SignedData,
-                new DerTaggedObject(0, new DerSequence(v2))
+                new DerTaggedObject(0, new DerSequence(signedDataFields))
             );
 
             return signedData.GetDerEncoded();
@@ -251,17 +251,17 @@ namespace CyveZa
         /// </summary>
         public static byte[] EncodeEccSignature(byte[] rs)
         {
-            int alength = rs.Length / 2;
+            int halfLength = rs.Length / 2;
 
-            byte[] ra = new byte[alength];
-            Array.Copy(rs, 0, ra, 0, alength);
+            byte[] rBytes = new byte[halfLength];
+            Array.Copy(rs, 0, rBytes, 0, halfLength);
             // Sign 1 reads each half as unsigned, so DerInteger adds a leading zero byte when the
             // top bit is set.
-            BigInteger r = new BigInteger(1, ra);
+            BigInteger r = new BigInteger(1, rBytes);
 
-            byte[] sa = new byte[alength];
-            Array.Copy(rs, alength, sa, 0, alength);
-            BigInteger s = new BigInteger(1, sa);
+            byte[] sBytes = new byte[halfLength];
+            Array.Copy(rs, halfLength, sBytes, 0, halfLength);
+            BigInteger s = new BigInteger(1, sBytes);
 
             DerSequence sequence = new DerSequence(new Asn1Encodable[]
             {

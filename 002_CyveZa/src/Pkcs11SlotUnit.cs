@@ -453,29 +453,29 @@ namespace CyveZa
                         return (CTResult.SUCCESS, privKey);
                     }
 
-                    var findress = new P11Attribute[2];
-                    findress[0] = new ObjectClassAttribute(CKO.PRIVATE_KEY);
+                    var searchTemplate = new P11Attribute[2];
+                    searchTemplate[0] = new ObjectClassAttribute(CKO.PRIVATE_KEY);
 
                     if (modulus != null)
                     {
                         _logger.LogDebug("FindPrivateKey - searching for key with the specified modulus: {logData}", GetLogData());
-                        var byteArrayAttribute = new ByteArrayAttribute(CKA.MODULUS)
+                        var modulusAttribute = new ByteArrayAttribute(CKA.MODULUS)
                         {
                             Value = modulus
                         };
-                        findress[1] = byteArrayAttribute;
+                        searchTemplate[1] = modulusAttribute;
                     }
                     else
                     {
                         _logger.LogDebug("FindPrivateKey - searching for key with the specified key label - {keyLabel}: {logData}", keyLabel, GetLogData());
-                        var byteArrayAttribute = new CharArrayAttribute(CKA.LABEL)
+                        var labelAttribute = new CharArrayAttribute(CKA.LABEL)
                         {
                             Value = keyLabel.ToCharArray()
                         };
-                        findress[1] = byteArrayAttribute;
+                        searchTemplate[1] = labelAttribute;
                     }
 
-                    m_session.FindObjectsInit(findress);
+                    m_session.FindObjectsInit(searchTemplate);
                     var objs = m_session.FindObjects(1);
                     m_session.FindObjectsFinal();
 
@@ -693,14 +693,14 @@ namespace CyveZa
             try
             {
                 _logger.LogDebug("Deleting objects with label: {keyLabel}", label);
-                var findress = new P11Attribute[1];
-                var byteArrayAttribute = new CharArrayAttribute(CKA.LABEL)
+                var searchTemplate = new P11Attribute[1];
+                var labelAttribute = new CharArrayAttribute(CKA.LABEL)
                 {
                     Value = label.ToCharArray()
                 };
-                findress[0] = byteArrayAttribute;
+                searchTemplate[0] = labelAttribute;
 
-                m_session.FindObjectsInit(findress);
+                m_session.FindObjectsInit(searchTemplate);
                 var objs = m_session.FindObjects(100);
                 m_session.FindObjectsFinal();
 
@@ -954,10 +954,10 @@ namespace CyveZa
             try
             {
                 m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(CKO.PUBLIC_KEY) });
-                var pubObjs = m_session.FindObjects(64);
-                foreach (var pubObj in pubObjs)
+                var objs = m_session.FindObjects(64);
+                foreach (var obj in objs)
                 {
-                    if (pubObj is RSAPublicKey pubKey)
+                    if (obj is RSAPublicKey pubKey)
                     {
                         var keyName = new string(pubKey.Label.Value);
                         var keyData = keyDataList.FirstOrDefault(k => k.Modulus != null && k.Modulus.SequenceEqual(pubKey.Modulus.Value));
@@ -982,10 +982,10 @@ namespace CyveZa
                 m_session.FindObjectsFinal();
 
                 m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(CKO.PRIVATE_KEY) });
-                pubObjs = m_session.FindObjects(64);
-                foreach (var pubObj in pubObjs)
+                objs = m_session.FindObjects(64);
+                foreach (var obj in objs)
                 {
-                    if (pubObj is RSAPrivateKey prvKey)
+                    if (obj is RSAPrivateKey prvKey)
                     {
                         var keyName = new string(prvKey.Label.Value);
                         var keyData = keyDataList.FirstOrDefault(k => k.Modulus != null && k.Modulus.SequenceEqual(prvKey.Modulus.Value));
@@ -1007,13 +1007,13 @@ namespace CyveZa
                 m_session.FindObjectsFinal();
 
                 m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(CKO.CERTIFICATE) });
-                pubObjs = m_session.FindObjects(64);
-                foreach (var pubObj in pubObjs)
+                objs = m_session.FindObjects(64);
+                foreach (var obj in objs)
                 {
-                    if (pubObj is X509PublicKeyCertificate pubKey)
+                    if (obj is X509PublicKeyCertificate certObject)
                     {
                         var parser = new X509CertificateParser();
-                        var buffer = pubKey.Value.Value;
+                        var buffer = certObject.Value.Value;
                         var xcer = parser.ReadCertificate(buffer);
 
                         var certModulus = (xcer.GetPublicKey() as RsaKeyParameters)?.Modulus.ToByteArrayUnsigned();
@@ -1060,10 +1060,10 @@ namespace CyveZa
 
             try
             {
-                var byteArrayAttribute = new CharArrayAttribute(CKA.LABEL);
-                byteArrayAttribute.Value = keyName.ToCharArray();
+                var labelAttribute = new CharArrayAttribute(CKA.LABEL);
+                labelAttribute.Value = keyName.ToCharArray();
 
-                m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(keyType), byteArrayAttribute });
+                m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(keyType), labelAttribute });
                 var objs = m_session.FindObjects(1);
                 if (objs != null && objs.Length > 0)
                 {

@@ -315,8 +315,8 @@ namespace CyveZa
                         {
                             certData.CertChain = new X509Certificate2[] { certData.SignCert };
                         }
-                        List<X509Certificate> signing_chain = certData.CertChain.Select(DotNetUtilities.FromX509Certificate).ToList();
-                        m_xcer2bcerChain.TryAdd(certData.SignCert, signing_chain.Distinct().ToList());
+                        List<X509Certificate> signingChain = certData.CertChain.Select(DotNetUtilities.FromX509Certificate).ToList();
+                        m_xcer2bcerChain.TryAdd(certData.SignCert, signingChain.Distinct().ToList());
                     }
                 }
                 else
@@ -340,15 +340,15 @@ namespace CyveZa
                         _logger.LogDebug("Building CRL - not in cache");
 
                         List<Org.BouncyCastle.X509.X509Crl> crlsList = new List<Org.BouncyCastle.X509.X509Crl>();
-                        CrlListAcquire cla = new CrlListAcquire(_logger);
+                        CrlListAcquire crlListAcquire = new CrlListAcquire(_logger);
                         foreach (Org.BouncyCastle.X509.X509Certificate c in m_xcer2bcerChain[certData.SignCert])
                         {
-                            List<byte[]> got = cla.GetCrls(DotNetUtilities.ToX509Certificate(c));
-                            if (got != null && got.Any())
+                            List<byte[]> crls = crlListAcquire.GetCrls(DotNetUtilities.ToX509Certificate(c));
+                            if (crls != null && crls.Any())
                             {
                                 _logger.LogDebug("Retreived CRL, parsing...");
                                 // Only the first CRL returned for each certificate is used.
-                                crlsList.Add(new X509CrlParser().ReadCrl(got.First()));
+                                crlsList.Add(new X509CrlParser().ReadCrl(crls.First()));
                             }
 
                         }

@@ -80,23 +80,23 @@ namespace CyveZa
                     // Wrong-PIN results of the same slot are counted one at a time.
                     lock (_stateSync)
                     {
-                        object v = null;
-                        if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) v = cache.Get(credData.Slot.ToString());
-                        else if (credData.SlotFind == SLOT_FIND_BY.LABEL) v = cache.Get(credData.Label);
-                        SlotBlockState a;
-                        if (v == null)
+                        object cached = null;
+                        if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cached = cache.Get(credData.Slot.ToString());
+                        else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cached = cache.Get(credData.Label);
+                        SlotBlockState state;
+                        if (cached == null)
                         {
-                            a = new SlotBlockState() { TRIALS_USED = 1 };
-                            if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cache.Set(credData.Slot.ToString(), a, policy);
-                            else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cache.Set(credData.Label, a, policy);
+                            state = new SlotBlockState() { TRIALS_USED = 1 };
+                            if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cache.Set(credData.Slot.ToString(), state, policy);
+                            else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cache.Set(credData.Label, state, policy);
                         }
                         else
                         {
-                            a = (SlotBlockState)v;
-                            a.TRIALS_USED++;
-                            _logger?.LogWarning("Signer: {certId} wrong attempt #{trialsUsed} out of {maxConsecutiveErrLoginNumber}", credData.CertId, a.TRIALS_USED, GlobalOptions.MaxConsecutiveErrLoginNumber);
+                            state = (SlotBlockState)cached;
+                            state.TRIALS_USED++;
+                            _logger?.LogWarning("Signer: {certId} wrong attempt #{trialsUsed} out of {maxConsecutiveErrLoginNumber}", credData.CertId, state.TRIALS_USED, GlobalOptions.MaxConsecutiveErrLoginNumber);
                         }
-                        if (a.IsBlocked())
+                        if (state.IsBlocked())
                         {
                             _logger?.LogWarning("Signer is blocked, certId: {certId}", credData.CertId);
                             // This runs on every failure past the limit, not only the first one.
@@ -123,15 +123,15 @@ namespace CyveZa
         {
             if (GlobalOptions.EnablePinBlockPolicy)
             {
-                object v = null;
-                if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) v = cache.Get(credData.Slot.ToString());
-                else if (credData.SlotFind == SLOT_FIND_BY.LABEL) v = cache.Get(credData.Label);
-                SlotBlockState a;
-                if (v == null) return false;
+                object cached = null;
+                if (credData.SlotFind == SLOT_FIND_BY.SLOT_ID) cached = cache.Get(credData.Slot.ToString());
+                else if (credData.SlotFind == SLOT_FIND_BY.LABEL) cached = cache.Get(credData.Label);
+                SlotBlockState state;
+                if (cached == null) return false;
                 else
                 {
-                    a = (SlotBlockState)v;
-                    return a.IsBlocked();
+                    state = (SlotBlockState)cached;
+                    return state.IsBlocked();
                 }
             }
             else return false;
