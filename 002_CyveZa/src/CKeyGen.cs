@@ -72,7 +72,7 @@ public class CKeyGen
             break;
           case KeySize.KEY_ECC_256:
             // OID of the P-256 (secp256r1) named curve.
-            x962Parameters = new X962Parameters(new DerObjectIdentifier("1.2.840.10045.3.1.7"));
+            x962Parameters = new X962Parameters(SecObjectIdentifiers.SecP256r1);
             break;
           case KeySize.KEY_ECC_384:
             x962Parameters = new X962Parameters(SecObjectIdentifiers.SecP384r1);
@@ -241,7 +241,7 @@ public class CKeyGen
         }).GetDerEncoded();
         pubKeyAlg = PublicKeyFactory.CreateKey(publicKeyInfo);
         // ecdsa-with-SHA256, matching the SHA-256 digest taken below.
-        sigAlg = "1.2.840.10045.4.3.2";
+        sigAlg = X9ObjectIdentifiers.ECDsaWithSha256.Id;
         break;
     }
     X509ExtensionsGenerator extensionsGenerator = new X509ExtensionsGenerator();

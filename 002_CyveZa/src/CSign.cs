@@ -982,7 +982,7 @@ namespace CyveZa {
                 Pkcs9SigningTime signingTime = null;
 
                 var signingSignature = signerInfo.SignedAttributes.OfType<CryptographicAttributeObject>()
-                    .FirstOrDefault(co => co.Oid.Value == "1.2.840.113549.1.9.5");
+                    .FirstOrDefault(co => co.Oid.Value == PkcsObjectIdentifiers.Pkcs9AtSigningTime.Id);
                 if (signingSignature != null) {
                     signingTime = signingSignature.Values.OfType<Pkcs9SigningTime>().FirstOrDefault();
                 }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Asn1.X9;
 using Org.BouncyCastle.Crypto;
 using RenvaTec;
 
@@ -15,7 +16,7 @@ namespace CyveZa.Classes
         protected SignatureFactory(X509Certificate2 certificate, SIGN_DATA signData)
         {
             SignData = signData;
-            var keyAlg = certificate.GetKeyAlgorithm() == "1.2.840.10045.2.1" ? "WITHECDSA"
+            var keyAlg = certificate.GetKeyAlgorithm() == X9ObjectIdentifiers.IdECPublicKey.Id ? "WITHECDSA"
                 : signData.RsaSigMode == RsaSigMode.PSS ? "WITHRSAANDMGF1" : "WITHRSA";
             AlgorithmDetails = new DefaultSignatureAlgorithmIdentifierFinder().Find(signData.DigestAlg + keyAlg);
         }
