@@ -69,8 +69,7 @@ namespace CyveZa
         {
             lock (s_deviceSync)
             {
-                var module = s_device2module.GetOrAdd(device, Module.GetInstance);
-                return module;
+                return s_device2module.GetOrAdd(device, Module.GetInstance);
             }
         }
 
@@ -134,16 +133,12 @@ namespace CyveZa
             var attrDer = sAttr.GetDerEncoded();
 
             var attrDerHash = attrDer.ComputeHash(pkcs7input.SignData.DigestAlg);
-            var resOut = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
-            var res = resOut.Item1;
-            var signature = resOut.Item2;
+            var (res, signature) = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
 
-            if (res != 0)
+            if (res != CTResult.SUCCESS)
             {
-                var resOut1 = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
-                res = resOut1.Item1;
-                signature = resOut1.Item2;
-                if (res != 0) return res;
+                (res, signature) = SignHashRaw(attrDerHash, modulus, pkcs7input.KeyLabel, pkcs7input.SignData);
+                if (res != CTResult.SUCCESS) return res;
             }
 
             attrDer = new DerTaggedObject(false, 0, sAttr).GetDerEncoded();
@@ -458,29 +453,29 @@ namespace CyveZa
                         return (CTResult.SUCCESS, privKey);
                     }
 
-                    var findress = new P11Attribute[2];
-                    findress[0] = new ObjectClassAttribute(CKO.PRIVATE_KEY);
+                    var searchTemplate = new P11Attribute[2];
+                    searchTemplate[0] = new ObjectClassAttribute(CKO.PRIVATE_KEY);
 
                     if (modulus != null)
                     {
                         _logger.LogDebug("FindPrivateKey - searching for key with the specified modulus: {logData}", GetLogData());
-                        var byteArrayAttribute = new ByteArrayAttribute(CKA.MODULUS)
+                        var modulusAttribute = new ByteArrayAttribute(CKA.MODULUS)
                         {
                             Value = modulus
                         };
-                        findress[1] = byteArrayAttribute;
+                        searchTemplate[1] = modulusAttribute;
                     }
                     else
                     {
                         _logger.LogDebug("FindPrivateKey - searching for key with the specified key label - {keyLabel}: {logData}", keyLabel, GetLogData());
-                        var byteArrayAttribute = new CharArrayAttribute(CKA.LABEL)
+                        var labelAttribute = new CharArrayAttribute(CKA.LABEL)
                         {
                             Value = keyLabel.ToCharArray()
                         };
-                        findress[1] = byteArrayAttribute;
+                        searchTemplate[1] = labelAttribute;
                     }
 
-                    m_session.FindObjectsInit(findress);
+                    m_session.FindObjectsInit(searchTemplate);
                     var objs = m_session.FindObjects(1);
                     m_session.FindObjectsFinal();
 
@@ -513,8 +508,7 @@ namespace CyveZa
         {
             if (s_device2module.TryGetValue(m_device, out var module))
             {
-                var slot = module.WaitForSlotEvent(true);
-                return slot;
+                return module.WaitForSlotEvent(true);
             }
             else
                 return null;
@@ -699,14 +693,14 @@ namespace CyveZa
             try
             {
                 _logger.LogDebug("Deleting objects with label: {keyLabel}", label);
-                var findress = new P11Attribute[1];
-                var byteArrayAttribute = new CharArrayAttribute(CKA.LABEL)
+                var searchTemplate = new P11Attribute[1];
+                var labelAttribute = new CharArrayAttribute(CKA.LABEL)
                 {
                     Value = label.ToCharArray()
                 };
-                findress[0] = byteArrayAttribute;
+                searchTemplate[0] = labelAttribute;
 
-                m_session.FindObjectsInit(findress);
+                m_session.FindObjectsInit(searchTemplate);
                 var objs = m_session.FindObjects(100);
                 m_session.FindObjectsFinal();
 
@@ -914,10 +908,9 @@ namespace CyveZa
                 var objs = m_session.FindObjects(1);
                 while (objs != null && objs.Length > 0)
                 {
-                    if (objs[0] is Net.Sf.Pkcs11.Objects.Slot)
+                    if (objs[0] is Net.Sf.Pkcs11.Objects.Slot slotObject)
                     {
-                        var tmpObj = objs[0] as Net.Sf.Pkcs11.Objects.Slot;
-                        if (tmpObj.Slot_Id.Value.Equals(Convert.ToUInt32(slotId)))
+                        if (slotObject.Slot_Id.Value.Equals(Convert.ToUInt32(slotId)))
                         {
                             try
                             {
@@ -961,10 +954,10 @@ namespace CyveZa
             try
             {
                 m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(CKO.PUBLIC_KEY) });
-                var pubObjs = m_session.FindObjects(64);
-                foreach (var pubObj in pubObjs)
+                var objs = m_session.FindObjects(64);
+                foreach (var obj in objs)
                 {
-                    if (pubObj is RSAPublicKey pubKey)
+                    if (obj is RSAPublicKey pubKey)
                     {
                         var keyName = new string(pubKey.Label.Value);
                         var keyData = keyDataList.FirstOrDefault(k => k.Modulus != null && k.Modulus.SequenceEqual(pubKey.Modulus.Value));
@@ -989,10 +982,10 @@ namespace CyveZa
                 m_session.FindObjectsFinal();
 
                 m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(CKO.PRIVATE_KEY) });
-                pubObjs = m_session.FindObjects(64);
-                foreach (var pubObj in pubObjs)
+                objs = m_session.FindObjects(64);
+                foreach (var obj in objs)
                 {
-                    if (pubObj is RSAPrivateKey prvKey)
+                    if (obj is RSAPrivateKey prvKey)
                     {
                         var keyName = new string(prvKey.Label.Value);
                         var keyData = keyDataList.FirstOrDefault(k => k.Modulus != null && k.Modulus.SequenceEqual(prvKey.Modulus.Value));
@@ -1014,13 +1007,13 @@ namespace CyveZa
                 m_session.FindObjectsFinal();
 
                 m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(CKO.CERTIFICATE) });
-                pubObjs = m_session.FindObjects(64);
-                foreach (var pubObj in pubObjs)
+                objs = m_session.FindObjects(64);
+                foreach (var obj in objs)
                 {
-                    if (pubObj is X509PublicKeyCertificate pubKey)
+                    if (obj is X509PublicKeyCertificate certObject)
                     {
                         var parser = new X509CertificateParser();
-                        var buffer = pubKey.Value.Value;
+                        var buffer = certObject.Value.Value;
                         var xcer = parser.ReadCertificate(buffer);
 
                         var certModulus = (xcer.GetPublicKey() as RsaKeyParameters)?.Modulus.ToByteArrayUnsigned();
@@ -1067,10 +1060,10 @@ namespace CyveZa
 
             try
             {
-                var byteArrayAttribute = new CharArrayAttribute(CKA.LABEL);
-                byteArrayAttribute.Value = keyName.ToCharArray();
+                var labelAttribute = new CharArrayAttribute(CKA.LABEL);
+                labelAttribute.Value = keyName.ToCharArray();
 
-                m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(keyType), byteArrayAttribute });
+                m_session.FindObjectsInit(new P11Attribute[] { new ObjectClassAttribute(keyType), labelAttribute });
                 var objs = m_session.FindObjects(1);
                 if (objs != null && objs.Length > 0)
                 {
@@ -1124,9 +1117,8 @@ namespace CyveZa
                 var objs = m_session.FindObjects(1);
                 while (objs != null && objs.Length > 0)
                 {
-                    if (objs[0] is RSAPublicKey)
+                    if (objs[0] is RSAPublicKey pubKey)
                     {
-                        var pubKey = objs[0] as RSAPublicKey;
                         if (pubKey.Label.Value.SequenceEqual(label.ToCharArray()))
                         {
                             _logger.LogDebug("GetPublicKey - found key, extracting values: {logData}", GetLogData());
@@ -1191,7 +1183,6 @@ namespace CyveZa
         public CTResult ReloadModule(CRED_DATA credData)
         {
             _logger.LogDebug("ReloadModule");
-            CTResult res = CTResult.SUCCESS;
             try
             {
                 if (s_device2module.TryRemove(credData.Driver, out var module))
@@ -1206,7 +1197,7 @@ namespace CyveZa
                 return CTResult.TOKEN_ERROR;
             }
 
-            return res;
+            return CTResult.SUCCESS;
         }
 
         public (CTResult, string) ExportKeyPairPKCS8(string keyLabel, string password)
@@ -1260,9 +1251,7 @@ namespace CyveZa
                 pemWriter.WriteObject(pem);
                 pemWriter.Writer.Flush();
 
-                var str = writer.ToString();
-
-                return (CTResult.SUCCESS, str);
+                return (CTResult.SUCCESS, writer.ToString());
             }
             catch (Exception exc)
             {
@@ -1366,7 +1355,7 @@ namespace CyveZa
                 x509PublicKeyCertificate.Value.Value = certData.SignCert.RawData;
                 x509PublicKeyCertificate.Issuer.Value = xcer.IssuerDN.GetDerEncoded();
                 x509PublicKeyCertificate.SerialNumber.Value = new DerInteger(xcer.SerialNumber).GetDerEncoded();
-                var obj = m_session.CreateObject(x509PublicKeyCertificate);
+                m_session.CreateObject(x509PublicKeyCertificate);
             }
             catch (Exception exc)
             {

@@ -111,11 +111,7 @@ namespace CyveZa
             }
         }
 
-        private static readonly Lazy<SessionCache> _instance = new Lazy<SessionCache>(() =>
-        {
-            SessionCache instance = new SessionCache();
-            return instance;
-        });
+        private static readonly Lazy<SessionCache> _instance = new Lazy<SessionCache>(() => new SessionCache());
 
         public static SessionCache Instance(ILogger logger = null)
         {
@@ -290,9 +286,7 @@ namespace CyveZa
                     if (certData.BuildChain)
                     {
                         _logger.LogDebug("Building chain...");
-                        X509Chain chain = null;
-
-                        chain = X509Chain.Create();
+                        X509Chain chain = X509Chain.Create();
                         // Revocation is not checked here; CRLs are gathered separately below.
                         // Unknown roots are allowed so that a chain to an untrusted root still
                         // yields its elements.
@@ -308,7 +302,7 @@ namespace CyveZa
                         {
                             // The elements are cached even when Build fails, so a partial chain is
                             // kept for this certificate.
-                            _logger.LogWarning("Errors while building chain result: {chainBuildError}", chain.ChainStatus.FirstOrDefault(c => c.Status != 0).StatusInformation);
+                            _logger.LogWarning("Errors while building chain result: {chainBuildError}", chain.ChainStatus.FirstOrDefault(c => c.Status != X509ChainStatusFlags.NoError).StatusInformation);
                         }
                         // X509Chain lists elements from the end-entity certificate up to the root.
                         m_xcer2bcerChain[certData.SignCert] = chain.ChainElements.Cast<X509ChainElement>().Select(a => DotNetUtilities.FromX509Certificate(a.Certificate)).ToList();
@@ -321,8 +315,8 @@ namespace CyveZa
                         {
                             certData.CertChain = new X509Certificate2[] { certData.SignCert };
                         }
-                        List<X509Certificate> signing_chain = certData.CertChain.Select(DotNetUtilities.FromX509Certificate).ToList();
-                        m_xcer2bcerChain.TryAdd(certData.SignCert, signing_chain.Distinct().ToList());
+                        List<X509Certificate> signingChain = certData.CertChain.Select(DotNetUtilities.FromX509Certificate).ToList();
+                        m_xcer2bcerChain.TryAdd(certData.SignCert, signingChain.Distinct().ToList());
                     }
                 }
                 else
@@ -346,15 +340,15 @@ namespace CyveZa
                         _logger.LogDebug("Building CRL - not in cache");
 
                         List<Org.BouncyCastle.X509.X509Crl> crlsList = new List<Org.BouncyCastle.X509.X509Crl>();
-                        CrlListAcquire cla = new CrlListAcquire(_logger);
+                        CrlListAcquire crlListAcquire = new CrlListAcquire(_logger);
                         foreach (Org.BouncyCastle.X509.X509Certificate c in m_xcer2bcerChain[certData.SignCert])
                         {
-                            List<byte[]> got = cla.GetCrls(DotNetUtilities.ToX509Certificate(c));
-                            if (got != null && got.Any())
+                            List<byte[]> crls = crlListAcquire.GetCrls(DotNetUtilities.ToX509Certificate(c));
+                            if (crls != null && crls.Any())
                             {
                                 _logger.LogDebug("Retreived CRL, parsing...");
                                 // Only the first CRL returned for each certificate is used.
-                                crlsList.Add(new X509CrlParser().ReadCrl(got.First()));
+                                crlsList.Add(new X509CrlParser().ReadCrl(crls.First()));
                             }
 
                         }
