@@ -272,7 +272,7 @@ namespace com.evvirio.prosigner.api
           if (resp.returncode == API_RETURN_CODE.SUCCESS)
           {
             var res = new APILoginResult();
-            ((GenericAPIResult)res).InitFromAPIResult((MESSAGE_OUT)resp);
+            res.InitFromAPIResult(resp);
             res.jwt_token = resp.jwt_token;
             res.useCompression = resp.usecompression;
             return res;
@@ -296,7 +296,7 @@ namespace com.evvirio.prosigner.api
           };
 
           var res = new APILoginResult();
-          ((GenericAPIResult)res).InitFromAPIResult((MESSAGE_OUT)resp);
+          res.InitFromAPIResult(resp);
           return res;
         }
       }

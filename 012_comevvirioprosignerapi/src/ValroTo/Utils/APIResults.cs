@@ -172,12 +172,12 @@ namespace ValroTo.Utils
     public string version;
 
     /// <summary>
-    /// The reply is cast to MESSAGE_OUT so the base overload copies the status fields first; status
+    /// The reply is a MESSAGE_OUT, so the base overload copies the status fields first; status
     /// and version are then taken from the same reply.
     /// </summary>
     public void InitFromAPIResult(STATUS_REPLY JSONReply)
     {
-      base.InitFromAPIResult((MESSAGE_OUT)JSONReply);
+      base.InitFromAPIResult(JSONReply);
       status = JSONReply.ServiceStatus;
       version = JSONReply.Version;
       // Reassigns the message already copied by the base call, so any later change to the base
