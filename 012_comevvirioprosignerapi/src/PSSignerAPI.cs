@@ -180,7 +180,7 @@ namespace com.evvirio.prosigner.api
           var res = new APISignResult
           {
             returncode = API_RETURN_CODE.GENERAL_ERROR,
-            innercode = 4,
+            innercode = (int)API_RETURN_CODE.GENERAL_ERROR,
             innerErrorMessage = "Unable to sign file"
           };
 
@@ -192,7 +192,7 @@ namespace com.evvirio.prosigner.api
           var res = new APISignResult
           {
             returncode = API_RETURN_CODE.GENERAL_ERROR,
-            innercode = 4,
+            innercode = (int)API_RETURN_CODE.GENERAL_ERROR,
             innerErrorMessage = ex.Message
           };
 
