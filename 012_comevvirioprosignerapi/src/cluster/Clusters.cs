@@ -45,7 +45,6 @@ namespace com.evvirio.prosigner.api.cluster
         {
             IWebServiceNode node = GetNextNode();
             string url_ = node.GetURL() + url;
-            string str = string.Empty;
             try
             {
                 // Blocks on .Result, so a failed call arrives as an AggregateException, which the

@@ -511,8 +511,7 @@ namespace com.evvirio.prosigner.api.digisign
         {
             // DigestInfo carries the algorithm with NULL parameters. For SHA256 this wraps 32
             // hash bytes.
-            Asn1Encodable alg = new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), DerNull.Instance), hash);
-            return alg.GetDerEncoded();
+            return new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), DerNull.Instance), hash).GetDerEncoded();
         }
 
 

@@ -77,8 +77,7 @@ namespace com.evvirio.prosigner.api.digisign
                 {
                     if (loginRes.useCompression)
                     {
-                        byte[] result = GZipCompressor.Decompress(response.bufferout);
-                        response.bufferout = result;
+                        response.bufferout = GZipCompressor.Decompress(response.bufferout);
                     }
                     return response;
                 }else if(response != null)

@@ -45,8 +45,7 @@ namespace com.evvirio.prosigner.api.utils
                     NameValueCollection postData = new NameValueCollection();
                     byte[] responseb = client.UploadValues(url, "Post", postData);
 
-                    string responses = Encoding.Default.GetString(responseb);
-                    return responses;
+                    return Encoding.Default.GetString(responseb);
                 }
             }
             catch (Exception ex)
