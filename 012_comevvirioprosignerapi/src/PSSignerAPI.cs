@@ -89,7 +89,7 @@ namespace com.evvirio.prosigner.api
       OPERATION_MODE opMod = OPERATION_MODE.LOCAL_SIGN, string otp = null, int sigTypeID = 0,
       SigFormat sigFormat = null, String fileName = null)
     {
-      var dw = new RemoteSigWSData
+      var wsData = new RemoteSigWSData
       {
         cryptoUserID = cuid,
         otp = otp,
@@ -102,7 +102,7 @@ namespace com.evvirio.prosigner.api
       if (opMod == OPERATION_MODE.SERVER_SIGN)
         try
         {
-          var sres = new RemoteJSONFileSigner().SignV8(loginRes, fileIn, dw, ClientSideCluster);
+          var sres = new RemoteJSONFileSigner().SignV8(loginRes, fileIn, wsData, ClientSideCluster);
           var res = new APISignResult
           {
             returncode = sres.returncode,
@@ -149,7 +149,7 @@ namespace com.evvirio.prosigner.api
           }
 
           var sres = LocalPDFSigner3.Instance(ClientSideCluster).Sign(loginRes,
-            dw, pdfSignerParams, null);
+            wsData, pdfSignerParams, null);
           // Starts as success and is overwritten below, so the result reflects the local signer's
           // actionRes rather than any server code.
           var res = new APISignResult
