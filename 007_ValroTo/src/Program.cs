@@ -116,7 +116,7 @@ namespace ValroTo
                     // Scales by page height relative to 841. A page 841 high leaves values
                     // unchanged, a page 1682 high doubles them, and the 842 default gives about
                     // 1.0012.
-                    double Factor = pageHeight / (double)841;
+                    double Factor = pageHeight / 841;
                     x = x * Factor;
                     y = y * Factor;
                     width = width * Factor;
@@ -228,7 +228,7 @@ namespace ValroTo
 
                             ret = service.Sign(loginResult, szSubFilter, nRegion, szCsp,
                                          file1,
-                                         (OPERATION_MODE)op_mode, (String) null, nCert, format, szFileName);
+                                         (OPERATION_MODE)op_mode, null, nCert, format, szFileName);
 
                             if (ret.IsSuccess())
                             {
