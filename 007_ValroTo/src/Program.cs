@@ -90,14 +90,12 @@ namespace ValroTo
                     {
                         int numberOfPages = pdfReader.NumberOfPages;
                         iTextSharp.text.Rectangle mediaBox = pdfReader.GetPageSize(numberOfPages);
-                        double Width = mediaBox.Width;
                         pageHeight = mediaBox.Height;
 
                     }
                     else
                     {
                         iTextSharp.text.Rectangle mediaBox = pdfReader.GetPageSize(1);
-                        double Width = mediaBox.Width;
                         pageHeight = mediaBox.Height;
                     }
                     pdfReader.Close();
@@ -175,8 +173,7 @@ namespace ValroTo
                     format.sigpage = SigPage;
                     format.Location = szSignLocation;
                     // A missing image file throws and is caught by the generic handler below.
-                    byte[] _img = System.IO.File.ReadAllBytes(szImagePath);
-                    format.ImageBase64 = Convert.ToBase64String(_img);
+                    format.ImageBase64 = Convert.ToBase64String(System.IO.File.ReadAllBytes(szImagePath));
                     format.ImageOnly = VisibleImageOnly;
                     // The casts truncate, so 100.9 becomes 100.
                     format.xCordinate = (int)x;
@@ -185,8 +182,7 @@ namespace ValroTo
                     format.imageWidth = (int)width;
 
                     // create info and image files in byte arrays to be sent to server
-                    byte[] file;
-                    file = System.IO.File.ReadAllBytes(szFilePath);
+                    byte[] file = System.IO.File.ReadAllBytes(szFilePath);
 
                 String szID = args[18];
                 String szPass = args[19];
@@ -203,9 +199,8 @@ namespace ValroTo
                     }
 
                     // read input file contents in byte array to be sent to service
-                    byte[] file1 = null;
                     // The file is read once. The same bytes are sent on every retry.
-                    file1 = System.IO.File.ReadAllBytes(szFilePath);
+                    byte[] file1 = System.IO.File.ReadAllBytes(szFilePath);
 
 
                     bool bRet = false;
