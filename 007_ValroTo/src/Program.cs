@@ -57,7 +57,7 @@ namespace ValroTo
             double height = Convert.ToDouble(args[6]);          //pdf Sign location height
             // Only the exact string "1" enables this. Any other value, including "true", disables
             // it.
-            bool Absolute = (args[7] == "1") ? true : false;//x,y,width,height are aboslute or factor specific ?
+            bool Absolute = args[7] == "1";//x,y,width,height are aboslute or factor specific ?
 
             int nSigPage = Convert.ToInt32(args[8]);
             String SigPage = "";
@@ -134,7 +134,7 @@ namespace ValroTo
                 String szImagePath = args[12];
 
                 // Only the exact string "1" enables this.
-                bool VisibleImageOnly = (args[13] == "1") ? true : false;
+                bool VisibleImageOnly = args[13] == "1";
                 int retryInterval = Convert.ToInt32(args[14]);
                 int numRetries = Convert.ToInt32(args[15]);
 
