@@ -200,7 +200,7 @@ namespace ValroTo
 
                     // read input file contents in byte array to be sent to service
                     // The file is read once. The same bytes are sent on every retry.
-                    byte[] file1 = System.IO.File.ReadAllBytes(szFilePath);
+                    byte[] fileBuffer = System.IO.File.ReadAllBytes(szFilePath);
 
 
                     bool bRet = false;
@@ -222,7 +222,7 @@ namespace ValroTo
                         int nCert = Convert.ToInt32(args[22]);
 
                             ret = service.Sign(loginResult, szSubFilter, nRegion, szCsp,
-                                         file1,
+                                         fileBuffer,
                                          (OPERATION_MODE)op_mode, null, nCert, format, szFileName);
 
                             if (ret.IsSuccess())
