@@ -62,13 +62,11 @@ namespace ValroTo
                 {
                     int n = r.NumberOfPages;
                     iTextSharp.text.Rectangle r_rec = r.GetPageSize(n);
-                    Double pageWidth = r_rec.Width;
                     pageHeight = r_rec.Height;
                 }
                 else
                 {
                     iTextSharp.text.Rectangle r_rec = r.GetPageSize(1);
-                    Double pageWidth = r_rec.Width;
                     pageHeight = r_rec.Height;
                 }
                 r.Close();
@@ -196,8 +194,6 @@ namespace ValroTo
                     }
                     else
                     {
-                        bytess = null;
-
                         bytess = System.IO.File.ReadAllBytes(szInFile);
 
                         bool bSucceeded = false;
