@@ -57,7 +57,7 @@ namespace ValroTo
             double height = Convert.ToDouble(args[6]);          //pdf Sign location height
             // Only the exact string "1" enables this. Any other value, including "true", disables
             // it.
-            bool Absolute = (args[7] == "1") ? true : false;//x,y,width,height are aboslute or factor specific ?
+            bool Absolute = args[7] == "1";//x,y,width,height are aboslute or factor specific ?
 
             int nSigPage = Convert.ToInt32(args[8]);
             String SigPage = "";
@@ -90,14 +90,12 @@ namespace ValroTo
                     {
                         int numberOfPages = pdfReader.NumberOfPages;
                         iTextSharp.text.Rectangle mediaBox = pdfReader.GetPageSize(numberOfPages);
-                        double Width = mediaBox.Width;
                         pageHeight = mediaBox.Height;
 
                     }
                     else
                     {
                         iTextSharp.text.Rectangle mediaBox = pdfReader.GetPageSize(1);
-                        double Width = mediaBox.Width;
                         pageHeight = mediaBox.Height;
                     }
                     pdfReader.Close();
@@ -116,7 +114,7 @@ namespace ValroTo
                     // Scales by page height relative to 841. A page 841 high leaves values
                     // unchanged, a page 1682 high doubles them, and the 842 default gives about
                     // 1.0012.
-                    double Factor = pageHeight / (double)841;
+                    double Factor = pageHeight / 841;
                     x = x * Factor;
                     y = y * Factor;
                     width = width * Factor;
@@ -136,7 +134,7 @@ namespace ValroTo
                 String szImagePath = args[12];
 
                 // Only the exact string "1" enables this.
-                bool VisibleImageOnly = (args[13] == "1") ? true : false;
+                bool VisibleImageOnly = args[13] == "1";
                 int retryInterval = Convert.ToInt32(args[14]);
                 int numRetries = Convert.ToInt32(args[15]);
 
@@ -175,8 +173,7 @@ namespace ValroTo
                     format.sigpage = SigPage;
                     format.Location = szSignLocation;
                     // A missing image file throws and is caught by the generic handler below.
-                    byte[] _img = System.IO.File.ReadAllBytes(szImagePath);
-                    format.ImageBase64 = Convert.ToBase64String(_img);
+                    format.ImageBase64 = Convert.ToBase64String(System.IO.File.ReadAllBytes(szImagePath));
                     format.ImageOnly = VisibleImageOnly;
                     // The casts truncate, so 100.9 becomes 100.
                     format.xCordinate = (int)x;
@@ -185,8 +182,7 @@ namespace ValroTo
                     format.imageWidth = (int)width;
 
                     // create info and image files in byte arrays to be sent to server
-                    byte[] file;
-                    file = System.IO.File.ReadAllBytes(szFilePath);
+                    byte[] file = System.IO.File.ReadAllBytes(szFilePath);
 
                 String szID = args[18];
                 String szPass = args[19];
@@ -203,9 +199,8 @@ namespace ValroTo
                     }
 
                     // read input file contents in byte array to be sent to service
-                    byte[] file1 = null;
                     // The file is read once. The same bytes are sent on every retry.
-                    file1 = System.IO.File.ReadAllBytes(szFilePath);
+                    byte[] fileBuffer = System.IO.File.ReadAllBytes(szFilePath);
 
 
                     bool bRet = false;
@@ -227,8 +222,8 @@ namespace ValroTo
                         int nCert = Convert.ToInt32(args[22]);
 
                             ret = service.Sign(loginResult, szSubFilter, nRegion, szCsp,
-                                         file1,
-                                         (OPERATION_MODE)op_mode, (String) null, nCert, format, szFileName);
+                                         fileBuffer,
+                                         (OPERATION_MODE)op_mode, null, nCert, format, szFileName);
 
                             if (ret.IsSuccess())
                             {
