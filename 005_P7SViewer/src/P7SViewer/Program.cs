@@ -42,9 +42,9 @@ namespace P7SViewer
                     MessageBox.Show(exception.Message, "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                MessageBox.Show(exception2.Message, "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(exception.Message, "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
     }

@@ -39,7 +39,7 @@ namespace P7SViewer
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonOK_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -166,7 +166,7 @@ namespace P7SViewer
             this.buttonOK.TabIndex = 1;
             this.buttonOK.Text = "OK";
             this.buttonOK.UseVisualStyleBackColor = true;
-            this.buttonOK.Click += new System.EventHandler(this.button1_Click);
+            this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
 
             this.groupBox1.Controls.Add(this.listViewSignedFileProperties);
             this.groupBox1.Controls.Add(this.buttonTimeStampCertificate);
@@ -236,22 +236,22 @@ namespace P7SViewer
                 item.ImageIndex = 0x21;
                 // Non-empty parts are joined in sec, millis, micros order, e.g. "1" and "500" give
                 // "1 sec. 500 millis. ".
-                string str = string.Empty;
+                string accuracy = string.Empty;
                 if (!string.IsNullOrEmpty(this.tsi.Accuracy.Seconds))
                 {
-                    str = str + this.tsi.Accuracy.Seconds + " sec. ";
+                    accuracy = accuracy + this.tsi.Accuracy.Seconds + " sec. ";
                 }
                 if (!string.IsNullOrEmpty(this.tsi.Accuracy.Milliseconds))
                 {
-                    str = str + this.tsi.Accuracy.Milliseconds + " millis. ";
+                    accuracy = accuracy + this.tsi.Accuracy.Milliseconds + " millis. ";
                 }
                 if (!string.IsNullOrEmpty(this.tsi.Accuracy.Microseconds))
                 {
-                    str = str + this.tsi.Accuracy.Microseconds + " micros. ";
+                    accuracy = accuracy + this.tsi.Accuracy.Microseconds + " micros. ";
                 }
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(accuracy))
                 {
-                    item.SubItems.Add(str);
+                    item.SubItems.Add(accuracy);
                 }
                 else
                 {
