@@ -1,7 +1,6 @@
 namespace P7SViewer
 {
     using System;
-    using System.Collections;
     using System.IO;
     using System.Windows.Forms;
 
@@ -17,11 +16,6 @@ namespace P7SViewer
             // to the user.
             try
             {
-                ArrayList list = new ArrayList();
-                foreach (string str in args)
-                {
-                    list.Add(str);
-                }
                 try
                 {
                     Application.EnableVisualStyles();
