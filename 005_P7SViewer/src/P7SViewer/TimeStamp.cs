@@ -213,8 +213,8 @@ namespace P7SViewer
                 item = this.listViewSignedFileProperties.Items.Add("Server TSA");
                 item.SubItems.Add(this.tsi.Certificate.GetNameInfo(X509NameType.SimpleName, false));
                 // Image indexes are positions in imageList as keyed in InitializeComponent, e.g.
-                // 0x18 = 24, chart_organisation.png.
-                item.ImageIndex = 0x18;
+                // 24, chart_organisation.png.
+                item.ImageIndex = 24;
             }
             catch
             {
@@ -225,7 +225,7 @@ namespace P7SViewer
                 // SignatureTime is treated as UTC and shown in the local time of that date, e.g.
                 // 10:00 on a date of +03:00 offset shows 13:00.
                 item.SubItems.Add(this.tsi.SignatureTime.ToLocalTime().ToString());
-                item.ImageIndex = 0x19;
+                item.ImageIndex = 25;
             }
             catch
             {
@@ -233,7 +233,7 @@ namespace P7SViewer
             try
             {
                 item = this.listViewSignedFileProperties.Items.Add("Acuratețe");
-                item.ImageIndex = 0x21;
+                item.ImageIndex = 33;
                 // Non-empty parts are joined in sec, millis, micros order, e.g. "1" and "500" give
                 // "1 sec. 500 millis. ".
                 string accuracy = string.Empty;
@@ -272,7 +272,7 @@ namespace P7SViewer
                 {
                     item.SubItems.Add(this.tsi.HashAlgorithm.Value);
                 }
-                item.ImageIndex = 0x17;
+                item.ImageIndex = 23;
             }
             catch
             {
@@ -280,7 +280,7 @@ namespace P7SViewer
             try
             {
                 item = this.listViewSignedFileProperties.Items.Add("Politica TSA");
-                item.ImageIndex = 0x1f;
+                item.ImageIndex = 31;
                 // FriendlyName is only used when Value is present; an empty Value shows the
                 // fallback text.
                 if (!string.IsNullOrEmpty(this.tsi.Policy.Value))
@@ -305,7 +305,7 @@ namespace P7SViewer
             try
             {
                 item = this.listViewSignedFileProperties.Items.Add("Seria marcii");
-                item.ImageIndex = 0x20;
+                item.ImageIndex = 32;
                 if (!string.IsNullOrEmpty(this.tsi.SerialNumber))
                 {
                     item.SubItems.Add(this.tsi.SerialNumber);
