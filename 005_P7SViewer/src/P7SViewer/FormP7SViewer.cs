@@ -873,10 +873,10 @@ namespace P7SViewer
         {
             try
             {
-                var stream = DownloadBytesFromURL(new Uri(crlUrl));
+                var crlBytes = DownloadBytesFromURL(new Uri(crlUrl));
 
                 Org.BouncyCastle.X509.X509Crl crlFile = new Org.BouncyCastle.X509.X509Crl(
-                  Org.BouncyCastle.Asn1.X509.CertificateList.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(stream)));
+                  Org.BouncyCastle.Asn1.X509.CertificateList.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(crlBytes)));
 
                 Org.BouncyCastle.X509.X509Certificate issuerCert = GetIssuerCertificate(revokedCert);
                 if (issuerCert == null)
