@@ -812,8 +812,8 @@ namespace P7SViewer
                             {
                                 if (genNames[j].TagNo == Org.BouncyCastle.Asn1.X509.GeneralName.UniformResourceIdentifier)
                                 {
-                                    string url = ((Org.BouncyCastle.Asn1.DerStringBase)Org.BouncyCastle.Asn1.DerIA5String.GetInstance
-                                                 (genNames[j].Name)).GetString();
+                                    string url = Org.BouncyCastle.Asn1.DerIA5String.GetInstance
+                                                 (genNames[j].Name).GetString();
                                     if (url.ToLower().StartsWith("http") && !isLdapUrl)
                                         return url;
                                     else
