@@ -74,7 +74,7 @@ namespace DSigner
             if (rbMult.Checked == true)
             {
                 // The source length is the split point for the nested-destination test below.
-                int a = txtSSource.Text.Length;
+                int sourceLength = txtSSource.Text.Length;
                 // An identical source and destination is rejected here. The nested case needs its
                 // own test below.
                 if (txtSSource.Text == txtSDestination.Text)
@@ -88,7 +88,7 @@ namespace DSigner
                 // with C:\A, so it is rejected. C:\AB is allowed because index 4 is 'B', not a
                 // backslash. The test is case-sensitive and plain text, so paths that differ only
                 // in case or in a trailing backslash are not caught.
-                if (txtSDestination.Text.ToString().Length > a && (txtSDestination.Text.Substring(a, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, a)))
+                if (txtSDestination.Text.ToString().Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
@@ -251,14 +251,14 @@ namespace DSigner
 
             if (rbMult.Checked == true)
             {
-                int a = txtSSource.Text.Length;
+                int sourceLength = txtSSource.Text.Length;
                 if (txtSSource.Text == txtSDestination.Text)
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
                 }
 
-                if (txtSDestination.Text.ToString().Length > a && (txtSDestination.Text.Substring(a, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, a)))
+                if (txtSDestination.Text.ToString().Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
@@ -372,12 +372,12 @@ namespace DSigner
             String path = @"D:\RenraLia\PDFSigner\PDF";
             string src = System.IO.Path.Combine(path, @"apply_for_registered_supplier_f - Copy.pdf");
             string dest = System.IO.Path.Combine(path, @"apply_for_registered_supplier_f - Copy2.pdf");
-            String ssskey = "OWNER-PASSWORD-A";
+            String ownerPassword = "OWNER-PASSWORD-A";
 
             try
             {
                 // The password bytes let PdfReader open a document that has owner restrictions.
-                PdfReader pdfreader = new PdfReader(src, new ASCIIEncoding().GetBytes(ssskey));
+                PdfReader pdfreader = new PdfReader(src, new ASCIIEncoding().GetBytes(ownerPassword));
                 //Provide password (in byte array format) if access restrictions exist in the source document, else leave it as NULL.
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
@@ -446,14 +446,14 @@ namespace DSigner
 
             if (rbMult.Checked == true)
             {
-                int a = txtSSource.Text.Length;
+                int sourceLength = txtSSource.Text.Length;
                 if (txtSSource.Text == txtSDestination.Text)
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
                 }
 
-                if (txtSDestination.Text.ToString().Length > a && (txtSDestination.Text.Substring(a, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, a)))
+                if (txtSDestination.Text.ToString().Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
@@ -491,7 +491,7 @@ namespace DSigner
                         return;
                     using (Stream existingFileStream = new FileStream(txtSSource.Text, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
-                        using (Stream inPdfFile = new FileStream(txtImageFile.Text, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        using (Stream imageFileStream = new FileStream(txtImageFile.Text, FileMode.Open, FileAccess.Read, FileShare.Read))
                         {
 
                             using (Stream newFileStream = new FileStream(txtSDestination.Text + "\\" + DFileName, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -511,7 +511,7 @@ namespace DSigner
                                 {
                                     // Any image decode failure becomes the single message matched
                                     // in the handler below.
-                                    image = iTextSharp.text.Image.GetInstance(inPdfFile);
+                                    image = iTextSharp.text.Image.GetInstance(imageFileStream);
                                 }
                                 catch (Exception)
                                 {
