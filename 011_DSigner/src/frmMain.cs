@@ -88,7 +88,7 @@ namespace DSigner
                 // with C:\A, so it is rejected. C:\AB is allowed because index 4 is 'B', not a
                 // backslash. The test is case-sensitive and plain text, so paths that differ only
                 // in case or in a trailing backslash are not caught.
-                if (txtSDestination.Text.ToString().Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
+                if (txtSDestination.Text.Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
@@ -258,7 +258,7 @@ namespace DSigner
                     return;
                 }
 
-                if (txtSDestination.Text.ToString().Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
+                if (txtSDestination.Text.Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
@@ -453,7 +453,7 @@ namespace DSigner
                     return;
                 }
 
-                if (txtSDestination.Text.ToString().Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
+                if (txtSDestination.Text.Length > sourceLength && (txtSDestination.Text.Substring(sourceLength, 1) == "\\" && txtSSource.Text == txtSDestination.Text.Substring(0, sourceLength)))
                 {
                     MessageBox.Show("Source and Destination cannot be on the same folder");
                     return;
@@ -603,7 +603,7 @@ namespace DSigner
                     // A file already ending in "p7s" keeps its name, so a further signature is
                     // applied to the existing signature file. Other files get ".p7s" appended,
                     // e.g. a.pdf becomes a.pdf.p7s.
-                    if (file.Name.ToString().EndsWith("p7s"))//Addition sign
+                    if (file.Name.EndsWith("p7s"))//Addition sign
                         fd = target.FullName + "\\" + file.Name;
                     else
                         fd = target.FullName + "\\" + file.Name + ".p7s";
@@ -656,7 +656,7 @@ namespace DSigner
                         }
                     }
                     string fd;
-                    if (file.Name.ToString().EndsWith("p7s"))//Addition sign
+                    if (file.Name.EndsWith("p7s"))//Addition sign
                         fd = target.FullName + "\\" + file.Name;
                     else
                         fd = target.FullName + "\\" + file.Name + ".p7s";
