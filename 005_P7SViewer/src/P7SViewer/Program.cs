@@ -1,7 +1,6 @@
 namespace P7SViewer
 {
     using System;
-    using System.Collections;
     using System.IO;
     using System.Windows.Forms;
 
@@ -17,11 +16,6 @@ namespace P7SViewer
             // to the user.
             try
             {
-                ArrayList list = new ArrayList();
-                foreach (string str in args)
-                {
-                    list.Add(str);
-                }
                 try
                 {
                     Application.EnableVisualStyles();
@@ -42,9 +36,9 @@ namespace P7SViewer
                     MessageBox.Show(exception.Message, "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                MessageBox.Show(exception2.Message, "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(exception.Message, "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
     }
