@@ -251,7 +251,7 @@ namespace ConfigTORDALORPrinter
 
             // Only _Language 1 selects Hebrew. Every other value keeps the default left-to-right
             // layout.
-            bHeb = (config._Language == 1);
+            bHeb = (config._Language == (int)Common.Language.Hebrew);
             if (bHeb)
             {
                 switch_language();
@@ -554,9 +554,9 @@ namespace ConfigTORDALORPrinter
             try
             {
                 if (bHeb)
-                    config._Language = 1;
+                    config._Language = (int)Common.Language.Hebrew;
                 else
-                    config._Language = 0;
+                    config._Language = (int)Common.Language.English;
 
                 if (chkSaveSigned.Checked)
                     config._SaveSigned = 1;

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
+using Common;
 
 namespace ConfigTORDALORPrinter
 {
@@ -49,7 +50,7 @@ namespace ConfigTORDALORPrinter
                 cmbCert.Items.Add(bSNCert ? cert.SerialNumber : cert.GetNameInfo(X509NameType.SimpleName, false));
             chkNotary.Enabled = bWordAdmin;
             Text = bNew ? "New Card" : "Edit Card";
-            if (nLanguage == 1)
+            if (nLanguage == (int)Language.Hebrew)
             {
                 RightToLeft = RightToLeft.Yes;
                 Text = bNew ? "כרטיס חדש" : "עריכת כרטיס";
