@@ -220,7 +220,7 @@ namespace ConfigTORDALORPrinter
                 // reads as permanent.
                 if (days > 0)
                 {
-                    DateTime newDate = DateTime.Now.AddDays(Convert.ToInt32(days));
+                    DateTime newDate = DateTime.Now.AddDays(days);
                     sPin = String.Format("{0:ddMMyy}{1}", newDate, sPin);
                 }
                 else

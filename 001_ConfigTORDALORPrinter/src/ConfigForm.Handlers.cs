@@ -70,7 +70,7 @@ namespace ConfigTORDALORPrinter
                     // the same newKey leaves one entry, not two.
                     RegistryKey regKeyTORDALOR = regKey.CreateSubKey(newKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
                     regKeyTORDALOR = regKeyTORDALOR.CreateSubKey("command", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    regKeyTORDALOR.SetValue("", sPath.ToString(), RegistryValueKind.String);
+                    regKeyTORDALOR.SetValue("", sPath, RegistryValueKind.String);
                 }
             }
             catch (Exception ex)
@@ -635,8 +635,7 @@ namespace ConfigTORDALORPrinter
                     if (sPage == "0")
                         sPage = "1";
                     DocForm frm = new DocForm(txtSLTest.Text, txtSLID.Text, txtSLPass.Text, sPage, false, false);
-                    var res = frm.ShowDialog();
-                    bRes = res == DialogResult.Yes;
+                    bRes = frm.ShowDialog() == DialogResult.Yes;
                 }
                 else
                 {
@@ -833,7 +832,7 @@ namespace ConfigTORDALORPrinter
                 // the prefix is "000000", so the prefix length is always 6.
                 if (iPinExp > 0)
                 {
-                    DateTime dtDate = DateTime.Now.AddDays(Convert.ToInt32(iPinExp));
+                    DateTime dtDate = DateTime.Now.AddDays(iPinExp);
                     sPIN = string.Format("{0:ddMMyy}{1}", dtDate, sPIN);
                 }
                 else

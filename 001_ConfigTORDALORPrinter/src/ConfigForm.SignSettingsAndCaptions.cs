@@ -170,12 +170,12 @@ namespace ConfigTORDALORPrinter
                     txtIOHeight.Text = config._IOHeight.ToString();
                     // Same page encoding as above, compared as text: "-1" is last page, "0" is all
                     // pages.
-                    if (config._IOPage == (-1).ToString())
+                    if (config._IOPage == "-1")
                     {
                         rdoIOLast.Checked = true;
                         txtIOPage.Enabled = false;
                     }
-                    else if (config._IOPage == 0.ToString())
+                    else if (config._IOPage == "0")
                     {
                         rdoIOAll.Checked = true;
                         txtIOPage.Enabled = false;
@@ -184,7 +184,7 @@ namespace ConfigTORDALORPrinter
                     {
                         rdoIOPage.Checked = true;
                         txtIOPage.Enabled = true;
-                        txtIOPage.Text = config._IOPage.ToString();
+                        txtIOPage.Text = config._IOPage;
                     }
                     txtIOImgPath.Text = config._IOImagePath;
                     if (File.Exists(config._IOImagePath))
@@ -264,7 +264,6 @@ namespace ConfigTORDALORPrinter
         }
         private bool SaveSignSettings()
         {
-            bool bRes = true;
             try
             {
                 // URL settings
@@ -336,8 +335,8 @@ namespace ConfigTORDALORPrinter
                     config._RTL = chkRTL.Checked ? 1 : 0;
                     // If no page radio is checked, the stored page value is kept.
                     if (rdoPage.Checked) config._Page = txtPage.Text;
-                    else if (rdoLastPage.Checked) config._Page = (-1).ToString();
-                    else if (rdoAllPages.Checked) config._Page = 0.ToString();
+                    else if (rdoLastPage.Checked) config._Page = "-1";
+                    else if (rdoAllPages.Checked) config._Page = "0";
                     config._Reason = txtReason.Text;
                     config._Location = txtLoc.Text;
                     config._Information = txtInfo.Text;
@@ -359,8 +358,8 @@ namespace ConfigTORDALORPrinter
                     config._IOHeight = Convert.ToInt32(txtIOHeight.Text);
                     // Same page encoding as the main signature.
                     if (rdoIOPage.Checked) config._IOPage = txtIOPage.Text;
-                    else if (rdoIOLast.Checked) config._IOPage = (-1).ToString();
-                    else if (rdoIOAll.Checked) config._IOPage = 0.ToString();
+                    else if (rdoIOLast.Checked) config._IOPage = "-1";
+                    else if (rdoIOAll.Checked) config._IOPage = "0";
                     config._IOImagePath = txtIOImgPath.Text;
 
                 }
@@ -385,7 +384,7 @@ namespace ConfigTORDALORPrinter
                     config._SLImageOnly = chkSLImageOnly.Checked ? 1 : 0;
                     config._SLTimeout = Convert.ToInt32(txtSLTimeout.Text);
                 }
-                // Returns true for every sign type once nothing has thrown; bRes is never read.
+                // Returns true for every sign type once nothing has thrown.
                 return true;
             }
             catch (Exception ex)

@@ -404,8 +404,8 @@ namespace ConfigTORDALORPrinter
                 this.chkReplace.Checked = true;
             else
                 this.chkReplace.Checked = false;
-            this.txtReplace.Text = config._ReplaceFrom.ToString();
-            this.txtWith.Text = config._ReplaceTo.ToString();
+            this.txtReplace.Text = config._ReplaceFrom;
+            this.txtWith.Text = config._ReplaceTo;
             // Must come after chkReplace is set so the replace fields follow the loaded state.
             this.RefreshReplace();
 
