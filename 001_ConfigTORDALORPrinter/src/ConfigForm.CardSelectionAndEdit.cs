@@ -22,27 +22,27 @@ namespace ConfigTORDALORPrinter
             // An empty stored value means no PIN is saved for this card.
             if (sPIN.Length > 0)
             {
-                String a = sPIN;
+                String sPrefix = sPIN;
                 // A stored value of six characters or fewer has no date prefix. It is treated as
                 // permanent and shown with "000000" in front.
-                if (a.Length > 6)
+                if (sPrefix.Length > 6)
                 {
-                    sPIN = a.Substring(6);
-                    a = a.Substring(0, 6);
+                    sPIN = sPrefix.Substring(6);
+                    sPrefix = sPrefix.Substring(0, 6);
                     // A prefix of "000000" means permanently saved, so no date is checked. For
                     // example, "0000001234" gives the PIN "1234" with no expiry.
-                    if (a != "000000")
+                    if (sPrefix != "000000")
                     {
                         try
                         {
                             // The stored PIN begins with a six-character ddMMyy expiry date, then
                             // the PIN itself. If those characters are not a valid date, the catch
                             // treats the card as permanently saved.
-                            DateTime dtAG = DateTime.ParseExact(a, "ddMMyy", CultureInfo.InvariantCulture);
+                            DateTime dtExpiry = DateTime.ParseExact(sPrefix, "ddMMyy", CultureInfo.InvariantCulture);
                             // Days are counted from today's date. Zero or fewer means the saved
                             // PIN has expired, so the configured PIN is cleared and neither shown nor
                             // used for the serial number.
-                            int days = Convert.ToInt32((dtAG - System.DateTime.Now.Date).TotalDays);
+                            int days = Convert.ToInt32((dtExpiry - System.DateTime.Now.Date).TotalDays);
                             if (days <= 0)
                             {
                                 if (bHeb)
@@ -75,8 +75,8 @@ namespace ConfigTORDALORPrinter
                             {
                                 lblSaveSign.Text = "PIN permanently saved ";
                             }
-                            a = "000000";
-                            sPIN = a + cert.PIN;   // add back perm day
+                            sPrefix = "000000";
+                            sPIN = sPrefix + cert.PIN;   // add back perm day
                         }
                     }
                     else
@@ -101,8 +101,8 @@ namespace ConfigTORDALORPrinter
                     {
                         lblSaveSign.Text = "PIN permanently saved ";
                     }
-                    a = "000000";
-                    sPIN = a + cert.PIN;
+                    sPrefix = "000000";
+                    sPIN = sPrefix + cert.PIN;
                 }
             }
             else
@@ -201,8 +201,8 @@ namespace ConfigTORDALORPrinter
                 // its own name does not count as a clash. It is put back if another card already
                 // has the new name.
                 CertList.Remove(cert);
-                var c = CertList.Find(x => x.Name == frmNew.CardName);
-                if (c != null)
+                var sameName = CertList.Find(x => x.Name == frmNew.CardName);
+                if (sameName != null)
                 {
                     MessageBox.Show("Card with same name already exists");
                     CertList.Add(cert);

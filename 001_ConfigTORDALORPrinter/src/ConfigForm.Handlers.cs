@@ -257,8 +257,8 @@ namespace ConfigTORDALORPrinter
             // Settings are saved first, so the sign call works from what is currently shown in the
             // form.
             SaveSettings();
-            string errMSg = "";
-            bool bRes = SignUtility.Sign(txtTestSmartSign.Text, ref errMSg, 1);
+            string errMsg = "";
+            bool bRes = SignUtility.Sign(txtTestSmartSign.Text, ref errMsg, 1);
             if (bRes)
             {
                 MessageBox.Show("The document signed successfully!");
