@@ -251,7 +251,7 @@ namespace ConfigTORDALORPrinter
 
             // Only _Language 1 selects Hebrew. Every other value keeps the default left-to-right
             // layout.
-            bHeb = (config._Language == 1);
+            bHeb = (config._Language == (int)Common.Language.Hebrew);
             if (bHeb)
             {
                 switch_language();
@@ -404,8 +404,8 @@ namespace ConfigTORDALORPrinter
                 this.chkReplace.Checked = true;
             else
                 this.chkReplace.Checked = false;
-            this.txtReplace.Text = config._ReplaceFrom.ToString();
-            this.txtWith.Text = config._ReplaceTo.ToString();
+            this.txtReplace.Text = config._ReplaceFrom;
+            this.txtWith.Text = config._ReplaceTo;
             // Must come after chkReplace is set so the replace fields follow the loaded state.
             this.RefreshReplace();
 
@@ -554,9 +554,9 @@ namespace ConfigTORDALORPrinter
             try
             {
                 if (bHeb)
-                    config._Language = 1;
+                    config._Language = (int)Common.Language.Hebrew;
                 else
-                    config._Language = 0;
+                    config._Language = (int)Common.Language.English;
 
                 if (chkSaveSigned.Checked)
                     config._SaveSigned = 1;
