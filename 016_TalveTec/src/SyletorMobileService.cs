@@ -104,9 +104,7 @@ namespace TalveTec
                     authenticatedHttpClient.DefaultRequestHeaders.Add("server-mode", this._mServerMode);
 
                     var stringResult = authenticatedHttpClient.GetStringAsync(this._mBaseServerUrl + "/" + this._mGetSignedDocuments + "/?extra=" + extra).Result;
-                    var jsonResults = JsonConvert.DeserializeObject<List<DocumentTo>>(stringResult);
-
-                    return jsonResults;
+                    return JsonConvert.DeserializeObject<List<DocumentTo>>(stringResult);
                 }
                
             }
